@@ -1,0 +1,39 @@
+using UnityEngine;
+
+/// <summary>
+/// AuSmartPassPluginのjar側ステータスを参照できるようにしている.　コールバックメソッドから決まる値
+/// </summary>
+public class AuSmartPassStatus {
+
+	/// <summary>
+	/// NONE must stay the only "no result yet" value, because BindAndAuthorize keeps waiting while
+	/// the result equals it. Every callback must therefore map to a value other than NONE. SUCCEED
+	/// is the only success value; all the others are failures.
+	/// </summary>
+	public enum Result {
+		NONE=0,
+		SUCCEED=1,
+		FAILED_GENERATE_PUBLIC_KEY=2,
+		FAILED_BIND_MARKET_APP_NOTHING=3,
+		FAILED_BIND_PERMISSION_ERROR=4,
+		FAILED_BIND_APPLICATION_ERROR=5,
+		FAILED_AUTHORIZE_CONNECT_ERROR=6,
+		FAILED_AUTHORIZE_SERVER_ERROR=7,
+		FAILED_AUTHORIZE_SERVER_MAINTENANCE=8,
+		FAILED_AUTHORIZE_AUTH_ERROR=9,
+		FAILED_AUTHORIZE_UPDATING=10,
+		FAILED_AUTHORIZE_NEED_VERSION_UP=11,
+		FAILED_AUTHORIZE_ILLEGAL_ACCESS=12,
+		FAILED_AUTHORIZE_INPUT_ERROR=13,
+		FAILED_AUTHORIZE_CAPTCHA_ERROR=14,
+		FAILED_AUTHORIZE_AUONE_TOKEN_NOT_SETUP=15,
+		FAILED_AUTHORIZE_DISABLED_AUIDSETTING=16,
+		FAILED_AUTHORIZE_MARKET_APP_DISCONNECT=17,
+		FAILED_AUTHORIZE_APPLICATION_ERROR=18,
+		FAILED_APASS_STATUS_NOT_APASS_APPLI=19,
+		FAILED_APASS_STATUS_NOT_JOINED=20,
+		FAILED_APASS_STATUS_ERROR=21,
+		FAILED_DECODE_ERROR=22,
+		FAILED_DECODE_ILLEGAL=23
+	}
+}

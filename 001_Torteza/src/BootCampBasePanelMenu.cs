@@ -1,0 +1,5 @@
+using UnityEngine;
+
+/** 拠点構築シーンベースパネル */
+public class BootCampBasePanelMenu : BaseHomeFlickMenuPanel {
+}

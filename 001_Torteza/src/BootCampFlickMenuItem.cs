@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// ブートキャンプ用メニューの各ボタン.
+/// </summary>
+public class BootCampFlickMenuItem : BaseHomeFlickMenuItem
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Native Home Flickメニューアイテム
+/// </summary>
+public class NativeHomeFlickMenuItem : BaseHomeFlickMenuItem 
+{
+}

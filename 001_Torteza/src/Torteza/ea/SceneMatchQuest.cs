@@ -1,0 +1,45 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+using Net;
+using Net.Communication;
+using Net.ServerParams;
+using Quest;
+using Torteza.Scene;
+using Torteza.Gui;
+using Torteza.ea;
+using KeyDataList = Quest.MonsterFactory.BattleMonsterDataList.KeyDataList;
+
+using Boot = AppDebug;
+
+namespace Torteza.ea
+{
+    public class SceneMatchQuest : SceneBaseQuest
+    {
+        public SceneMatchQuest ()
+		{
+			loader = new EaQuestMatchLoader();
+		}
+
+		/// <summary>
+		/// Defaults are set before the base call, which relies on them already being in place.
+		/// </summary>
+		protected override void SetQuestParam (System.Collections.IDictionary data)
+		{
+			SetQuestParamDefault (data);
+
+			base.SetQuestParam (data);
+		}
+
+		protected override void OnOpenLayoutQuestClear ()
+		{
+			QuestOpenLayout( 6, Web.LayoutUrl.GetUrl(Web.LayoutUrl.PARTS_URL.QUEST_CLEAR_DAILY_MATCH), false, false, null);
+		}
+
+		protected override FooterType GetResultFooterType ()
+		{
+			// Match results use the daily match footer, not the default one.
+			return FooterType.DailyMatch;
+		}
+    }
+}

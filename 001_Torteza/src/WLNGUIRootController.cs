@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// WLNGUIRootController.
+/// </summary>
+public class WLNGUIRootController : MonoBehaviour
+{
+}
