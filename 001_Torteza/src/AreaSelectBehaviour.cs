@@ -1792,7 +1792,7 @@ public class AreaSelectBehaviour : MonoBehaviour
 
         if (questAreaRequest.IsDone) {
             mode = MODE.RequestError;
-            if (questAreaRequest.State == ApiConnect.ApiState.SUCCESS) {
+            if (questAreaRequest.State == ApiConnect.STATE_SUCCESS) {
                 resJsonStr = questAreaRequest.ResponseJson;
                 JSONObjectWrapper resWrapper = new JSONObjectWrapper(new JSONObject(resJsonStr,-2,false,false));
                 if (resWrapper.ContainsKey("isClearCacheDisk")) {

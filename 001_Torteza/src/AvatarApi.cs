@@ -2,9 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Torteza.Net;
 using Torteza.ea;
-using Torteza.ea.Common;
-using Torteza.Library;
-using Torteza.System;
 using Web;
 
 /// <summary>

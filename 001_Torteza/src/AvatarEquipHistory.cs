@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Torteza;
-using Torteza.avatar;
 
 /// <summary>
 /// コーデ更新履歴管理クラス.

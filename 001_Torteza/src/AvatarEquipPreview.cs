@@ -1,12 +1,12 @@
 using System;
 using System.IO;
+using File = System.IO.File;
 using UnityEngine;
 
 using Torteza;
 using Torteza.Resource;
 
 using Gui;
-using Gui.Parts;
 
 /// <summary>
 /// AvatarEquipBaseSceneを管理
@@ -658,7 +658,7 @@ public class AvatarEquipPreview : EaBaseMonoBehaviour
 				// Progress adds up: the steps add 10, 20, 10 and 20, so a full run reports 10, 30,
 				// 40 and 60. Each step is sent once and then cleared, so it is not added twice.
 				int percent = addFullViewPercent + oldFullViewPercent;
-				lm.CallWebPartsJavaScript((int)Torteza.Web.LayoutUrl.PARTS_URL.LOADING_STATUS , "progressIndicator(" + percent + ")");
+				lm.CallWebPartsJavaScript((int)Web.LayoutUrl.PARTS_URL.LOADING_STATUS , "progressIndicator(" + percent + ")");
 				
 				oldFullViewPercent += addFullViewPercent;
 				addFullViewPercent = 0;
@@ -839,7 +839,7 @@ public class AvatarEquipPreview : EaBaseMonoBehaviour
 		// Line breaks become HTML breaks because the message is shown through a web alert; the
 		// text is placed inside a JavaScript string literal with no escaping.
 		tmpMessage = tmpMessage.Replace("\n", "<br>");
-		string url = Torteza.Web.LocalUrl.GetLocalUrl(Torteza.Web.LayoutUrl.PARTS_URL.COMMON_MESSAGE);
+		string url = Web.LocalUrl.GetLocalUrl(Web.LayoutUrl.PARTS_URL.COMMON_MESSAGE);
 
 		string javascript = "setValues(\"" + tmpMessage + "\")";
 		lm.OpenAlert(url, null, javascript);

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Torteza.Web;
+using Web;
 using Torteza.Net;
 
 

@@ -67,7 +67,7 @@ public class BoostBaseItemWindow : MonoBehaviour
 	// Update
 	protected int						viewLastIndex = 0;		//!< 最後に表示していたアイテムのIndex
 	protected List<EaMaterialItemInfo>	itemInfoListRef = null;
-	protected BoostMaterialListItem.ItemMode itemMode = BoostMaterialListItem.ItemMode.Normal;
+	protected BoostMaterialListItem.ItemMode itemMode = BoostMaterialListItem.ItemMode.Base;
 	protected bool						isInBaseItem = true;
 	protected UpdateState				updateState = UpdateState.Playing;
 	protected bool						isStarted = false;

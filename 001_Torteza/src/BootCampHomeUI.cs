@@ -386,7 +386,7 @@ public class BootCampHomeUI : MonoBehaviour
                     var avatarInfo = info.memberInfoList[i].avatarInfo;
                     // 更新
                     var status = Torteza.ea.GameVariables.updateSharedAvatarInfo(avatarInfo, i);
-                    if (status != Torteza.ea.GameVariables.UpdateInfo.DONE_UPDATE)
+                    if (status != Torteza.ea.GameVariables.UpdateInfo.NONE)
                     {
                         // 更新内容があるならキャンセル
                         avatarLoadIndex = i;

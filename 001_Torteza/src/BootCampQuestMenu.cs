@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using DataUtils;
 
 /// <summary>
 /// Quest summary panel: shows rank, DP, floor and boss counts, then plays the rank number count and

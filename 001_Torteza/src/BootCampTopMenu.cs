@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using DataUtils;
 
 /// <summary>
 /// Top bar: countdown to event end, present box count, help mark, and flying reward effects.

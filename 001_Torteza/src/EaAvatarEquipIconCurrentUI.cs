@@ -88,7 +88,7 @@ public class EaAvatarEquipIconCurrentUI : MonoBehaviour
 		//セットされているパーツを装備中アイコンへセット
 		//typeNameStrListの数だけアイコンを透過して表示する
 		//アイコンにセットされているパーツがあれば、そのアイコンは透過しない
-		if (typeNameStrList != null && tabInfo.iconType == EaAvatarBaseUtility.ICON_TYPE.FREE)
+		if (typeNameStrList != null && tabInfo.iconType == EaAvatarBaseUtility.IconType.Model)
 		{
 			for (int index=0; index<iconList.Count; index++)
 			{

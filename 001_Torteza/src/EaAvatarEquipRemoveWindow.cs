@@ -105,7 +105,7 @@ public class EaAvatarEquipRemoveWindow : EaAvatarEquipIconCurrentUI
 		AvatarInfo.PartsInfo[] partsInfoList =
 			GetEquipPartsInfoList(tabInfo.category, tabInfo.positionList);
 		if (null != typeNameSpriteList &&
-			EaAvatarBaseUtility.ICON_TYPE.EQUIP == tabInfo.iconType) {
+			EaAvatarBaseUtility.IconType.Model == tabInfo.iconType) {
 			for (int i = 0; i < this.iconList.Count; ++i) {
 				// アイテム部位アイコン.
 				EaAvatarPartsIconLarge icon =

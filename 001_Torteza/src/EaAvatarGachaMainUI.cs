@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Torteza.ea;
-using Torteza.ea.AnimationEx;
-using Torteza.ea.AnimationEx.Logic;
 
 /// <summary>
 /// Screen for browsing drawn avatar parts. currentIndex starts at -1, so nothing is shown until

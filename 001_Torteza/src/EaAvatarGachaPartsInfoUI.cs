@@ -1,7 +1,5 @@
 using UnityEngine;
 using Torteza.ea;
-using Torteza.ea.AnimationEx;
-using Torteza.ea.AnimationEx.Logic;
 
 public class EaAvatarGachaPartsInfoUI : MonoBehaviour
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Torteza;
-using ALRETRA;
 
 /// <summary>
 /// Scrolling grid of parts icons, four per row. Icons are loaded in batches of iconOneLoadMax and

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using Torteza;
-using ALRETRA;
 
 /// <summary>
 /// Toggles the sort window for the clothes box tab.

@@ -1,8 +1,6 @@
 using UnityEngine;
 using Torteza;
 using Torteza.Resource;
-using Torteza.Data;
-using Torteza.Data.Info;
 
 /// <summary>
 /// Large equipment-part icon that shows equipped, new or banned marks and an attack/defence value,

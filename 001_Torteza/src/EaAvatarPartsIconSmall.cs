@@ -1,8 +1,6 @@
 using UnityEngine;
 using Torteza;
 using Torteza.Resource;
-using Torteza.Data;
-using Torteza.Data.Info;
 
 /// <summary>
 /// Small part icon that shows the part type name sprite whenever no icon image is present.

@@ -7,10 +7,7 @@ using System.IO;
 using Torteza;
 using Torteza.ea;
 using Gui;
-using Gui.Partial;
-using lib.Json;
 using Web;
-using Debug = lib.Debug;
 
 // アバター制作プレビュー
 public class EaAvatarTutorialMakePreview : MonoBehaviour

@@ -1,13 +1,5 @@
 using UnityEngine;
 using LitJson;
-using CSVReader;
-
-using Raltevik.Fw;
-using Raltevik.Fw.System;
-using Raltevik.Fw.Asset;
-using Raltevik.Fw.UI.Layout;
-using Raltevik.Fw.Net;
-using Raltevik.Fw.Crypto;
 
 /// <summary>
 /// EAにて作成するJsonテーブル読み込みワンパターン
@@ -15,14 +7,6 @@ using Raltevik.Fw.Crypto;
 public partial class EaBaseJsonTable
 {
 
-    public virtual string GetFileName(){
-        return "";
-    }
-
-    public virtual bool Load()
-    {
-        return LoadJson();
-    }
     /// <summary>
     /// ロード終了
     /// </summary>

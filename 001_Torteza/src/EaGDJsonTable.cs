@@ -28,7 +28,7 @@ public class EaAssistedInfo
 /// JSON table loaded from the cache when one exists, otherwise downloaded first; subclasses give
 /// the file name through GetFileName.
 /// </summary>
-public class EaBaseJsonTable
+public partial class EaBaseJsonTable
 {
     protected IAssetLoader loader;
     protected MiniJSONWrapper jsonWrap;

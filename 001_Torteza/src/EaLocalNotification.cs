@@ -2,13 +2,9 @@ using System;
 using System.Collections;
 using UnityEngine;
 using Gui;
-using WLDataTable;
 using Torteza;
 using Torteza.Net;
-using Torteza.Net.Web;
-using TableInterface;
 using MiniJSON;
-using TortezaAccount;
 using Torteza.ea;
 
 /// <summary>

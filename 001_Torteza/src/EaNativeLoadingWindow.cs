@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Text;
 
 using Torteza;
-using Torteza.Gui;
+using Gui;
 using Torteza.Resource;
 
 /// <summary>

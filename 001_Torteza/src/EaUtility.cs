@@ -1,10 +1,7 @@
 using UnityEngine;
 using Gui;
-using WLDataTable;
 using Torteza;
 using Torteza.Net;
-using Torteza.Net.Web;
-using TableInterface;
 
 
 public class EaUtility

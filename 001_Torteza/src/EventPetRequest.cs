@@ -3,7 +3,7 @@ using System.Collections;
 using System.Text;
 using MiniJSON;
 using Torteza;
-using Torteza.Gui;
+using Gui;
 using Torteza.Net;
 using Torteza.Scene;
 

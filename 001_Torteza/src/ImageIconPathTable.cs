@@ -1,13 +1,5 @@
 using UnityEngine;
 using LitJson;
-using CSVReader;
-
-using Raltevik.Fw;
-using Raltevik.Fw.System;
-using Raltevik.Fw.Asset;
-using Raltevik.Fw.UI.Layout;
-using Raltevik.Fw.Net;
-using Raltevik.Fw.Crypto;
 
 
 

@@ -226,7 +226,7 @@ public class JSONObjectWrapper : BaseJsonWrapper
     {
         if( string.IsNullOrEmpty( key ) == true )
         {
-            Torteza.AppDebug.Log.Warning("[JSONObjectWrapper] Parse Key Null! - " + key);
+            AppDebug.Log.Warning("[JSONObjectWrapper] Parse Key Null! - " + key);
             return defaultValue;
         }
 

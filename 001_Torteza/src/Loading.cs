@@ -12,8 +12,6 @@ using Torteza.Scene;
 using Torteza.Net;
 using Torteza.Resource;
 using Torteza.Resource.AssetLoader;
-using Torteza.EaApp;
-using Torteza.Res.Label;
 
 using Torteza.ea;
 
@@ -1012,7 +1010,7 @@ public class Loading : MonoBehaviour
 		// running so the mode does not stay in Request.
 		if ( bgimgRequest.IsDone == true )
 		{
-			if (bgimgRequest.State == ApiConnect.RequestState.COMPLETE)
+			if (bgimgRequest.State == ApiConnect.STATE_SUCCESS)
 			{
 				resJsonStr = bgimgRequest.ResponseJson;
 
@@ -1025,7 +1023,7 @@ public class Loading : MonoBehaviour
 			}
 		}
 		else
-		if ( bgimgRequest.State == ApiConnect.RequestState.ERROR)
+		if ( bgimgRequest.State == ApiConnect.STATE_ERROR)
 		{
 			mode = MODE.RequestError;
 		}

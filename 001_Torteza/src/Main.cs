@@ -586,7 +586,7 @@ public class Main : MonoBehaviour
             }
         #else
             {
-                gen = NativeSystemInfo.Gen;
+                gen = NativeSystemInfo.DeviceOs;
             }
         #endif
 

@@ -1,8 +1,5 @@
 using UnityEngine;
 
-using Gui.Card;
-using Gui.Player;
-using Gui.Setting;
 using Gui;
 
 /// <summary>

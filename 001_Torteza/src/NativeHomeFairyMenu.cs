@@ -3,7 +3,6 @@ using UnityEngine;
 
 using Torteza;
 using Gui;
-using Gui.Guild;
 
 /// <summary>
 /// Native Home の妖精メニュー

@@ -488,7 +488,7 @@ public class NativeHomeMainUI : MonoBehaviour
 				var result = Torteza.ea.GameVariables.updateSharedAvatarInfo( avatarInfo, avatarLoadCurrentIndex);
 				// When the shared avatar info did not change, the next load waits 1 second instead
 				// of 2, since less work is expected.
-				if (result == Torteza.ea.GameVariables.UpdateInfo.None) {
+				if (result == Torteza.ea.GameVariables.UpdateInfo.NONE) {
 					avatarLoadSpan = UPDATE_NONE_LOAD_SPAN;
 				} else {
 					avatarLoadSpan = DEFAULT_LOAD_SPAN;

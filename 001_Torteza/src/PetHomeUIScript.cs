@@ -4,7 +4,6 @@ using Torteza;
 using Torteza.ea;
 using Torteza.Scene;
 using Torteza.Net;
-using Torteza.Univ;
 
 /// <summary>
 /// Slides the panel in, then waits for the pet model to load. It shows the model through the ortho

@@ -208,7 +208,7 @@ public class NativeSystemInfo : MonoBehaviour
 		return nativeInstance.Call<bool>("saveAccount", id, pw);
 	}
 
-	public bool GetAccountForPlatform(ref string id, ref string pw)
+	public bool GetAccountForPlatform(out string id, out string pw)
 	{
 		bool result = false;
 		id = nativeInstance.Call<string>("getAccountId");

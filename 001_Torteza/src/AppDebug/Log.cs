@@ -1,8 +1,8 @@
 namespace AppDebug
 {
     using UnityEngine;
-    using System;
-    using System.Diagnostics;
+    using global::System;
+    using global::System.Diagnostics;
 
     /// <summary>
     /// ログ出力クラス

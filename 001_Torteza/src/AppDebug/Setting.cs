@@ -1,8 +1,8 @@
 namespace AppDebug
 {
-    using System;
-    using System.IO;
-    using System.Collections;
+    using global::System;
+    using global::System.IO;
+    using global::System.Collections;
     using UnityEngine;
     using Torteza.Utility;
 

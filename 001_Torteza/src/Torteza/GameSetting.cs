@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 
 using AppDebug;
-using Utage;
 using Gui;
 using Torteza.Utility;
 

@@ -14,8 +14,8 @@ namespace Torteza
 		{
 			// Passing 0 when a cache is disabled lets the caches be initialized the same way
 			// either way; the size comes from AppConfig only when the matching Enable flag is set.
-			StorageCache.Init((!AppConfig.EnableStorageCache) ? 0u : AppConfig.StorageCacheSize);
-			MemoryCache.Init((!AppConfig.EnableMemoryCache) ? 0u : AppConfig.MemoryCacheSize);
+			StorageCache.Init((!AppConfig.EnableStorageCache) ? 0 : AppConfig.StorageCacheSize);
+			MemoryCache.Init((!AppConfig.EnableMemoryCache) ? 0 : AppConfig.MemoryCacheSize);
 			DRLayer2D.Initial();
 			NativeSystemInfo instance = NativeSystemInfo.GetInstance(AppConfig.BuildTarget, -1);
 			instance.Initialize();

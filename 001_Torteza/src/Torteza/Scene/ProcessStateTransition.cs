@@ -24,7 +24,7 @@ namespace Torteza.Scene
 			this.CallFirst = true;
 		}
 		
-		public void Add( T state ,Action start ,Action process ,Action end )
+		public void Add( T state ,Action start ,Action process ,Action end = null )
 		{
 			ProcessList[state] = new Delegates(start,process,end);
 		}

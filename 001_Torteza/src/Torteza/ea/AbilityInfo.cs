@@ -54,7 +54,7 @@ namespace Torteza.ea
 			container.transform.localPosition = Vector3.zero;
 			container.transform.localRotation = Quaternion.identity;
 			
-			if (weapon.Type == global::WeaponObject.Types.Gun) {
+			if (weapon.Type == WeaponObject.Types.Gun) {
 				// The gun offset grows in proportion to scale and is zero at scale 0. The size is
 				// 1 + scale, from 1 to 2.
 				container.transform.localPosition = new Vector3(-4.29f, -22.1f, -27f) * scale;
@@ -77,7 +77,7 @@ namespace Torteza.ea
 			container.transform.localRotation = Quaternion.identity;
 			
 
-			if (weapon.Type == global::WeaponObject.Types.Gun) {
+			if (weapon.Type == WeaponObject.Types.Gun) {
 				// The base size is 0.5 + scale, so scale 0 still gives half size.
 				container.transform.localScale = new Vector3(0.5f + scale, 0.5f + scale, 0.5f + scale);
 				// The offset is zero at scale 0.5 and moves linearly away from it. At scale 1 it
@@ -113,7 +113,7 @@ namespace Torteza.ea
 			// Scale 0 gives half size and 1.5, the clamp ceiling, gives double size.
 			container.transform.localScale = new Vector3(0.5f + scale, 0.5f + scale, 0.5f + scale);
 			
-			if (weapon.Type == global::WeaponObject.Types.Gun) {
+			if (weapon.Type == WeaponObject.Types.Gun) {
 				// Every offset below is zero when scale is 0.5 and grows with (scale - 0.5). At
 				// scale 0 this one is about (2.08, 10.60, 11.99).
 				container.transform.localPosition = new Vector3(-4.165272f * (scale - 0.5f), -21.19281f * (scale - 0.5f), -23.97999f * (scale - 0.5f));
@@ -196,110 +196,110 @@ namespace Torteza.ea
 			new ActionConfig(ActionID.Attack05_02, "Attack02", "effect_a_0005_02", string.Empty, "effect_h_0001", string.Empty, "effect_a_1205_01", CntlAudio.SE_ID.HIT_PIERCE, CntlAudio.SE_ID.HIT_PIERCE_R, new Vector3(0, 0, -57f), new Vector3(1f, 0, 1f), Vector3.zero, Quaternion.identity),
 			new ActionConfig(ActionID.Attack05_03, "Attack03", "effect_a_0005_03", string.Empty, "effect_h_0001", string.Empty, "effect_a_1205_01", CntlAudio.SE_ID.HIT_PIERCE, CntlAudio.SE_ID.HIT_PIERCE_R, new Vector3(0, 0, -57f), new Vector3(1f, 1f, 1f), new Vector3(0, 90, 20), Quaternion.Euler(60, 0, 0)),
 			
-			new ActionConfig(0, 0, 0, global::CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0008_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
-			new ActionConfig(8, 1, 1, global::CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0008_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
-			new ActionConfig(8, 2, 1, global::CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0008_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
-			new ActionConfig(8, 3, 1, global::CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0008_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
-			new ActionConfig(8, 4, 1, global::CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0008_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
-			new ActionConfig(8, 5, 1, global::CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0008_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
+			new ActionConfig(0, 0, 0, CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0008_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
+			new ActionConfig(8, 1, 1, CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0008_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
+			new ActionConfig(8, 2, 1, CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0008_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
+			new ActionConfig(8, 3, 1, CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0008_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
+			new ActionConfig(8, 4, 1, CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0008_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
+			new ActionConfig(8, 5, 1, CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0008_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
 
-			new ActionConfig(3, 1, 1, global::CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0003_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
-			new ActionConfig(3, 2, 1, global::CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0003_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
-			new ActionConfig(3, 3, 1, global::CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0003_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
-			new ActionConfig(3, 4, 1, global::CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0003_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
-			new ActionConfig(3, 5, 1, global::CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0003_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
+			new ActionConfig(3, 1, 1, CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0003_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
+			new ActionConfig(3, 2, 1, CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0003_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
+			new ActionConfig(3, 3, 1, CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0003_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
+			new ActionConfig(3, 4, 1, CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0003_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
+			new ActionConfig(3, 5, 1, CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0003_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
 			
-			new ActionConfig(4, 1, 1, global::CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0004_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
-			new ActionConfig(4, 2, 1, global::CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0004_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
-			new ActionConfig(4, 3, 1, global::CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0004_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
-			new ActionConfig(4, 4, 1, global::CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0004_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
-			new ActionConfig(4, 5, 1, global::CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0004_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
+			new ActionConfig(4, 1, 1, CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0004_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
+			new ActionConfig(4, 2, 1, CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0004_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
+			new ActionConfig(4, 3, 1, CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0004_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
+			new ActionConfig(4, 4, 1, CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0004_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
+			new ActionConfig(4, 5, 1, CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0004_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
 	
-			new ActionConfig(5, 1, 1, global::CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0005_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
-			new ActionConfig(5, 2, 1, global::CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0005_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
-			new ActionConfig(5, 3, 1, global::CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0005_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
-			new ActionConfig(5, 4, 1, global::CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0005_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
-			new ActionConfig(5, 5, 1, global::CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0005_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
+			new ActionConfig(5, 1, 1, CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0005_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
+			new ActionConfig(5, 2, 1, CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0005_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
+			new ActionConfig(5, 3, 1, CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0005_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
+			new ActionConfig(5, 4, 1, CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0005_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
+			new ActionConfig(5, 5, 1, CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0005_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
 		
-			new ActionConfig(16, 1, 1, global::CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0016_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
-			new ActionConfig(16, 2, 1, global::CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0016_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
-			new ActionConfig(16, 3, 1, global::CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0016_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
-			new ActionConfig(16, 4, 1, global::CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0016_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
-			new ActionConfig(16, 5, 1, global::CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0016_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
+			new ActionConfig(16, 1, 1, CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0016_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
+			new ActionConfig(16, 2, 1, CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0016_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
+			new ActionConfig(16, 3, 1, CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0016_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
+			new ActionConfig(16, 4, 1, CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0016_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
+			new ActionConfig(16, 5, 1, CharObject.Motions.AttackSkill01, "effect_s_0001", "effect_0016_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
 
 
-			new ActionConfig(8, 1, 2, global::CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0008_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
-			new ActionConfig(8, 2, 2, global::CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0008_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
-			new ActionConfig(8, 3, 2, global::CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0008_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
-			new ActionConfig(8, 4, 2, global::CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0008_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
-			new ActionConfig(8, 5, 2, global::CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0008_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
+			new ActionConfig(8, 1, 2, CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0008_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
+			new ActionConfig(8, 2, 2, CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0008_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
+			new ActionConfig(8, 3, 2, CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0008_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
+			new ActionConfig(8, 4, 2, CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0008_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
+			new ActionConfig(8, 5, 2, CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0008_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
 			
-			new ActionConfig(3, 1, 2, global::CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0003_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
-			new ActionConfig(3, 2, 2, global::CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0003_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
-			new ActionConfig(3, 3, 2, global::CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0003_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
-			new ActionConfig(3, 4, 2, global::CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0003_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
-			new ActionConfig(3, 5, 2, global::CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0003_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
+			new ActionConfig(3, 1, 2, CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0003_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
+			new ActionConfig(3, 2, 2, CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0003_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
+			new ActionConfig(3, 3, 2, CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0003_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
+			new ActionConfig(3, 4, 2, CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0003_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
+			new ActionConfig(3, 5, 2, CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0003_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
 			
-			new ActionConfig(4, 1, 2, global::CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0004_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
-			new ActionConfig(4, 2, 2, global::CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0004_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
-			new ActionConfig(4, 3, 2, global::CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0004_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
-			new ActionConfig(4, 4, 2, global::CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0004_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
-			new ActionConfig(4, 5, 2, global::CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0004_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
+			new ActionConfig(4, 1, 2, CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0004_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
+			new ActionConfig(4, 2, 2, CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0004_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
+			new ActionConfig(4, 3, 2, CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0004_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
+			new ActionConfig(4, 4, 2, CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0004_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
+			new ActionConfig(4, 5, 2, CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0004_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
 			
-			new ActionConfig(5, 1, 2, global::CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0005_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
-			new ActionConfig(5, 2, 2, global::CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0005_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
-			new ActionConfig(5, 3, 2, global::CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0005_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
-			new ActionConfig(5, 4, 2, global::CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0005_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
-			new ActionConfig(5, 5, 2, global::CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0005_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
+			new ActionConfig(5, 1, 2, CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0005_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
+			new ActionConfig(5, 2, 2, CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0005_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
+			new ActionConfig(5, 3, 2, CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0005_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
+			new ActionConfig(5, 4, 2, CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0005_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
+			new ActionConfig(5, 5, 2, CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0005_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
 			
-			new ActionConfig(16, 1, 2, global::CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0016_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
-			new ActionConfig(16, 2, 2, global::CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0016_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
-			new ActionConfig(16, 3, 2, global::CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0016_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
-			new ActionConfig(16, 4, 2, global::CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0016_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
-			new ActionConfig(16, 5, 2, global::CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0016_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
+			new ActionConfig(16, 1, 2, CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0016_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
+			new ActionConfig(16, 2, 2, CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0016_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
+			new ActionConfig(16, 3, 2, CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0016_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
+			new ActionConfig(16, 4, 2, CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0016_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
+			new ActionConfig(16, 5, 2, CharObject.Motions.AttackSkill01, "effect_s_0002", "effect_0016_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
 
-			new ActionConfig(8, 1, 3, global::CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0008_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
-			new ActionConfig(8, 2, 3, global::CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0008_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
-			new ActionConfig(8, 3, 3, global::CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0008_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
-			new ActionConfig(8, 4, 3, global::CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0008_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
-			new ActionConfig(8, 5, 3, global::CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0008_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
+			new ActionConfig(8, 1, 3, CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0008_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
+			new ActionConfig(8, 2, 3, CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0008_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
+			new ActionConfig(8, 3, 3, CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0008_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
+			new ActionConfig(8, 4, 3, CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0008_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
+			new ActionConfig(8, 5, 3, CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0008_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE),//fire
 			
-			new ActionConfig(3, 1, 3, global::CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0003_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
-			new ActionConfig(3, 2, 3, global::CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0003_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
-			new ActionConfig(3, 3, 3, global::CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0003_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
-			new ActionConfig(3, 4, 3, global::CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0003_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
-			new ActionConfig(3, 5, 3, global::CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0003_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
+			new ActionConfig(3, 1, 3, CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0003_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
+			new ActionConfig(3, 2, 3, CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0003_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
+			new ActionConfig(3, 3, 3, CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0003_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
+			new ActionConfig(3, 4, 3, CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0003_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
+			new ActionConfig(3, 5, 3, CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0003_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER),//water
 			
-			new ActionConfig(4, 1, 3, global::CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0004_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
-			new ActionConfig(4, 2, 3, global::CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0004_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
-			new ActionConfig(4, 3, 3, global::CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0004_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
-			new ActionConfig(4, 4, 3, global::CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0004_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
-			new ActionConfig(4, 5, 3, global::CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0004_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
+			new ActionConfig(4, 1, 3, CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0004_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
+			new ActionConfig(4, 2, 3, CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0004_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
+			new ActionConfig(4, 3, 3, CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0004_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
+			new ActionConfig(4, 4, 3, CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0004_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
+			new ActionConfig(4, 5, 3, CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0004_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER),//thunder
 			
-			new ActionConfig(5, 1, 3, global::CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0005_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
-			new ActionConfig(5, 2, 3, global::CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0005_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
-			new ActionConfig(5, 3, 3, global::CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0005_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
-			new ActionConfig(5, 4, 3, global::CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0005_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
-			new ActionConfig(5, 5, 3, global::CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0005_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
+			new ActionConfig(5, 1, 3, CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0005_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
+			new ActionConfig(5, 2, 3, CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0005_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
+			new ActionConfig(5, 3, 3, CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0005_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
+			new ActionConfig(5, 4, 3, CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0005_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
+			new ActionConfig(5, 5, 3, CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0005_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT),//light
 			
-			new ActionConfig(16, 1, 3, global::CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0016_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
-			new ActionConfig(16, 2, 3, global::CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0016_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
-			new ActionConfig(16, 3, 3, global::CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0016_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
-			new ActionConfig(16, 4, 3, global::CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0016_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
-			new ActionConfig(16, 5, 3, global::CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0016_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark 
-			new ActionConfig(ActionID.MonsAttack1_0, global::MonsterObject.Motions.Attack1, string.Empty, "effect_0008_03", "effect_h_0001", string.Empty, string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE, CntlAudio.SE_ID.none),//fire
-			new ActionConfig(ActionID.MonsAttack1_1, global::MonsterObject.Motions.Attack1, string.Empty, "effect_0008_03", "effect_h_0001", string.Empty, string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE, CntlAudio.SE_ID.none),//fire
-			new ActionConfig(ActionID.MonsAttack1_2, global::MonsterObject.Motions.Attack1, string.Empty, "effect_0003_03", "effect_h_0001", string.Empty, string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER, CntlAudio.SE_ID.none),//water
-			new ActionConfig(ActionID.MonsAttack1_3, global::MonsterObject.Motions.Attack1, string.Empty, "effect_0004_03", "effect_h_0001", string.Empty, string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER, CntlAudio.SE_ID.none),//thunder
-			new ActionConfig(ActionID.MonsAttack1_4, global::MonsterObject.Motions.Attack1, string.Empty, "effect_0005_03", "effect_h_0001", string.Empty, string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT, CntlAudio.SE_ID.none),//light
-			new ActionConfig(ActionID.MonsAttack1_5, global::MonsterObject.Motions.Attack1, string.Empty, "effect_0016_03", "effect_h_0001", string.Empty, string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK, CntlAudio.SE_ID.none),//dark
+			new ActionConfig(16, 1, 3, CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0016_01", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
+			new ActionConfig(16, 2, 3, CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0016_02", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
+			new ActionConfig(16, 3, 3, CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0016_03", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
+			new ActionConfig(16, 4, 3, CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0016_04", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark
+			new ActionConfig(16, 5, 3, CharObject.Motions.AttackSkill01, "effect_s_0003", "effect_0016_05", string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK),//dark 
+			new ActionConfig(ActionID.MonsAttack1_0, MonsterObject.Motions.Attack1, string.Empty, "effect_0008_03", "effect_h_0001", string.Empty, string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE, CntlAudio.SE_ID.none),//fire
+			new ActionConfig(ActionID.MonsAttack1_1, MonsterObject.Motions.Attack1, string.Empty, "effect_0008_03", "effect_h_0001", string.Empty, string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE, CntlAudio.SE_ID.none),//fire
+			new ActionConfig(ActionID.MonsAttack1_2, MonsterObject.Motions.Attack1, string.Empty, "effect_0003_03", "effect_h_0001", string.Empty, string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER, CntlAudio.SE_ID.none),//water
+			new ActionConfig(ActionID.MonsAttack1_3, MonsterObject.Motions.Attack1, string.Empty, "effect_0004_03", "effect_h_0001", string.Empty, string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER, CntlAudio.SE_ID.none),//thunder
+			new ActionConfig(ActionID.MonsAttack1_4, MonsterObject.Motions.Attack1, string.Empty, "effect_0005_03", "effect_h_0001", string.Empty, string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT, CntlAudio.SE_ID.none),//light
+			new ActionConfig(ActionID.MonsAttack1_5, MonsterObject.Motions.Attack1, string.Empty, "effect_0016_03", "effect_h_0001", string.Empty, string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK, CntlAudio.SE_ID.none),//dark
 			
-			new ActionConfig(ActionID.MonsAttack2_0, global::MonsterObject.Motions.Attack2, string.Empty, "effect_0008_02", "effect_h_0001", string.Empty, string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE, CntlAudio.SE_ID.none),//fire
-			new ActionConfig(ActionID.MonsAttack2_1, global::MonsterObject.Motions.Attack2, string.Empty, "effect_0008_02", "effect_h_0001", string.Empty, string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE, CntlAudio.SE_ID.none),//fire
-			new ActionConfig(ActionID.MonsAttack2_2, global::MonsterObject.Motions.Attack2, string.Empty, "effect_0003_02", "effect_h_0001", string.Empty, string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER, CntlAudio.SE_ID.none),//water
-			new ActionConfig(ActionID.MonsAttack2_3, global::MonsterObject.Motions.Attack2, string.Empty, "effect_0004_02", "effect_h_0001", string.Empty, string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER, CntlAudio.SE_ID.none),//thunder
-			new ActionConfig(ActionID.MonsAttack2_4, global::MonsterObject.Motions.Attack2, string.Empty, "effect_0005_02", "effect_h_0001", string.Empty, string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT, CntlAudio.SE_ID.none),//light
-			new ActionConfig(ActionID.MonsAttack2_5, global::MonsterObject.Motions.Attack2, string.Empty, "effect_0016_02", "effect_h_0001", string.Empty, string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK, CntlAudio.SE_ID.none),//dark
+			new ActionConfig(ActionID.MonsAttack2_0, MonsterObject.Motions.Attack2, string.Empty, "effect_0008_02", "effect_h_0001", string.Empty, string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE, CntlAudio.SE_ID.none),//fire
+			new ActionConfig(ActionID.MonsAttack2_1, MonsterObject.Motions.Attack2, string.Empty, "effect_0008_02", "effect_h_0001", string.Empty, string.Empty, CntlAudio.SE_ID.HIT_ABILITY_FIRE, CntlAudio.SE_ID.none),//fire
+			new ActionConfig(ActionID.MonsAttack2_2, MonsterObject.Motions.Attack2, string.Empty, "effect_0003_02", "effect_h_0001", string.Empty, string.Empty, CntlAudio.SE_ID.HIT_ABILITY_WATER, CntlAudio.SE_ID.none),//water
+			new ActionConfig(ActionID.MonsAttack2_3, MonsterObject.Motions.Attack2, string.Empty, "effect_0004_02", "effect_h_0001", string.Empty, string.Empty, CntlAudio.SE_ID.HIT_ABILITY_THUNDER, CntlAudio.SE_ID.none),//thunder
+			new ActionConfig(ActionID.MonsAttack2_4, MonsterObject.Motions.Attack2, string.Empty, "effect_0005_02", "effect_h_0001", string.Empty, string.Empty, CntlAudio.SE_ID.HIT_ABILITY_LIGHT, CntlAudio.SE_ID.none),//light
+			new ActionConfig(ActionID.MonsAttack2_5, MonsterObject.Motions.Attack2, string.Empty, "effect_0016_02", "effect_h_0001", string.Empty, string.Empty, CntlAudio.SE_ID.HIT_ABILITY_DARK, CntlAudio.SE_ID.none),//dark
 			
 
 
@@ -325,21 +325,21 @@ namespace Torteza.ea
 			// family's entries or ids outside the table. If the enum order changes, these base
 			// numbers must change with it.
 			switch (type) {
-				case (global::WeaponObject.Types.Sword):
-				case (global::WeaponObject.Types.Dagger):
+				case (WeaponObject.Types.Sword):
+				case (WeaponObject.Types.Dagger):
 					actionID = (ActionID)(900000 + no);
 					break;
-				case (global::WeaponObject.Types.Mace):
-				case (global::WeaponObject.Types.Wand):
+				case (WeaponObject.Types.Mace):
+				case (WeaponObject.Types.Wand):
 					actionID = (ActionID)(900003 + no);
 					break;
-				case (global::WeaponObject.Types.Gun):
+				case (WeaponObject.Types.Gun):
 					actionID = (ActionID)(900006 + no);
 					break;
-				case (global::WeaponObject.Types.Punch):
+				case (WeaponObject.Types.Punch):
 					actionID = (ActionID)(900009 + no);
 					break;
-				case (global::WeaponObject.Types.Spear):
+				case (WeaponObject.Types.Spear):
 					actionID = (ActionID)(900012 + no);
 					break;
 				// Any other weapon type keeps Attack01_01, and no is ignored.

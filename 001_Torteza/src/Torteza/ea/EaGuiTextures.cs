@@ -1,9 +1,7 @@
 using UnityEngine;
 using Gui;
-using WLDataTable;
 using Torteza;
 using Torteza.Net;
-using Torteza.Net.Web;
 
 namespace Torteza.ea
 {

@@ -72,7 +72,7 @@ namespace Torteza.ea
 		{
 			lm.ClosePartsAll("SceneApiError.ModeInitStart");
 			lm.SetBgGUITexture(null);
-			Torteza.ea.Loading.end();
+			Loading.end();
 			lm.CloseIndicator("SceneApiError.ModeInitProcess.2");
 			Main.SendErrorLog ("ApiError : " + apiName + "\n Details :" + apiDetails, true);
 		}

@@ -1,6 +1,5 @@
 using Torteza.Net;
 using Torteza.Scene;
-using Torteza.Util;
 
 namespace Torteza.ea
 {

@@ -213,9 +213,9 @@ namespace Torteza.ea
 						// If a layout is named, the notice opens in it and this scene stays in
 						// Notice until the info view closes. With no layout, the url is kept and
 						// passed to the preview.
-						if( nextMode != (int)Gui.LayoutUrl.LAYOUT.NONE)
+						if( nextMode != (int)Web.LayoutUrl.LAYOUT.NONE)
 						{
-							if(nextMode == (int)Gui.LayoutUrl.LAYOUT.WEBMAIN )
+							if(nextMode == (int)Web.LayoutUrl.LAYOUT.WEBMAIN )
 							{
 								lm.ChangeSceneWebmain( Web.LayoutUrl.GetUrl(infoUrlPath) );
 							}

@@ -9,7 +9,7 @@ namespace Torteza.ea
 	/// Avatar lottery scene. It requests results, loads a male and a female base model plus each
 	/// won part for both sexes, then plays the reveal and lets the player browse the parts.
 	/// </summary>
-	public class SceneAvatarGachaAnimation : Scene.SceneEaBase
+	public class SceneAvatarGachaAnimation : SceneEaBase
 	{
 		enum Modes
 		{
@@ -50,7 +50,7 @@ namespace Torteza.ea
 		
 		
         // アトラスロード
-        Torteza.EaNGUIManager.AtlasLoader uiAtlasLoader;
+        EaNGUIManager.AtlasLoader uiAtlasLoader;
 
         Scene.ProcessStateTransition<Modes> Processes;
 		public override void OnStart()
@@ -145,7 +145,7 @@ namespace Torteza.ea
 		{
 			lm.ClosePartsAll("SceneAvatarGachaAnimation.ModeInitStart");
 			lm.SetBgGUITexture(null);
-			lm.OpenLayout(LayoutUrl.PARTS_URL.AVATAR_GACHA);
+			lm.OpenLayout(Web.LayoutUrl.PARTS_URL.AVATAR_GACHA);
 			// Close lock and footer lock stay on through loading and the reveal. They are released
 			// in ModeHomeProcess, ModeErrorStart and Delete.
 			lm.IsCloseLock = true;

@@ -1,6 +1,4 @@
-using com.torteza.crp;
 using Gui;
-using Gui.Web;
 using UnityEngine;
 using Torteza.Scene;
 
@@ -266,7 +264,7 @@ namespace Torteza.ea
 						this.lm.OpenIndicator();
 						this.isVisibleDelayIndicator = false;
 						
-						var url = Gui.Web.LayoutUrl.GetUrl(data.GetString("url"));
+						var url = Web.LayoutUrl.GetUrl(data.GetString("url"));
 	
 						// Layout 0 means no overlay layout. The url is kept and later handed to
 						// the box UI through StartUI.
@@ -420,7 +418,7 @@ namespace Torteza.ea
 					lm.ChangeSceneMypage();
 					break;
 				case EaAvatarPartsBoxMainUI.Exit.Shop:
-					lm.ChangeSceneWebmain(Gui.Web.LayoutUrl.GetUrl("coin-exchange"));
+					lm.ChangeSceneWebmain(Web.LayoutUrl.GetUrl("coin-exchange"));
 					break;
 				case EaAvatarPartsBoxMainUI.Exit.Equipment:
 					lm.ChangeSceneAvatarEquip(IsDebugApi);

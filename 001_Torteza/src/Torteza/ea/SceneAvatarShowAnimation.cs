@@ -1,5 +1,5 @@
-using com.torteza.crp;
-using Gui.Web;
+using Gui;
+using Web;
 using UnityEngine;
 using Torteza.Scene;
 

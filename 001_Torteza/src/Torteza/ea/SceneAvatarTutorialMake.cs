@@ -1,6 +1,4 @@
-using com.torteza.crp;
 using Gui;
-using Gui.Web;
 using UnityEngine;
 using Torteza.Scene;
 

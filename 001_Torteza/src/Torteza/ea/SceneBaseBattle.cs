@@ -1,9 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using com.torteza.crp;
 using Gui;
-using Gui.Web;
 using UnityEngine;
 using Torteza.Scene;
 

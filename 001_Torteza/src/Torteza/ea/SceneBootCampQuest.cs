@@ -1,12 +1,8 @@
 using UnityEngine;
 using System.Collections;
-using Net.ServerParams;
-using Net.Communication;
-using Quest;
 using Torteza.Scene;
 using Torteza.Gui;
 using Torteza.ea;
-using KeyDataList = Quest.MonsterFactory.BattleMonsterDataList.KeyDataList;
 
 using Boot = AppDebug;
 

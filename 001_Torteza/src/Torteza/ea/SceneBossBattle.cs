@@ -933,7 +933,7 @@ namespace Torteza.ea
 					Main.SendErrorLog("SetupActionConfig player null No " + (int)ainfo.ActorID);
 					return;
 				}
-                if (ainfo.ActionType == AttackType.normal) {
+                if (ainfo.ActionType == AttackType.weapon) {
 					WeaponObject weapon = null;
 					int weaponIndex = (int)ainfo.ActorID;
 					if( weaponObj[weaponIndex] == null ) {
@@ -1695,7 +1695,7 @@ namespace Torteza.ea
 						TaskInfo task = AddTaskEffect(castEffect, info.ActorID, info.Config, info.Config.scale);
 						task.SleepTime = template.start;
 						// AP消費ごとの2軸補正
-						if (info.ActionType == AttackType.normal) {
+						if (info.ActionType == AttackType.weapon) {
 							// Normal attacks carry seId on the cast effect, unless the scaleR
 							// effects play. Those use seId_R on their impact effect instead.
 							if( !(usePoint == 3 && 0f < info.Config.scaleR)) {
@@ -1729,7 +1729,7 @@ namespace Torteza.ea
 					// The camera swings toward the boss 0.12 s before the impact motion.
 					TaskInfo turnCameraTask = taskManager.Add(timeImpactAnim - 0.12f);
 					turnCameraTask.OnStart = delegate(TaskInfo obj) {
-						bossCamera.ChangeMode((idx <= 1 ? BossCameraMode.CameraPlayerAttackLeft : BossCameraMode.CameraPlayerAttackRight), monsterObj.CameraLookAt);
+						bossCamera.ChangeMode((idx <= 1 ? BossCameraMode.CameraPlayerAttackL : BossCameraMode.CameraPlayerAttackR), monsterObj.CameraLookAt);
 						obj.Killed = true;
 					};
 				}
@@ -1879,7 +1879,7 @@ namespace Torteza.ea
 						              usePoint == 3 ? new string[]{ MonsterObject.Motions.Damage2.ToString(), MonsterObject.Motions.Idling.ToString() } :		// 2軸補正
 						                                              new string[]{ MonsterObject.Motions.Damage1.ToString(), MonsterObject.Motions.Idling.ToString() };	// 通常
                         // ボス：振動
-                        if (info.ActionType == AttackType.normal) {
+                        if (info.ActionType == AttackType.weapon) {
 							// With usePoint 3, normal attacks shake longer (0.38 s vs 0.2 s) and
 							// deeper (35 vs 10).
 							bossCamera.shaker.Start(Shaker.ShakeType.vector, Shaker.Gradation.decrease, usePoint == 3 ? 0.38f : 0.2f, new Vector3(0, -2.0f, usePoint == 3 ? 35 : 10f), 0.8f, timeImpactAnim);

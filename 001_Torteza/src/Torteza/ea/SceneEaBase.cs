@@ -1,12 +1,11 @@
 using System.IO;
+using File = System.IO.File;
 using UnityEngine;
 
 using Gui;
 using Web;
 using Torteza.Scene;
 using Torteza.Resource;
-using Torteza.Effect;
-using Torteza.Common;
 using Torteza.Net;
 
 namespace Torteza.ea

@@ -1,7 +1,6 @@
 using Gui;
 using UnityEngine;
-using Web.Response;
-using Torteza.ea.Web;
+using Web;
 using Torteza.Resource;
 using Torteza.Resource.AssetLoader;
 using Torteza.Scene;

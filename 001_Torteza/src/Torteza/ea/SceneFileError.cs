@@ -4,7 +4,6 @@ using Web;
 using Torteza.Scene;
 using Torteza.Resource;
 using UnityEngine;
-using Torteza.Common;
 
 namespace Torteza.ea
 {

@@ -7,7 +7,6 @@ using Torteza.Scene;
 using UnityEngine;
 using System.Collections.Generic;
 
-using Torteza.Common;
 
 namespace Torteza.ea
 {

@@ -5,7 +5,6 @@ using System;
 using MiniJSON;
 
 using Gui;
-using Api;
 using Web;
 
 using AppDebug;
@@ -179,7 +178,7 @@ namespace  Torteza.ea
 			ConnectApiGuild.Process();
 
 			if(ConnectApiGuild.IsDone == true){
-				if(ConnectApiGuild.State == ApiConnect.STATES.RESULT_OK){
+				if(ConnectApiGuild.State == ApiConnect.STATE_SUCCESS){
 					string jsonStr = ConnectApiGuild.ResponseJson;
 					IDictionary hash = (IDictionary)Json.Deserialize(jsonStr);
 					int resultCode = JsonAccessor.TryGetValueJ(hash , "resultCode", 0);
@@ -615,7 +614,7 @@ namespace  Torteza.ea
 			ConnectApiGuild.Process();
 
 			if(ConnectApiGuild.IsDone == true){
-				if(ConnectApiGuild.State == ApiConnect.STATES.RESULT_OK){
+				if(ConnectApiGuild.State == ApiConnect.STATE_SUCCESS){
 					string jsonStr = ConnectApiGuild.ResponseJson;
 					IDictionary hash = (IDictionary)Json.Deserialize(jsonStr);
 					int resultCode = JsonAccessor.TryGetValueJ(hash , "resultCode", 0);

@@ -140,7 +140,7 @@ namespace Torteza.ea
 			if(!this.bossBattleRequest.IsDone) return ;
 
             var isError 	= false ;
-			if(this.bossBattleRequest.State == Web.ApiUrl.STATE.FINISH)
+			if(this.bossBattleRequest.State == Torteza.Net.ApiConnect.STATE_SUCCESS)
             {
             	var text 		= this.bossBattleRequest.ResponseJson ;
 	            var dictionary 	= (System.Collections.IDictionary)MiniJSON.Json.Deserialize(text);

@@ -1,14 +1,9 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Net;
-using Net.Communication;
-using Net.ServerParams;
-using Quest;
 using Torteza.Scene;
 using Torteza.Gui;
 using Torteza.ea;
-using KeyDataList = Quest.MonsterFactory.BattleMonsterDataList.KeyDataList;
 
 using Boot = AppDebug;
 

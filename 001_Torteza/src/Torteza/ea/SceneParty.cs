@@ -3,13 +3,11 @@ using System.Collections;
 using AppDebug;
 using MiniJSON;
 using UnityEngine;
-using GameCenter;
 using Torteza.Net;
 using Torteza.Resource;
 using Torteza.Resource.AssetLoader;
 using Torteza.Scene;
 using Web;
-using Cache;
 using Gui;
 
 namespace Torteza.ea
@@ -145,7 +143,7 @@ namespace Torteza.ea
 			
 			if (ConnectApiParty.IsDone)
 			{
-				if(ConnectApiParty.State == (int)ApiConnect.STATE.SUCCESS)
+				if(ConnectApiParty.State == (int)ApiConnect.STATE_SUCCESS)
 				{
 					// partyNum is reset before reading, so a failed result code leaves zero
 					// members to wait for or create.

@@ -6,7 +6,6 @@ using MiniJSON;
 using Torteza.Net;
 using Torteza.Scene;
 using Web;
-using Cache;
 
 namespace Torteza.ea 
 {
@@ -134,7 +133,7 @@ namespace Torteza.ea
 			{
 				// A failed request has no else branch, so the scene stays in MODE_INIT with the
 				// indicator showing.
-				if(ConnectApiProfile.State == (int)ApiConnect.STATE.SUCCESS)
+				if(ConnectApiProfile.State == (int)ApiConnect.STATE_SUCCESS)
 				{
 					// 背景
 					lm.SetBgGUITexture("texture/home_bg", bgPos, bgScale);

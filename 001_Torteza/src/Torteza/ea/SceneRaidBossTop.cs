@@ -4,11 +4,9 @@ using System.Collections;
 using System.Collections.Generic;
 using AppDebug;
 using MiniJSON;
-using GameCenter;
 using Torteza.Net;
 using Torteza.Scene;
 using Web;
-using Cache;
 using Torteza.Resource;
 using Torteza.Resource.AssetLoader;
 using Gui;
@@ -203,7 +201,7 @@ namespace Torteza.ea
 			
 			if (ConnectApi.IsDone)
 			{
-				if(ConnectApi.State == (int)ApiConnect.STATE.SUCCESS)
+				if(ConnectApi.State == (int)ApiConnect.STATE_SUCCESS)
 				{
 					string responseJson = ConnectApi.ResponseJson;
 					

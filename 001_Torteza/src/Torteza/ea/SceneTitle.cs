@@ -9,7 +9,7 @@ using Torteza.Net;                     // Torteza.Net.Http, ApiConnect
 using Web;
 using Torteza.Resource;                // ResourceManager
 using Torteza.Resource.AssetLoader;    // IAssetLoader
-using Torteza.Resource.FileCache;      // FileInfo
+using static Torteza.Resource.FileCache; // FileInfo
 using Torteza.Scene;
 using Torteza.Utility;
 

@@ -1,12 +1,10 @@
 using System.Collections;
 using System.IO;
 using Gui;
-using Torteza.Audio;
 using Torteza.Net;
 using Torteza.Scene;
 using UnityEngine;
 using DrateDor;
-using Torteza.Ui;
 
 namespace Torteza.ea
 {
@@ -304,7 +302,7 @@ namespace Torteza.ea
             ConnectApiTutorial.Process();
             if (ConnectApiTutorial.IsDone)
             {
-                if (ConnectApiTutorial.State == (int)ApiConnect.STATE_ID.OK)
+                if (ConnectApiTutorial.State == (int)ApiConnect.STATE_SUCCESS)
                 {
                     string jsonText = ConnectApiTutorial.ResponseJson;
                     IDictionary json = (IDictionary)MiniJSON.Json.Deserialize(jsonText);

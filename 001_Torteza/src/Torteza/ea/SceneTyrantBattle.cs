@@ -120,7 +120,7 @@ namespace Torteza.ea
         int potionCurrentIndex = 0;
         float potionStartTime = 0f;
 
-        private Torteza.ea.EaNGUIManager.AtlasLoader nguiAtlasLoader;
+        private EaNGUIManager.AtlasLoader nguiAtlasLoader;
 
         // プレイヤー名の座標調整
         private static Vector3 posOffset = new Vector3(0f, 0, 0f);
@@ -857,12 +857,12 @@ namespace Torteza.ea
             if (BossScenarioInfo.IsPlayer(ainfo.ActorID))
             {
                 CharObject player = playerObjRef[(int)ainfo.ActorID];
-                if (ainfo.ActionType == AttackType.normal)
+                if (ainfo.ActionType == AttackType.weapon)
                 {
                     WeaponObject wobj = null;
                     int idx = (int)ainfo.ActorID;
                     // The weapon is fetched again if it was missing. An unloaded or missing weapon
-                    // falls back to the Normal type with rarity 0.
+                    // falls back to the Sword type with rarity 0.
                     if (weaponObj[idx] == null)
                     {
                         WeaponObject w = GameVariables.GetWeaponObjectAt(idx);
@@ -880,7 +880,7 @@ namespace Torteza.ea
                             wobj = weaponObj[idx];
                         }
                     }
-                    var wtype = wobj == null ? WeaponObject.Types.Normal : wobj.Type;
+                    var wtype = wobj == null ? WeaponObject.Types.Sword : wobj.Type;
                     // rand.Next(3) picks one of three effect variants, 0 to 2.
                     ainfo.Config = AbilityInfo.getWeaponEffectConfig(wtype, wobj == null ? 0 : wobj.rarity, rand.Next(3));
                 }
@@ -900,7 +900,7 @@ namespace Torteza.ea
             }
             else if (BossScenarioInfo.IsMonster(ainfo.ActorID))
             {
-                if (ainfo.AttackRange == TargetType.one)
+                if (ainfo.AttackRange == TargetType.single)
                 {
                     // モンスター通常攻撃
                     ainfo.Config = AbilityInfo.FindByActionID(900015 + monsterObj.Info.element);
@@ -1471,7 +1471,7 @@ namespace Torteza.ea
                     {
                         TaskInfo task = AddTaskEffect(castEffectName, ainfo.ActorID, ainfo.Config, ainfo.Config.scale);
                         task.SleepTime = atime.start;
-                        if (ainfo.ActionType == AttackType.normal)
+                        if (ainfo.ActionType == AttackType.weapon)
                         {
                             // On the usePoint-3 right-hand path, the cast sound is left to the
                             // right-hand impact effect (seId_R) so it does not play twice.
@@ -1526,7 +1526,7 @@ namespace Torteza.ea
                     {
                         // モンスター攻撃 ターゲットが指定されていなければノーマル，
                         // あれば忌わしき～やメビウスフェニックスの演出
-                        if (ainfo.AttackRange == TargetType.one)   // ノーマル
+                        if (ainfo.AttackRange == TargetType.single)   // ノーマル
                         {
                             bossCamera.ChangeMode(BossCameraMode.CameraMonsterAttack1, monsterObj.CameraLookAt);
 
@@ -1687,7 +1687,7 @@ namespace Torteza.ea
                                 ? new string[] { MonsterObject.Motions.Damage2.ToString(), MonsterObject.Motions.Idling.ToString() }
                                 : new string[] { MonsterObject.Motions.Damage1.ToString(), MonsterObject.Motions.Idling.ToString() };  // 被弾モーション
 
-                        if (ainfo.ActionType == AttackType.normal)
+                        if (ainfo.ActionType == AttackType.weapon)
                         {
                             // At usePoint 3 a normal hit shakes longer (0.38 s instead of 0.2 s)
                             // and harder along z (35 instead of 10).

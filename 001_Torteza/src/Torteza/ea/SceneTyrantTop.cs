@@ -114,7 +114,7 @@ namespace Torteza.ea
 			con.Process();
 			if(con.IsDone)
 			{
-				if(con.State == ApiConnect.STATE.STATE_SUCCESS)
+				if(con.State == ApiConnect.STATE_SUCCESS)
 				{
 					string resStr = con.ResponseJson;
 					

@@ -1,18 +1,13 @@
 using UnityEngine;
 using Gui;
-using ExitGames.Client.Photon;
 using LitJson;
 using Torteza.Scene;
-using Torteza.Common;
 using Torteza.Net;
 using Web;
 using MiniJSON;
-using Datas;
-using Master;
 using System;
 using System.IO;
 using System.Collections;
-using MyCode;
 
 namespace Torteza.ea
 {

@@ -1,11 +1,8 @@
 using UnityEngine;
 using Gui;
-using ExitGames.Client.Photon;
 using LitJson;
 using Torteza.Scene;
-using Torteza.Common;
 using Web;
-using Datas;
 using Torteza.Net;
 
 namespace Torteza.ea

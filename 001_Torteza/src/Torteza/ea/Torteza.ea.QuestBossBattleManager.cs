@@ -295,7 +295,7 @@ namespace Torteza.ea
         private int currentResult = 0;
         private int endResult = QuestBossBattleManager.RESULT_QUIT;
         private bool isEnd = true;
-        private ea.Gui.LayoutManager lm;
+        private Gui.LayoutManager lm;
         private SceneBaseQuest scene;
         private EffectAsset effectAsset;
         // プレイヤー
@@ -363,14 +363,14 @@ namespace Torteza.ea
         //バナーガチャ見せる能力シェア用ロード
         private int bonusAbilityId = -1;
         private int bonusAbilityRarity = -1;
-        private AssetLoader.IAssetLoader bonusAbilityLoader;
+        private Resource.AssetLoader.IAssetLoader bonusAbilityLoader;
 
         /// <summary>
         /// コンストラクタ
         /// </summary>
         public QuestBossBattleManager()
         {
-            lm = ea.Gui.LayoutManager.GetInstance();
+            lm = Gui.LayoutManager.GetInstance();
             modeProcess = new Dictionary<Mode, Action>();
             modeProcess.Add(Mode.WaitDash, this._ProcessWaitDash);
             modeProcess.Add(Mode.WaitEncounterLoad, this._ProcessWaitEncounterLoad);

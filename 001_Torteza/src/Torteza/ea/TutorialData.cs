@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Net.ServerParams;
 using UnityEngine;
 using Torteza.Utility;
 
@@ -363,7 +362,7 @@ namespace Torteza.ea
 		/// </summary>
 		public void SetToCookie()
 		{
-			var lm = Torteza.Gui.LayoutManager.GetInstance();
+			var lm = Gui.LayoutManager.GetInstance();
 			if(lm != null )
 			{
 				string data = GetPlayData();

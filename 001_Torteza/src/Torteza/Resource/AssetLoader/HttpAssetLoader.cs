@@ -1,5 +1,5 @@
 using Torteza;
-using Torteza.Gui;
+using Gui;
 using System;
 using Torteza.Net;
 using UnityEngine;

@@ -1,0 +1,198 @@
+// Stand-in for the Unity engine: Resources (assets read from files under EngineLoop.ResourcesFolder) and TextAsset.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+
+namespace UnityEngine
+{
+	public class TextAsset : Object
+	{
+		readonly byte[] data;
+
+		internal TextAsset(byte[] data)
+		{
+			this.data = data;
+		}
+
+		// The file's text (UTF-8 unless a byte order mark says otherwise).
+		public string text
+		{
+			get
+			{
+				using (StreamReader reader = new StreamReader(new MemoryStream(data), Encoding.UTF8, true))
+				{
+					return reader.ReadToEnd();
+				}
+			}
+		}
+
+		public byte[] bytes
+		{
+			get { return (byte[])data.Clone(); }
+		}
+	}
+
+	public static class Resources
+	{
+		static readonly string[] TextExtensions = { ".txt", ".json", ".csv", ".bytes", ".xml", ".html", ".htm", ".yaml" };
+		static readonly string[] ImageExtensions = { ".png", ".jpg", ".jpeg" };
+
+		// Loaded assets by file, so that loading again gives the same object, as in Unity.
+		static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+
+		// The asset at this path (relative to the Resources folder, without extension), or null.
+		public static Object Load(string path)
+		{
+			return Load(path, typeof(Object));
+		}
+
+		public static Object Load(string path, Type systemTypeInstance)
+		{
+			string folder = Path.GetDirectoryName(Path.Combine(EngineLoop.ResourcesFolder, path));
+			string baseName = Path.GetFileName(path);
+			if (!Directory.Exists(folder) || baseName.Length == 0)
+			{
+				return null;
+			}
+			foreach (string file in Directory.GetFiles(folder, baseName + ".*"))
+			{
+				if (Path.GetFileNameWithoutExtension(file) != baseName)
+				{
+					continue;
+				}
+				Object asset = LoadFile(file);
+				if (asset != null && systemTypeInstance.IsInstanceOfType(asset))
+				{
+					return asset;
+				}
+			}
+			return null;
+		}
+
+		// Every asset of the type in the folder at this path and its subfolders.
+		public static Object[] LoadAll(string path, Type systemTypeInstance)
+		{
+			List<Object> found = new List<Object>();
+			string folder = Path.Combine(EngineLoop.ResourcesFolder, path);
+			if (Directory.Exists(folder))
+			{
+				string[] files = Directory.GetFiles(folder, "*", SearchOption.AllDirectories);
+				Array.Sort(files, StringComparer.Ordinal);
+				foreach (string file in files)
+				{
+					Object asset = LoadFile(file);
+					if (asset != null && systemTypeInstance.IsInstanceOfType(asset))
+					{
+						found.Add(asset);
+					}
+				}
+			}
+			return found.ToArray();
+		}
+
+		// Frees the assets nothing refers to. The engine cannot see the game's references, so every loaded asset
+		// counts as used and stays (loading it again still gives the same object).
+		public static void UnloadUnusedAssets()
+		{
+		}
+
+		// The asset is dropped from memory: the next Load reads its file again.
+		public static void UnloadAsset(Object assetToUnload)
+		{
+			foreach (KeyValuePair<string, Object> pair in new List<KeyValuePair<string, Object>>(loaded))
+			{
+				if (ReferenceEquals(pair.Value, assetToUnload))
+				{
+					loaded.Remove(pair.Key);
+				}
+			}
+		}
+
+		internal static void Reset()
+		{
+			loaded.Clear();
+		}
+
+		// A text file gives a TextAsset, an image a Texture2D of its size; anything else is no asset.
+		static Object LoadFile(string file)
+		{
+			Object asset;
+			if (loaded.TryGetValue(file, out asset) && asset)
+			{
+				return asset;
+			}
+			string extension = Path.GetExtension(file).ToLowerInvariant();
+			string name = Path.GetFileNameWithoutExtension(file);
+			if (Array.IndexOf(TextExtensions, extension) >= 0)
+			{
+				asset = new TextAsset(File.ReadAllBytes(file));
+			}
+			else if (Array.IndexOf(ImageExtensions, extension) >= 0)
+			{
+				int width;
+				int height;
+				ImageSize(File.ReadAllBytes(file), out width, out height);
+				asset = new Texture2D(width, height);
+			}
+			else
+			{
+				return null;
+			}
+			asset.name = name;
+			loaded[file] = asset;
+			return asset;
+		}
+
+		// The pixel size written in a PNG or JPEG header (1x1 when the file does not say).
+		static void ImageSize(byte[] data, out int width, out int height)
+		{
+			width = 1;
+			height = 1;
+			if (data.Length >= 24 && data[0] == 0x89 && data[1] == 'P' && data[2] == 'N' && data[3] == 'G')
+			{
+				width = BigEndian(data, 16, 4);
+				height = BigEndian(data, 20, 4);
+				return;
+			}
+			if (data.Length < 4 || data[0] != 0xFF || data[1] != 0xD8)
+			{
+				return;
+			}
+			int i = 2;
+			while (i + 9 < data.Length)
+			{
+				if (data[i] != 0xFF)
+				{
+					i++;
+					continue;
+				}
+				byte marker = data[i + 1];
+				if (marker == 0xD8 || marker == 0x01 || (marker >= 0xD0 && marker <= 0xD7) || marker == 0xFF)
+				{
+					i += marker == 0xFF ? 1 : 2;
+					continue;
+				}
+				int length = BigEndian(data, i + 2, 2);
+				bool startOfFrame = marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC;
+				if (startOfFrame)
+				{
+					height = BigEndian(data, i + 5, 2);
+					width = BigEndian(data, i + 7, 2);
+					return;
+				}
+				i += 2 + length;
+			}
+		}
+
+		static int BigEndian(byte[] data, int offset, int count)
+		{
+			int value = 0;
+			for (int k = 0; k < count; k++)
+			{
+				value = (value << 8) | data[offset + k];
+			}
+			return value;
+		}
+	}
+}
