@@ -70,9 +70,19 @@ namespace UnityEngine
 			EngineLoop.RequestQuit();
 		}
 
+		// No browser here: the URL is logged, and kept for whoever checks what was opened.
+		public static void OpenURL(string url)
+		{
+			LastOpenedUrl = url;
+			Debug.Log("Application.OpenURL " + url);
+		}
+
+		public static string LastOpenedUrl { get; private set; }
+
 		internal static void Reset()
 		{
 			logCallback = null;
+			LastOpenedUrl = null;
 			targetFrameRate = DefaultFrameRate;
 		}
 	}

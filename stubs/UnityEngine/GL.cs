@@ -25,5 +25,13 @@ namespace UnityEngine
 		public static void End()
 		{
 		}
+
+		public static void TexCoord2(float x, float y)
+		{
+		}
+
+		public static void Vertex(Vector3 v)
+		{
+		}
 	}
 }

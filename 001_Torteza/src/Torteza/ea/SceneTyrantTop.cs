@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using Torteza.Net;
-using Torteza.Gui;
 using Torteza.Scene;
 using Gui;
 using Web;
