@@ -658,7 +658,7 @@ public class AvatarEquipPreview : EaBaseMonoBehaviour
 				// Progress adds up: the steps add 10, 20, 10 and 20, so a full run reports 10, 30,
 				// 40 and 60. Each step is sent once and then cleared, so it is not added twice.
 				int percent = addFullViewPercent + oldFullViewPercent;
-				lm.CallWebPartsJavaScript((int)Web.LayoutUrl.PARTS_URL.LOADING_STATUS , "progressIndicator(" + percent + ")");
+				lm.CallWebPartsJavaScript(LayoutManager.SCENE_LOADING , "progressIndicator(" + percent + ")");
 				
 				oldFullViewPercent += addFullViewPercent;
 				addFullViewPercent = 0;

@@ -639,7 +639,7 @@ public class AvatarInfo {
 		}
 
 		//描画位置で、モデル情報を探す
-		public ModelInfo FindModelOne(AttachPosition _position, int _option) {
+		public ModelInfo FindModelOne(AttachPosition _position, int _option = 0) {
 			foreach (ModelInfo info in ModelInfoList) {
 				if (info.Position == _position && info.Option == _option) {
 					return info;
@@ -649,7 +649,7 @@ public class AvatarInfo {
 		}
 
 		//指定したモデルを削除
-		public void RemoveModel(AttachPosition _position, int _option) {
+		public void RemoveModel(AttachPosition _position, int _option = 0) {
 			ModelInfo info = FindModelOne(_position, _option);
 			if (info != null) {
 				ModelInfoList.Remove(info);

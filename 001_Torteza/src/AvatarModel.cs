@@ -677,7 +677,7 @@ public class AvatarModel
         }
         else
         {
-            Torteza.Resource.ObjectData objectData = Torteza.Resource.ResourceManager.LoadAssetCacheOrDownload(filePath);
+            Torteza.Resource.AssetLoader.IAssetLoader objectData = Torteza.Resource.ResourceManager.LoadAssetCacheOrDownload(filePath);
 
             this.avatarBody = new AvatarBaseBody(objectData);
 			this.avatarBody.Info = Info.PlayerInfo;

@@ -248,7 +248,7 @@ public class AvatarObject
 	/// <summary>
 	/// モーションを再生
 	/// </summary>
-	public void PlayMotion (CharObject.Motions motion, float fadeTime, bool isQueueing, float speed=1.0f, bool isLoop=false)
+	public void PlayMotion (CharObject.Motions motion, float fadeTime=0.0f, bool isQueueing=false, float speed=1.0f, bool isLoop=false)
 	{
 		if ( model != null ) {
 			CharObject chr = model.GetBaseBody();
@@ -315,7 +315,7 @@ public class AvatarObject
 	/// <summary>
 	/// 待機モーションを再生
 	/// </summary>
-	public void PlayIdling (float fadeTime, bool isQueueing=false, float speed=1.0f, bool isBattle=true)
+	public void PlayIdling (float fadeTime=0.0f, bool isQueueing=false, float speed=1.0f, bool isBattle=true)
 	{
 		if ( model != null ) {
 			model.GetBaseBody().PlayIdling(fadeTime, isQueueing, isBattle);

@@ -37,6 +37,15 @@ public class EaAvatarBaseUtility {
 		TutorialFace,
 	}
 	
+	/// <summary>
+	/// First tab index of each kind in the Face tab list: face up/down from Type, hair type/color
+	/// from Hair.
+	/// </summary>
+	public static class FaceTab {
+		public const int Type = 0;
+		public const int Hair = 2;
+	}
+	
 	// ソート系の定義テーブル.
 	public enum SortTabType {
 		/// <summary>
@@ -65,6 +74,10 @@ public class EaAvatarBaseUtility {
 	/// Counts set groups from 0, so this value is a bound on indices.
 	/// </summary>
 	public static int SET_GROUP_MAX = 3; // ※0スタートなので、要素は3つ存在することに鳴っています.
+	/// <summary>
+	/// First set group; groups run from here up to SET_GROUP_MAX.
+	/// </summary>
+	public static int SET_GROUP1 = 1;
 
 	private static Dictionary< SortTabType, List< SortCategoryType > > sortTabTable;
 	private static Dictionary< SortCategoryType, string > sortTypeNameTable;

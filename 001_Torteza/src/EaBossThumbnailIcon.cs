@@ -15,7 +15,7 @@ public class EaBossThumbnailIcon : EaBaseIcon {
 	/// A negative depth keeps the texture's current depth as the one restored after loading. The
 	/// bonusName argument is not used here.
 	/// </summary>
-	public void Load(int pattern, string fileName, string bonusName, int depth = -1){
+	public void Load(int pattern, string fileName, string bonusName = null, int depth = -1){
 		if(depth >= 0) { baseDepth = depth; }	
 		else		 { baseDepth = bossTex.depth; }
 

@@ -28,7 +28,7 @@ public class EaCardIcon : EaBaseIcon {
 	/// Any load still in flight is cancelled first, so a loader is never overwritten without being
 	/// released.
 	/// </summary>
-	public void Load(int pattern, string fileName, string bonusName, int depth = -1){
+	public void Load(int pattern, string fileName, string bonusName = null, int depth = -1){
 		CancelLoading();
 		
 		bool isStartLoad = false;

@@ -255,10 +255,10 @@ public class MatchActionSkill : MatchActionBase
 		
 		// All other members and the boss are hidden for the cut-in and shown again only in
 		// UpdateProcessPlaySkillCutIn.
-		teamManager.SetVisibleOtherThanMember(false, memberIndex);
+		teamManager.SetVisibleOtherThanMember(false, new int[] { memberIndex });
 		teamManager.SetVisibleBoss(false);
 		
-		battleCamera.PlayCutinSkillCamera(charRootGameObj);
+		battleCamera.PlayCutinSkillCamera(charRootGameObj, teamNumber);
 		
 		PlayAction();
 

@@ -82,7 +82,7 @@ public class NativeHomeCommandListItem : MonoBehaviour
             
                 // Loaded for both live and expired commands so an expired entry still shows its
                 // banner, only greyed.
-                this.imageView.Load (this.command.imageFullPath, isLoadDefaultImage: true);
+                this.imageView.Load (this.command.imageFullPath, isSavedStorage: true);
             
                 this.titleLabel.text = this.command.title;
                 this.typeMarkSprite.spriteName = "shirei_" + cmd.type;
@@ -101,7 +101,7 @@ public class NativeHomeCommandListItem : MonoBehaviour
                 Color grayColor = new Color(0.3f,0.3f,0.3f,1.0f);
 
                 this.bgSprite.color = grayColor;
-                this.imageView.Load (this.command.imageFullPath, isLoadDefaultImage: true);
+                this.imageView.Load (this.command.imageFullPath, isSavedStorage: true);
                 this.titleLabel.text = Localize.GetWord ("native_home_command_none");
                 this.timeLabel.text = string.Empty;
                 this.typeMarkSprite.spriteName = "shirei_" + cmd.type;

@@ -130,7 +130,7 @@ public class NativeHomeMissionMenu : BaseHomeFlickMenuPanel {
 		GameObject itemObj = PrefabTools.Instantiate(
 			"native-home/sub/FullNativeHomeMissionListItem",
 			scrollView.transform,
-			isNormalize: true
+			useLocalPosition: true
 		);
 		itemObj.transform.localPosition = new Vector3(
 			0,

@@ -110,7 +110,7 @@ public class NativeHomeModelController : BaseHomeModelController {
 			GameObject uiObj = PrefabTools.Instantiate(
 				prefabPath,
 				this.transform,
-				isNormalize: true
+				useLocalPosition: true
 			);
 			uiObj.name = "UI";
 			uiComponent = uiObj.GetComponent<BaseHomeModelUI>();

@@ -105,7 +105,7 @@ public class NativeHomePartyMenu : BaseHomeFlickMenuPanel
 				GameObject itemObj = PrefabTools.Instantiate(
 					ASSISTED_LIST_PREFAB,
 					assistedParent,
-					isNormalize: true
+					useLocalPosition: true
 				);
 				assistedItem = itemObj.GetComponent<NativeHomeAssistedListItem>();
 			}
@@ -121,7 +121,7 @@ public class NativeHomePartyMenu : BaseHomeFlickMenuPanel
 				GameObject itemObj = PrefabTools.Instantiate(
 					COMMENT_LIST_PREFAB,
 					commentParent,
-					isNormalize: true
+					useLocalPosition: true
 				);
 				commentItem = itemObj.GetComponent<NativeHomeCommentListItem>();
 			}
@@ -175,7 +175,7 @@ public class NativeHomePartyMenu : BaseHomeFlickMenuPanel
 		GameObject obj = PrefabTools.Instantiate(
 			MEMBER_ITEM_PREFAB,
 			memberParent,
-			isNormalize: true
+			useLocalPosition: true
 		);
 		NativeHomeMemberItem item = obj.GetComponent<NativeHomeMemberItem>();
 		item.LoadInfo(memberInfoList[index]);

@@ -5,7 +5,7 @@ using UnityEngine;
 /// values.
 /// </summary>
 public class PrefabTools {
-	public static GameObject Instantiate(string path, Transform parent, bool useLocalPosition = true)
+	public static GameObject Instantiate(string path, Transform parent = null, bool useLocalPosition = true)
 	{
 		GameObject obj = (GameObject)MonoBehaviour.Instantiate(Resources.Load("prefabs/" + path));
 		

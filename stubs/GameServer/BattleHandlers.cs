@@ -8,10 +8,14 @@ namespace GameServer
 {
 	public class BattleHandlers
 	{
-		// Quest paths are prefixed by mode; the unprefixed ones (the normal quest) are left out, as no client code calls them.
-		static readonly string[] QuestPrefixes = { "tutorial_", "event_", "daily-match_" };
+		// Quest paths are prefixed by mode; the normal quest's have no prefix.
+		static readonly string[] QuestPrefixes = { "", "tutorial_", "event_", "daily-match_", "boot-camp_", "daily-quest_", "emergency-quest_" };
 		const int StepProgress = 25;
-		const int MatchAttackTp = 10;
+		// TP of a normal attack (attackNumber 1) and of a best attack (attackNumber 2), as the client's buttons count them.
+		const int MatchNormalAttackTp = 2;
+		const int MatchBestAttackTp = 5;
+		// Bosses listed in the prepare: the team's boss and the ones that follow it (the client loads only these).
+		const int MatchBossesListed = 10;
 		static readonly int[] PetElementalTable = { 0, 100, 300, 600, 1000, 1500, 2100 };
 		const int PartyElemental = 300;
 		readonly GameState state;
@@ -32,14 +36,21 @@ namespace GameServer
 				string mode = prefix;
 				server.Api(mode + "quest-progress-api/execute", request => Execute(request, mode));
 				server.Api(mode + "quest-progress-api/resume", request => Resume(request, mode));
-				server.Api(mode + "quest-progress-api/result-commit", request => new JsonObject { ["status"] = Status(request.Player) });
+				server.Api(mode + "quest-progress-api/result-commit", ResultCommit);
 				server.Api(mode + "quest-progress-api/treasure-try", TreasureTry);
 				server.Api(mode + "quest-progress-api/treasure-inform", request => new JsonObject { ["treasureCount"] = request.Player.PendingTreasures, ["keyCount"] = request.Player.Keys });
 				server.Api(mode + "quest-progress-api/potion-use", QuestPotion);
 			}
-			server.Api("event_quest-progress-api/status", request => new JsonObject { ["questInfo"] = QuestInfo(request.Player, Quest(request), "event_"), ["status"] = Status(request.Player) });
-			server.Api("present-treasure-api/receive", PresentReceive);
-			server.Api("present-treasure-api/try", TreasureTry);
+			foreach (string prefix in new[] { "", "event_" })
+			{
+				string mode = prefix;
+				server.Api(mode + "quest-progress-api/status", request => new JsonObject { ["questInfo"] = QuestInfo(request.Player, Quest(request), mode), ["status"] = Status(request.Player) });
+			}
+			foreach (string prefix in new[] { "", "daily-quest_", "emergency-quest_" })
+			{
+				server.Api(prefix + "present-treasure-api/receive", PresentReceive);
+				server.Api(prefix + "present-treasure-api/try", TreasureTry);
+			}
 			server.Api("quest-boss-api/fight", QuestBossFight);
 
 			server.Api("raid-battle-api/prepare", request => Prepare(request, RaidBoss(request), 9001));
@@ -117,7 +128,9 @@ namespace GameServer
 				["mapModelId"] = quest != null ? quest.MapModelId : 9001,
 				["canUseSkill"] = false,
 				["executeSkills"] = new JsonObject(),
-				["progress"] = progress
+				["progress"] = progress,
+				// The quest's place in its area (the tower's floor)
+				["questNumber"] = quest != null ? state.Catalog.Quests.Where(q => q.AreaId == quest.AreaId).ToList().FindIndex(q => q.QuestId == quest.QuestId) + 1 : 0
 			};
 			if (mode == "event_")
 			{
@@ -153,8 +166,18 @@ namespace GameServer
 				return Json.Error(1001);
 			}
 			player.CurrentQuestId = quest.QuestId;
+			player.Stats.Remove("quest_boss");
 			List<JsonNode> results = new List<JsonNode>();
-			if (player.Stamina < quest.StaminaCost)
+			if (!string.IsNullOrEmpty(request.Get("treasureId")))
+			{
+				// A treasure kept earlier (present box), opened on the quest's map.
+				if (player.PendingTreasures <= 0)
+				{
+					return Json.Error(1001);
+				}
+				results.Add(new JsonObject { ["eventType"] = 3, ["treasureType"] = 1, ["cnt"] = player.PendingTreasures, ["keyCnt"] = player.Keys });
+			}
+			else if (player.Stamina < quest.StaminaCost)
 			{
 				JsonObject shortage = Mob(quest, 0, 0, 0, 0, new List<int> { 4 });
 				int potions;
@@ -192,6 +215,7 @@ namespace GameServer
 					Boss boss = state.NewBoss(1 + player.Stat("quest_clear") % 3, "Golem " + player.Stat("quest_clear"), 1052, 1 + quest.AreaId % 4, 5 + 5 * quest.AreaId, 3000L * quest.AreaId, player.Stat("quest_clear") % 3 == 0);
 					player.Bosses.Add(boss);
 					player.BossAppeared = true;
+					player.Stats["quest_boss"] = boss.SerialId;
 					results.Add(new JsonObject { ["eventType"] = 4, ["bossType"] = 0, ["gateModelId"] = 6001, ["gateModelColor"] = boss.Rare ? 1 : 0, ["enableNextQuest"] = true });
 					finish.Add(2);
 					if (!areaWasCleared && state.Catalog.Quests.Where(q => q.AreaId == quest.AreaId).All(q => player.ClearedQuests.Contains(q.QuestId)))
@@ -250,6 +274,23 @@ namespace GameServer
 			string last;
 			JsonNode results = player.LastQuestResults.TryGetValue(quest.QuestId, out last) ? JsonNode.Parse(last) : Json.Indexed("index", new JsonNode[] { Mob(quest, 0, 0, 0, 0, new List<int>()) });
 			return new JsonObject { ["questInfo"] = QuestInfo(player, quest, mode), ["questResults"] = results, ["status"] = Status(player) };
+		}
+
+		// The walk is committed; a raid boss it made appear is reported (bossInfo).
+		JsonObject ResultCommit(ApiRequest request)
+		{
+			Player player = request.Player;
+			JsonObject reply = new JsonObject { ["status"] = Status(player) };
+			int serial;
+			if (player.Stats.TryGetValue("quest_boss", out serial))
+			{
+				Boss boss = player.Bosses.FirstOrDefault(b => b.SerialId == serial && b.Hp > 0);
+				if (boss != null)
+				{
+					reply["bossInfo"] = Json.Boss(boss, new JsonObject { ["bossName"] = boss.Name, ["bossLevel"] = boss.Level });
+				}
+			}
+			return reply;
 		}
 
 		// A found treasure opens with a key into the present box; no key is error 1000 (the client opens the item page).
@@ -588,8 +629,8 @@ namespace GameServer
 				["remainingTime"] = Json.Hms(match.End - DateTime.Now),
 				["currentTp"] = match.Tp,
 				["maxTp"] = match.MaxTp,
-				["subTpTime"] = "000030",
-				["subAttackTp"] = MatchAttackTp,
+				["subTpTime"] = "000000",
+				["subAttackTp"] = 0,
 				["newBbsCount"] = match.Talk.Count
 			};
 		}
@@ -633,27 +674,54 @@ namespace GameServer
 				List<JsonNode> members = team.Members.Select(m => (JsonNode)(m.UserId == player.UserId ? Json.PlayerRecord(player, state) : Json.MemberRecord(m, state))).ToList();
 				if (!withAvatars)
 				{
+					// The key stays (without its data): the client keeps the avatar it has built.
 					foreach (JsonObject member in members)
 					{
-						member.Remove("avatarInfo");
+						if (member.ContainsKey("avatarInfo"))
+						{
+							member["avatarInfo"] = null;
+						}
 					}
 				}
-				JsonObject monster = Json.Boss(team.Boss);
-				monster["bossId"] = team.Boss.BossId;
-				monster["bossType"] = 1;
 				reply[keys[t]] = new JsonObject
 				{
 					["battleInfo"] = BattleInfo(match, team),
 					["bossInfo"] = MatchBoss(team.Boss),
 					["members"] = Json.Indexed("index", members),
 					["memberStatus"] = MemberStatus(team),
-					["monsters"] = new JsonObject { ["index0"] = monster }
+					["monsters"] = MatchMonsters(team.Boss)
 				};
 			}
+			// The history so far: the client starts asking for the history after its last entry.
+			JsonObject histories = Histories(match, 0);
+			reply["battleHistorys"] = histories["battleHistorys"].DeepClone();
+			reply["talkHistorys"] = histories["talkHistorys"].DeepClone();
 			reply["players"] = Json.Indexed("player", match.Teams[0].Members.Take(3).Select(m => (JsonNode)(m.UserId == player.UserId ? Json.PlayerRecord(player, state) : Json.MemberRecord(m, state))), 1);
 			Json.Boss(match.Teams[0].Boss, reply);
 			reply["mapModelId"] = 9008;
 			return reply;
+		}
+
+		// The boss that pops when this one falls (Hit gives it its serial).
+		static Boss Following(Boss boss)
+		{
+			return new Boss { BossId = boss.BossId + 10, Name = "Match Beast " + (boss.BossId + 10), ModelId = boss.ModelId, Element = boss.Element, Level = boss.Level + 5, MaxHp = boss.MaxHp + 10000, Hp = boss.MaxHp + 10000 };
+		}
+
+		// The team's boss and the ones that follow it.
+		static JsonObject MatchMonsters(Boss boss)
+		{
+			JsonObject monsters = new JsonObject();
+			Boss next = boss;
+			for (int i = 0; i < MatchBossesListed; i++)
+			{
+				JsonObject monster = Json.Boss(next);
+				monster["bossId"] = next.BossId;
+				monster["bossType"] = 1;
+				monsters["index" + i] = monster;
+				next = Following(next);
+			}
+			return monsters;
 		}
 
 		// A blow on a team's boss, written to the history; a boss that falls gives its team a heart and a new boss pops.
@@ -675,7 +743,8 @@ namespace GameServer
 			{
 				side.Hearts++;
 				entry["bossHearts"] = side.Hearts;
-				side.Boss = state.NewBoss(boss.BossId + 10, "Match Beast " + (boss.BossId + 10), boss.ModelId, boss.Element, boss.Level + 5, boss.MaxHp + 10000, false);
+				Boss next = Following(boss);
+				side.Boss = state.NewBoss(next.BossId, next.Name, next.ModelId, next.Element, next.Level, next.MaxHp, false);
 				match.History.Add(new Dictionary<string, object>
 				{
 					{ "historyId", (long)match.History.Count + 1 }, { "actionType", 20 }, { "teamNumber", team }, { "actionMember", 0 }, { "bossInfo", MatchBoss(side.Boss) }
@@ -712,34 +781,40 @@ namespace GameServer
 			return json;
 		}
 
+		// The entries after last (the last 20 when last is 0 or less), the talk, and the member statuses.
+		JsonObject Histories(MatchState match, long last)
+		{
+			IEnumerable<Dictionary<string, object>> entries = match.History.Where(h => (long)h["historyId"] > last);
+			if (last <= 0)
+			{
+				entries = entries.Skip(Math.Max(0, match.History.Count - 20));
+			}
+			return new JsonObject
+			{
+				["battleHistorys"] = Json.Indexed("history", entries.Select(h => (JsonNode)ToJson(h))),
+				["talkHistorys"] = Json.Indexed("history", match.Talk.Select(c => (JsonNode)new JsonObject { ["playerName"] = c.UserName, ["talk"] = c.Text })),
+				["myTeam"] = new JsonObject { ["memberStatus"] = MemberStatus(match.Teams[0]) },
+				["otherTeam"] = new JsonObject { ["memberStatus"] = MemberStatus(match.Teams[1]) }
+			};
+		}
+
 		JsonObject MatchHistory(ApiRequest request)
 		{
 			return WithMatch(request, match =>
 			{
 				long last;
 				long.TryParse(request.Get("lastHistory"), out last);
-				IEnumerable<Dictionary<string, object>> entries = match.History.Where(h => (long)h["historyId"] > last);
-				if (last <= 0)
-				{
-					entries = entries.Skip(Math.Max(0, match.History.Count - 20));
-				}
-				return new JsonObject
-				{
-					["battleHistorys"] = Json.Indexed("history", entries.Select(h => (JsonNode)ToJson(h))),
-					["talkHistorys"] = Json.Indexed("history", match.Talk.Select(c => (JsonNode)new JsonObject { ["playerName"] = c.UserName, ["talk"] = c.Text })),
-					["myTeam"] = new JsonObject { ["memberStatus"] = MemberStatus(match.Teams[0]) },
-					["otherTeam"] = new JsonObject { ["memberStatus"] = MemberStatus(match.Teams[1]) }
-				};
+				return Histories(match, last);
 			});
 		}
 
-		// attackNumber blows at TP each on the player's own team boss (bossSerial must be the standing one); more than one is a best attack.
+		// attackNumber 1 (normal) or 2 (best: two blows) on the player's own team boss (bossSerial must be the standing one).
 		JsonObject MatchAttack(ApiRequest request)
 		{
 			return WithMatch(request, match =>
 			{
 				Player player = request.Player;
-				int count = Math.Max(1, request.Int("attackNumber", 1));
+				int count = Math.Min(2, Math.Max(1, request.Int("attackNumber", 1)));
 				if (DateTime.Now >= match.End)
 				{
 					return Json.Error(2100);
@@ -748,12 +823,13 @@ namespace GameServer
 				{
 					return Json.Error(2000);
 				}
-				if (match.Tp < MatchAttackTp * count)
+				int cost = count > 1 ? MatchBestAttackTp : MatchNormalAttackTp;
+				if (match.Tp < cost)
 				{
 					return Json.Error(2002);
 				}
-				match.Tp -= MatchAttackTp * count;
-				Dictionary<string, object> entry = Hit(match, 0, 0, player.AtkTotal * count, count > 1 ? 1 : 0, MatchAttackTp * count);
+				match.Tp -= cost;
+				Dictionary<string, object> entry = Hit(match, 0, 0, player.AtkTotal * count, count > 1 ? 1 : 0, cost);
 				player.Stats["match_point"] = player.Stat("match_point") + (int)Math.Min(int.MaxValue, player.AtkTotal * count / 10);
 				return new JsonObject { ["attackInfo"] = ToJson(entry), ["currentInfo"] = MatchCurrent(player, match) };
 			});

@@ -7,14 +7,16 @@ using System.Text.Json.Nodes;
 namespace GameServer
 {
 	// Request shapes (the client's BoostPlayerItemData writes them):
-	//   itemInfo  = {"baseItem":{"uniqueId":"w1","itemType":1},"materialItems":{"index0":{"uniqueId":"w3"},...},"specialItems":{"index0":{"itemId":"9001","count":1},...}}
+	//   itemInfo  = {"itemInfo":{"baseItem":{"uniqueId":"w1","itemType":1},"materialItems":{"index0":{"uniqueId":"w3"},...},"specialItems":{"index0":{"itemId":"100","count":1},...}}}
 	//   saleItems = {"saleItems":{"index0":{"uniqueId":"w3"},...}}
+	// Special items fit by type: build-up takes boosters (5 weapon, 6 ability), evolution takes evolution items (12, 13).
 	// (lists may also be JSON arrays, an entry a bare unique id, the base a "baseUniqueId" string).
 	public class BoostHandlers
 	{
 		const int MaterialMax = 10;
 		const int SpecialMax = 4;
 		const int EvolutionMax = 4;
+		const int SkillLevelMax = 20;
 		readonly GameState state;
 
 		public BoostHandlers(GameState state)
@@ -104,7 +106,19 @@ namespace GameServer
 			public List<Tuple<SpecialItem, int>> Specials = new List<Tuple<SpecialItem, int>>();
 		}
 
-		static Selection Select(ApiRequest request, int itemType)
+		// The special item type that build-up (boosters) or evolution takes for a weapon (1) or ability (2).
+		static int SpecialType(int itemType, bool evolution)
+		{
+			return evolution ? (itemType == 1 ? 12 : 13) : (itemType == 1 ? 5 : 6);
+		}
+
+		// A wizard stone raises the skill level by one.
+		static bool IsWizardStone(SpecialItem special)
+		{
+			return special.ItemType == 5 && special.ItemId == "100";
+		}
+
+		static Selection Select(ApiRequest request, int itemType, bool evolution)
 		{
 			Player player = request.Player;
 			JsonObject info = request.JsonParam("itemInfo") as JsonObject;
@@ -128,7 +142,7 @@ namespace GameServer
 				string itemId = entry is JsonObject ? (entry["itemId"] != null ? entry["itemId"].ToString() : null) : entry.ToString();
 				int count = entry is JsonObject && entry["count"] != null ? (int)AvatarHandlers.Number(entry["count"]) : 1;
 				SpecialItem special = player.Specials.FirstOrDefault(s => s.ItemId == itemId);
-				if (special == null || count < 1 || special.Count < count || selection.Specials.Any(s => s.Item1 == special))
+				if (special == null || special.ItemType != SpecialType(itemType, evolution) || count < 1 || special.Count < count || selection.Specials.Any(s => s.Item1 == special))
 				{
 					return null;
 				}
@@ -149,12 +163,13 @@ namespace GameServer
 			}
 		}
 
-		// The materials' experience goes into the base (up to its maximum); the materials are used up, the gold paid.
+		// The materials' and boosters' experience goes into the base (up to its maximum), each wizard stone raises the skill
+		// level; the materials are used up, the gold paid.
 		JsonObject BuildUp(ApiRequest request, int itemType)
 		{
 			Player player = request.Player;
-			Selection selection = Select(request, itemType);
-			if (selection == null || selection.Materials.Count + selection.Specials.Count == 0)
+			Selection selection = Select(request, itemType, false);
+			if (selection == null || selection.Materials.Count == 0)
 			{
 				return Json.Error(400);
 			}
@@ -167,29 +182,30 @@ namespace GameServer
 			long exp = selection.Materials.Sum(m => m.BoostExp) + selection.Specials.Sum(s => (long)s.Item1.Exp * s.Item2);
 			item.Exp = Math.Min(item.ExpMax, item.Exp + exp);
 			item.BonusPercent = Math.Min(100, item.BonusPercent + selection.Materials.Count(m => m.Def.ItemId == item.Def.ItemId));
+			item.SkillLevel = Math.Min(SkillLevelMax, item.SkillLevel + selection.Specials.Where(s => IsWizardStone(s.Item1)).Sum(s => s.Item2));
 			player.Gold -= cost;
 			Spend(player, selection);
 			player.Count("buildup");
 			return new JsonObject { ["gold"] = player.Gold, ["resultItem"] = Json.BoostItem(item) };
 		}
 
-		// Copies of the same item raise the base one evolution step; its experience starts again.
+		// Copies of the same item, and evolution items, raise the base one evolution step each; its experience starts again.
 		JsonObject Evolution(ApiRequest request, int itemType)
 		{
 			Player player = request.Player;
-			Selection selection = Select(request, itemType);
+			Selection selection = Select(request, itemType, true);
 			if (selection == null || selection.Materials.Count == 0 || selection.Materials.Any(m => m.Def.ItemId != selection.Base.Def.ItemId) || selection.Base.EvolutionCount >= EvolutionMax)
 			{
 				return Json.Error(400);
 			}
 			Item item = selection.Base;
-			long cost = item.EvolutionPrice;
+			long cost = item.EvolutionPrice + selection.Specials.Sum(s => s.Item1.Gold * s.Item2);
 			if (player.Gold < cost)
 			{
 				return Json.Error(400);
 			}
 			player.Gold -= cost;
-			item.EvolutionCount = Math.Min(EvolutionMax, item.EvolutionCount + selection.Materials.Count);
+			item.EvolutionCount = Math.Min(EvolutionMax, item.EvolutionCount + selection.Materials.Count + selection.Specials.Sum(s => s.Item2));
 			item.Exp = 0;
 			Spend(player, selection);
 			player.Count("evolution");

@@ -54,6 +54,10 @@ namespace GameServer
 				help["mission" + mission.MissionId] = mission.Title + ": " + mission.Max + " to go.";
 			}
 			SetJson("json/boot-camp/mission_help.json", help);
+			// The homes' intro scripts (advPattern 1) and the boot camp's system help (systemHelpPattern 2): adv_<pattern>.json.
+			SetJson("json/native-home/adv_1.json", Adv("Welcome home.", "Your party is waiting for you."));
+			SetJson("json/boot-camp/adv_1.json", Adv("Welcome to the boot camp.", "Clear floors to climb the ranking."));
+			SetJson("json/boot-camp/adv_2.json", Adv("Missions give bonuses.", "Tap a cleared mission to receive its bonus."));
 			foreach (string language in new[] { "japanese", "korean", "english" })
 			{
 				SetJson("json/localize/" + language + ".txt", Words());
@@ -146,6 +150,17 @@ namespace GameServer
 				words[key] = char.ToUpperInvariant(text[0]) + text.Substring(1);
 			}
 			return words;
+		}
+
+		// An intro script: the lines said by NPC 1, left and right in turn; the talk can be closed.
+		static JsonObject Adv(params string[] lines)
+		{
+			JsonObject adv = new JsonObject { ["isEnabledClose"] = 1 };
+			for (int i = 0; i < lines.Length; i++)
+			{
+				adv["message" + (i + 1)] = new JsonObject { ["messageText"] = lines[i], ["npcPosition"] = 1 + i % 2, ["waitTime"] = 1.5, ["messageSpeed"] = 1.0, ["npcCharactor"] = 1, ["npcFace"] = 1, ["npcImageSizeType"] = 1 };
+			}
+			return adv;
 		}
 
 		void SetJson(string path, JsonObject json)

@@ -360,7 +360,7 @@ namespace GameServer
 				{
 					["newsCount"] = player.Notices.Count,
 					["presentBoxCount"] = player.PresentBoxCount,
-					["advPattern"] = -1,
+					["advPattern"] = FirstVisit(player, "native_home_visit") ? 1 : -1,
 					["mapModelId"] = 9101,
 					["bannerInfo"] = new JsonObject { ["banner0"] = new JsonObject { ["linkUrl"] = Json.Escape("appcommand://page=gacha"), ["imageFullPath"] = Json.Escape("banner/gacha.png"), ["text"] = "Gacha" } }
 				},
@@ -371,8 +371,33 @@ namespace GameServer
 				["partyInfo"] = PartyInfo(player),
 				["missionInfo"] = Missions(player, state.Catalog.HomeMissions),
 				["rankingInfo"] = Ranking(player),
-				["linkAppcommandInfo"] = new JsonObject { ["presentBox"] = Command("page=webmain&url=" + Json.Escape("/present")), ["quest"] = Command("page=quest"), ["boss"] = Command("page=guild") }
+				["linkAppcommandInfo"] = new JsonObject
+				{
+					["presentBox"] = Page("/present"),
+					["quest"] = Command("page=quest"),
+					["boss"] = Command("page=guild"),
+					["premiumGacha"] = Page("/gacha/premium"),
+					["avatarGacha"] = Page("/gacha/avatar"),
+					["fairy"] = Page("/fairy"),
+					["promoter"] = Page("/promoter"),
+					["egg"] = Page("/egg"),
+					["eggExchange"] = Page("/egg/exchange")
+				}
 			};
+		}
+
+		// The intro (advPattern 1) plays on the first visit only.
+		static bool FirstVisit(Player player, string stat)
+		{
+			int visits = player.Stat(stat);
+			player.Stats[stat] = visits + 1;
+			return visits == 0;
+		}
+
+		// A web page, as a command of the home's links (linkAppcommandInfo) to pages the client has no screen for.
+		static string Page(string path)
+		{
+			return Command("page=webmain&url=" + Json.Escape(path));
 		}
 
 		JsonObject Members(ApiRequest request)
@@ -466,15 +491,19 @@ namespace GameServer
 			Boss boss = player.Bosses.LastOrDefault(b => b.Hp > 0);
 			long dp = 100L * player.Stat("quest_clear") + 50L * player.Stat("raid_win");
 			JsonObject tickets = new JsonObject { ["ticket0"] = new JsonObject { ["name"] = "Premium Ticket", ["iconPattern"] = Json.IconItem, ["iconFileName"] = "ticket.png", ["count"] = player.Keys } };
-			Item weapon = player.Equipped(1);
+			// The equipped weapon (index0) and ability (index1).
 			JsonObject equipment = new JsonObject();
-			if (weapon != null)
+			foreach (int itemType in new[] { 1, 2 })
 			{
-				equipment["index0"] = new JsonObject { ["name"] = weapon.Def.Name, ["itemType"] = 1, ["nowExp"] = weapon.Exp, ["maxExp"] = weapon.ExpMax, ["level"] = 1 + weapon.EvolutionCount, ["atk"] = weapon.Atk, ["def"] = weapon.DefValue, ["iconPattern"] = Json.IconWeapon, ["iconFileName"] = "w_" + weapon.Def.ItemId + ".png", ["bonusParam"] = weapon.BonusPercent, ["attribute"] = weapon.Def.Attribute };
+				Item item = player.Equipped(itemType);
+				if (item != null)
+				{
+					equipment["index" + equipment.Count] = new JsonObject { ["name"] = item.Def.Name, ["itemType"] = itemType, ["nowExp"] = item.Exp, ["maxExp"] = item.ExpMax, ["level"] = 1 + item.EvolutionCount, ["atk"] = item.Atk, ["def"] = item.DefValue, ["iconPattern"] = itemType == 1 ? Json.IconWeapon : Json.IconAbility, ["iconFileName"] = (itemType == 1 ? "w_" : "a_") + item.Def.ItemId + ".png", ["bonusParam"] = item.BonusPercent, ["attribute"] = item.Def.Attribute };
+				}
 			}
 			return new JsonObject
 			{
-				["homeInfo"] = new JsonObject { ["presentBoxCount"] = player.PresentBoxCount, ["advPattern"] = -1, ["systemHelpPattern"] = 0, ["remainingSeconds"] = 3600 * 24 * 7 },
+				["homeInfo"] = new JsonObject { ["presentBoxCount"] = player.PresentBoxCount, ["advPattern"] = FirstVisit(player, "boot_camp_visit") ? 1 : -1, ["systemHelpPattern"] = 2, ["remainingSeconds"] = 3600 * 24 * 7 },
 				["myselfInfo"] = Json.HomeMember(player, state),
 				["members"] = Json.Indexed("member", state.PartyMembers.Select(m => (JsonNode)Json.HomeMember(m, state))),
 				["missionInfo"] = Missions(player, state.Catalog.CampMissions),
@@ -499,7 +528,15 @@ namespace GameServer
 					["underOneUserInfo"] = new JsonObject { ["userId"] = "2003", ["userName"] = "Cyra", ["dp"] = Math.Max(0, dp - 150).ToString() }
 				},
 				["jobInfo"] = new JsonObject { ["nextJobItemLevel"] = 5, ["nextJobPercent"] = Math.Min(100, 20 * player.Stat("quest_clear")), ["bonusItems"] = new JsonObject() },
-				["equipmentInfo"] = equipment
+				["equipmentInfo"] = equipment,
+				["linkAppcommandInfo"] = new JsonObject
+				{
+					["presentBox"] = Page("/present"),
+					["premiumGacha"] = Page("/gacha/premium"),
+					["avatarGacha"] = Page("/gacha/avatar"),
+					["ranking"] = Page("/boot-camp_home/ranking"),
+					["bonusList"] = Page("/boot-camp_home/bonus-list")
+				}
 			};
 		}
 	}

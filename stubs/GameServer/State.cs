@@ -77,6 +77,8 @@ namespace GameServer
 	public class SpecialItem
 	{
 		public string ItemId;
+		// 5 weapon booster (item 100: wizard stone), 6 ability booster, 12 weapon evolution, 13 ability evolution
+		public int ItemType;
 		public string Name;
 		public int Count;
 		public int Exp;
@@ -406,8 +408,8 @@ namespace GameServer
 			player.AddItem(Catalog.Item(1001));
 			player.AddItem(Catalog.Item(1002));
 			player.AddItem(Catalog.Item(2001));
-			player.Specials.Add(new SpecialItem { ItemId = "9001", Name = "Wizard Stone", Count = 5, Exp = 50, Gold = 0, Rarity = 2 });
-			player.Specials.Add(new SpecialItem { ItemId = "9002", Name = "Gold Ore", Count = 3, Exp = 10, Gold = 100, Rarity = 1 });
+			player.Specials.Add(new SpecialItem { ItemId = "100", ItemType = 5, Name = "Wizard Stone", Count = 5, Exp = 50, Gold = 0, Rarity = 2 });
+			player.Specials.Add(new SpecialItem { ItemId = "9002", ItemType = 5, Name = "Gold Ore", Count = 3, Exp = 10, Gold = 100, Rarity = 1 });
 			player.Count("login");
 			player.Bosses.Add(NewBoss(1, "Forest Golem", 1052, 1, 10, 5000, false));
 			account.Player = player;

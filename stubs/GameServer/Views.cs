@@ -252,7 +252,7 @@ namespace GameServer
 			return new JsonObject
 			{
 				["itemId"] = item.ItemId,
-				["itemType"] = "3",
+				["itemType"] = item.ItemType.ToString(),
 				["itemName"] = item.Name,
 				["iconPattern"] = IconItem,
 				["fileName"] = "s_" + item.ItemId + ".png",

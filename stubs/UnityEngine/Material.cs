@@ -51,6 +51,7 @@ namespace UnityEngine
 			colors = new Dictionary<string, Color>(source.colors);
 			textures = new Dictionary<string, Texture>(source.textures);
 			floats = new Dictionary<string, float>(source.floats);
+			mainTextureOffset = source.mainTextureOffset;
 		}
 
 		public Shader shader { get; set; }
@@ -76,6 +77,9 @@ namespace UnityEngine
 			}
 			set { textures["_MainTex"] = value; }
 		}
+
+		// The shift of the "_MainTex" texture coordinates.
+		public Vector2 mainTextureOffset { get; set; }
 
 		public void SetFloat(string propertyName, float value)
 		{

@@ -164,6 +164,8 @@ namespace Gui
 			{ 20,	new PartSetting[] { MainPart(PARTS_URL.NEWCLOTH_EFFECT_TUTORIAL, RECT_TOP_PARAM), ParamPart(PARTS_URL.NEWCLOTH_BUTTON, RECT_PARAM) } },
 			// party
 			{ 21,	new PartSetting[] { HeaderPart(PARTS_URL.PARTY_HEADER), MainPart(PARTS_URL.PARTY_MAIN, RECT_BODY_SHORT), ParamPart(PARTS_URL.PARTY_PARAM, RECT_PARAM_FOOTER), FooterPart() } },
+			// quest
+			{ 25,	new PartSetting[] { HeaderPart(PARTS_URL.QUEST_HEADER), ParamPart(PARTS_URL.QUEST_PARAM, RECT_PARAM) } },
 			// boot camp quest
 			{ 26,	new PartSetting[] { HeaderPart(PARTS_URL.QUEST_BOOT_CAMP_HEADER), ParamPart(PARTS_URL.QUEST_PARAM, RECT_PARAM) } },
 			// native screen with header and footer (area select, gacha animation, parts box)
@@ -1807,6 +1809,14 @@ namespace Gui
 		{
 			AddNextSceneParams("isDebug", isDebug);
 			ChangeScene("SceneBootCampHome");
+		}
+
+		/// <summary>The native boost screen for "weapon" or "ability" (weapons when null); isEvolution opens its evolution view.</summary>
+		public void ChangeSceneBoost(string itemType, bool isEvolution)
+		{
+			AddNextSceneParams("itemType", itemType);
+			AddNextSceneParams("isEvolution", isEvolution);
+			ChangeScene("SceneBoost");
 		}
 
 		public void ChangeSceneArmorGetAnimation(string jobId, string clothId, string gender)

@@ -242,6 +242,25 @@ namespace Web
 		}
 
 		/// <summary>
+		/// Layout numbers that LayoutManager.GetLayoutTypeForString gives for a page's "layout":
+		/// NONE when none is named, WEBMAIN for the web page with footer (layout "a").
+		/// </summary>
+		public enum LAYOUT
+		{
+			NONE = 0,
+			WEBMAIN = 1,
+		}
+
+		/// <summary>
+		/// Views that pages are shown in, for LayoutManager.CallWebPartsJavaScript.
+		/// </summary>
+		public static class PARTS_TYPE
+		{
+			/// <summary>The migration key page (opened with OpenSubmain).</summary>
+			public const int MIGRATION_KEY = Gui.LayoutManager.PART_SUBMAIN;
+		}
+
+		/// <summary>
 		/// ネットワークに有りのURL格納
 		/// </summary>
 		private static Dictionary<PARTS_URL, string> networkUrlList;

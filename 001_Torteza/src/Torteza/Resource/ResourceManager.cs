@@ -387,7 +387,7 @@ namespace Torteza.Resource
 		{
 			return LoadAssetCacheOrDownload(filename, string.Empty, null, 1);
 		}
-		public static IAssetLoader LoadWebContentsDownload(string filename, string modified)
+		public static IAssetLoader LoadWebContentsDownload(string filename, string modified = "")
 		{
 			//Web用リソースをダウンロードする。
 

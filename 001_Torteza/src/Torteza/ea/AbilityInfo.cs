@@ -137,6 +137,15 @@ namespace Torteza.ea
 			return container;
 		}
 		/// <summary>
+		/// Position and rotation of an impact wrapper as set on the action entry (the R
+		/// adjustments).
+		/// </summary>
+		private static void getImpactEffectWrapperAdjustmentR(ActionConfig ac, out Vector3 pos, out Quaternion rot)
+		{
+			pos = ac.positionAdjustmentR;
+			rot = ac.rotationAdjustmentR;
+		}
+		/// <summary>
 		/// The values are consecutive from 900000, and getWeaponEffectConfig reaches them by adding
 		/// offsets. Inserting or reordering members moves every weapon's effects. Monster attacks
 		/// follow the five weapon groups.

@@ -37,5 +37,17 @@ namespace Torteza.ea
 		CameraWin,
 		CameraPartnerIn,
 
+		/// <summary>Player action, slots 0 and 1 (boss battle)</summary>
+		CameraActionLeft,
+		/// <summary>Player action, slot 2 and later (boss battle)</summary>
+		CameraActionRight,
+		/// <summary>Player attack, slots 0 and 1 (tyrant battle)</summary>
+		CameraAttack1,
+		/// <summary>Turn to the boss after CameraAttack1</summary>
+		CameraAttack1_2,
+		/// <summary>Player attack, slot 2 and later (tyrant battle)</summary>
+		CameraAttack2,
+		/// <summary>Turn to the boss after CameraAttack2</summary>
+		CameraAttack2_2,
 	}
 }

@@ -730,7 +730,7 @@ namespace Torteza.ea
 			}
 		}
 
-		public void Play(Motions motion, float fadeTime, bool isQueueing, float speed = 1.0f)
+		public void Play(Motions motion, float fadeTime, bool isQueueing = false, float speed = 1.0f)
 		{
 			SetAnimationSpeed(motion, speed);
 			if (isQueueing){
@@ -754,7 +754,7 @@ namespace Torteza.ea
 			obj.animation.Stop(motionTable[motion]);
 		}
 
-		public Motions PlayDash(float fadeTime, bool usedBaseAnimeSpeed = false)
+		public Motions PlayDash(float fadeTime = 0.1f, bool usedBaseAnimeSpeed = false)
 		{
 			Motions motion = Motions.Dash;
 			if(weaponType == WeaponObject.Types.Gun)
@@ -770,7 +770,7 @@ namespace Torteza.ea
 			return motion;
 		}
 
-		public void PlayDashOut(float fadeTime)
+		public void PlayDashOut(float fadeTime = 0.1f)
 		{
 			Play( (weaponType == WeaponObject.Types.Gun)? Motions.Dashout2 : Motions.Dashout, fadeTime, false);
 			PlayIdling(0.1f, false);
@@ -813,7 +813,7 @@ namespace Torteza.ea
 			return motionTable[motion];
 		}
 
-		public void PlaySkill(int skillNumber, float fadeTime, bool bBattle = true, float speed = 1)
+		public void PlaySkill(int skillNumber, float fadeTime = 0.0f, bool bBattle = true, float speed = 1)
 		{
 			if(skillNumber <= 0){
 				skillNumber = 1;

@@ -218,7 +218,7 @@ namespace Torteza.ea
 		// motion   : 変更先のモーション
 		// fadeTime : モーションを切り替える秒数
 		// isQueueing : モーションが終了したらidleに戻すか
-        public void Play ( Motions motion, float fadeTime, bool isQueueing, float speed = 1.0f )
+        public void Play ( Motions motion, float fadeTime, bool isQueueing = false, float speed = 1.0f )
         {
 			if (obj == null || obj.animation == null)
             { return; }

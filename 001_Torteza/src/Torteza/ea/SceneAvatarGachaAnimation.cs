@@ -145,7 +145,7 @@ namespace Torteza.ea
 		{
 			lm.ClosePartsAll("SceneAvatarGachaAnimation.ModeInitStart");
 			lm.SetBgGUITexture(null);
-			lm.OpenLayout(Web.LayoutUrl.PARTS_URL.AVATAR_GACHA);
+			lm.OpenLayout(30);
 			// Close lock and footer lock stay on through loading and the reveal. They are released
 			// in ModeHomeProcess, ModeErrorStart and Delete.
 			lm.IsCloseLock = true;

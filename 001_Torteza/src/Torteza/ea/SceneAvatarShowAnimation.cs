@@ -197,7 +197,7 @@ namespace Torteza.ea
 
 			// お披露目UI終了.
 			if (this.completeUi != null) {
-				Destroy(this.completeUi.gameObject);
+				GameObject.Destroy(this.completeUi.gameObject);
 				this.completeUi = null;
 			}
 

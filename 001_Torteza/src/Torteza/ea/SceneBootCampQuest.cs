@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using Torteza.Scene;
-using Torteza.Gui;
+using Gui;
 using Torteza.ea;
 
 using Boot = AppDebug;

@@ -223,7 +223,7 @@ namespace Torteza.ea
             Torteza.Net.Http.SetParallelCount(3);
             if (particleBG)
             {
-                Destroy(particleBG);
+                GameObject.Destroy(particleBG);
             }
             particleBG = null;
         }

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Torteza.Scene;
-using Torteza.Gui;
+using Gui;
 using Torteza.ea;
 
 using Boot = AppDebug;

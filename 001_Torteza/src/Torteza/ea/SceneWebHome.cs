@@ -130,7 +130,7 @@ namespace Torteza.ea
 			// fresh one here.
 			if (mypageCircle == null)
 			{
-				mypageCircle = (GameObject)Instantiate(Resources.Load("prefabs/groundCircle/WebHome"));
+				mypageCircle = (GameObject)GameObject.Instantiate(Resources.Load("prefabs/groundCircle/WebHome"));
 			}
 			mypageCircle.SetActive(false);
 
@@ -167,7 +167,7 @@ namespace Torteza.ea
 			}
 			if (mypageCircle != null)
 			{
-				Destroy(mypageCircle);
+				GameObject.Destroy(mypageCircle);
 				mypageCircle = null;
 			}
 
@@ -232,7 +232,7 @@ namespace Torteza.ea
 			}
 			if (mypageCircle != null)
 			{
-				Destroy(mypageCircle);
+				GameObject.Destroy(mypageCircle);
 				mypageCircle = null;
 			}
 			lm.SetBgGUITextureActive(false);
@@ -887,7 +887,7 @@ namespace Torteza.ea
 		/// anchor.
 		/// </summary>
 		private void CreateNativeUI(JSONObjectWrapper uiInfo) {
-			GameObject obj = Instantiate(Resources.Load("prefabs/home/HomeUI")) as GameObject;
+			GameObject obj = GameObject.Instantiate(Resources.Load("prefabs/home/HomeUI")) as GameObject;
 			obj.transform.parent = GameObject.Find(SceneBase.NGUI_ANCHOR).transform;
 			obj.transform.localScale = Vector3.one;
 			obj.transform.localPosition = Vector3.zero;
