@@ -25,12 +25,18 @@ namespace Example
 				HostTable.Map(host, 443, server.HttpsPort);
 			}
 			AppConfig.SetDebugDomain(Domain);
+			EngineLoop.ResourcesFolder = System.IO.Path.Combine(AppContext.BaseDirectory, "Resources");
 
 			Camera main = NewCamera("Main Camera");
 			main.gameObject.tag = "MainCamera";
 			NewCamera("SkyCamera").gameObject.AddComponent<Skybox>();
 			NewCamera("DR2DCamera");
 			NewCamera("DR2DBGCamera");
+
+			GameObject audio = new GameObject("CntlAudio");
+			CntlAudio sound = audio.AddComponent<CntlAudio>();
+			sound.bgmSource = audio.AddComponent<AudioSource>();
+			sound.seSource = audio.AddComponent<AudioSource>();
 
 			Main game = new GameObject("Main").AddComponent<Main>();
 			game.cameraList = new[] { main };

@@ -111,7 +111,7 @@ public class BoostApi
     {
         BoostPlayerItemData  playerItemData = BoostPlayerItemData.GetInstance();
 
-        if(playerItemData.CanExecuteBuildUp() == false ){
+        if(playerItemData.CanExecuteEvolution() == false ){
             return;
         }
 

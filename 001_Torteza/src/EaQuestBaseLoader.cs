@@ -92,8 +92,7 @@ public class EaQuestBaseLoader
 
     private Torteza.Net.ApiConnect connect = null;
 
-    /// <summary>Command of the last request.</summary>
-    public ApiCommand command { get; private set; }
+    private ApiCommand command;
 
     /// <summary>Reply of the last request; null while it runs or when it ended without one.</summary>
     public IDictionary response { get; private set; }

@@ -46,9 +46,10 @@ namespace UnityEngine
 			get { return Folder("cache"); }
 		}
 
+		// Beside the Resources folder, as in the game's project.
 		public static string streamingAssetsPath
 		{
-			get { return Folder("StreamingAssets"); }
+			get { return Path.Combine(Path.GetDirectoryName(EngineLoop.ResourcesFolder), "StreamingAssets"); }
 		}
 
 		static string Folder(string name)

@@ -15,12 +15,14 @@ namespace UnityEngine
 			this.name = name;
 		}
 
+		// The art is not here: a downloaded bundle is a blank placeholder whose main asset is an empty object.
 		internal static AssetBundle FromBytes(byte[] data, string name)
 		{
-			return new AssetBundle(name);
+			AssetBundle bundle = new AssetBundle(name);
+			bundle.mainAsset = new GameObject(name, false);
+			return bundle;
 		}
 
-		// null unless the start or a test set it.
 		public Object mainAsset { get; set; }
 
 		// Puts an asset in the bundle under its name (for the start or a test).

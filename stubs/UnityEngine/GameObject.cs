@@ -16,12 +16,21 @@ namespace UnityEngine
 		}
 
 		public GameObject(string name)
+			: this(name, true)
+		{
+		}
+
+		// An asset (a prefab loaded from Resources) is not in the scene: only its clones are.
+		internal GameObject(string name, bool inScene)
 		{
 			this.name = name;
 			transform = new Transform();
 			transform.gameObject = this;
 			components.Add(transform);
-			EngineLoop.Register(this);
+			if (inScene)
+			{
+				EngineLoop.Register(this);
+			}
 		}
 
 		public Transform transform { get; private set; }

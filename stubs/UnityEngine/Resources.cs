@@ -135,6 +135,11 @@ namespace UnityEngine
 				ImageSize(File.ReadAllBytes(file), out width, out height);
 				asset = new Texture2D(width, height);
 			}
+			else if (extension == ".prefab")
+			{
+				// A prefab is an engine scene, which is not written here: its file is a blank placeholder.
+				asset = new GameObject(name, false);
+			}
 			else
 			{
 				return null;

@@ -3,6 +3,9 @@ using Torteza.Scene;
 using UnityEngine;
 using Xunit;
 
+// The engine stand-in is one process-wide world: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Torteza.Tests
 {
 	// The state machine every scene runs its modes on.

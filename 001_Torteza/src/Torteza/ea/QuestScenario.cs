@@ -195,10 +195,7 @@ namespace Torteza.ea
 							enemy.potions = new QuestResult.Potion[potions.Count];
 							for(int i = 0;i < enemy.potions.Length;i++)
 							{
-								// The key is built from the step index, not the loop counter, so
-								// every slot reads the same entry; with step index 2 each slot
-								// reads key "3".
-								IDictionary potion = potions[ (index + 1).ToString() ] as IDictionary;
+								IDictionary potion = potions[ (i + 1).ToString() ] as IDictionary;
 								enemy.potions[i] = new QuestResult.Potion();
 								enemy.potions[i].id = JsonAccessor.TryGetValueJ( potion, "id", 0);
 								enemy.potions[i].name = JsonAccessor.TryGetValueJ( potion, "name", string.Empty);

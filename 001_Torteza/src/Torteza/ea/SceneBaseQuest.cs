@@ -1075,7 +1075,7 @@ namespace Torteza.ea
 			ShowObject(stepObj, OBJECT_POS);
 			CntlAudio.GetInstance().playSe(CntlAudio.SE_ID.BOX_ON);
 			isTreasureOpened = false;
-			lm.QuestCommand = null;
+			ClearCommandExceptReturn();
 
 			if (treasure.isSeamless)
 			{
@@ -1206,7 +1206,7 @@ namespace Torteza.ea
 
 		private void ModeRaidBossStart()
 		{
-			lm.QuestCommand = null;
+			ClearCommandExceptReturn();
 			if (!lm.Visibility(LayoutManager.PART_MAIN))
 			{
 				QuestOpenLayout(LAYOUT_QUEST_PAGE, LayoutUrl.GetUrl(LayoutUrl.PARTS_URL.QUEST_RAID_LIST), false, false, null);
@@ -1250,7 +1250,7 @@ namespace Torteza.ea
 			QuestResult.RaidBossItem item = (QuestResult.RaidBossItem)resultPack.result[resultIndex];
 			stepObj = magicPotObj;
 			ShowObject(stepObj, OBJECT_POS);
-			lm.QuestCommand = null;
+			ClearCommandExceptReturn();
 
 			if (item.bossItemType == QuestResult.RaidBossItem.ITEM_ETHER)
 			{
@@ -1295,7 +1295,7 @@ namespace Torteza.ea
 		 =================================================*/
 		private void ModePartyMemberStart()
 		{
-			lm.QuestCommand = null;
+			ClearCommandExceptReturn();
 			string js = null;
 			if (resultPack.partyMemberInfo != null)
 			{
@@ -1322,7 +1322,7 @@ namespace Torteza.ea
 		 =================================================*/
 		private void ModeAreaBossStart()
 		{
-			lm.QuestCommand = null;
+			ClearCommandExceptReturn();
 			if (!IsReady(areaBossObj) || !IsReady(playerObj))
 			{
 				// モデルがないので戦えない
@@ -1387,7 +1387,7 @@ namespace Torteza.ea
 		 =================================================*/
 		private void ModeFinishEventStart()
 		{
-			lm.QuestCommand = null;
+			ClearCommandExceptReturn();
 			StartNextFinishEvent();
 		}
 
@@ -1460,7 +1460,7 @@ namespace Torteza.ea
 		 =================================================*/
 		private void ModeHpShortageStart()
 		{
-			lm.QuestCommand = null;
+			ClearCommandExceptReturn();
 			LayoutUrl.PARTS_URL page = IsTutorialQuest() ? LayoutUrl.PARTS_URL.QUEST_HP_LOW_TUTORIAL : LayoutUrl.PARTS_URL.QUEST_HP_LOW;
 			QuestOpenLayout(LAYOUT_QUEST_PAGE, LayoutUrl.GetUrl(page), false, false, null);
 		}
@@ -1524,7 +1524,7 @@ namespace Torteza.ea
 		 =================================================*/
 		private void ModeWaitCommandStart()
 		{
-			lm.QuestCommand = null;
+			ClearCommandExceptReturn();
 			if (uiCtrl != null)
 			{
 				uiCtrl.SetVisibleTouchIcon(true);
@@ -1685,6 +1685,17 @@ namespace Torteza.ea
 		private bool IsTutorialQuest()
 		{
 			return GetApiLoaderType() == EaQuestBaseLoader.ApiType.TUTORIAL;
+		}
+
+		/// <summary>
+		/// 前に届いたコマンドを捨てる（演出中に押された帰還は残す）
+		/// </summary>
+		private void ClearCommandExceptReturn()
+		{
+			if (String.Compare(lm.QuestCommand, COMMAND_RETURN) != 0)
+			{
+				lm.QuestCommand = null;
+			}
 		}
 
 		/// <summary>

@@ -54,11 +54,6 @@ namespace Torteza.ea.eaGui
 			insertionStartTime = Time.time;
 		}
 
-		public bool IsPlayingInsertion()
-		{
-			return insertion != null;
-		}
-
 		/// <summary>
 		/// フロア数アニメーション表示（画面の中央）
 		/// </summary>
