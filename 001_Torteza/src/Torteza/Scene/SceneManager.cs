@@ -31,6 +31,8 @@ namespace Torteza.Scene
         private static SceneObject _NextScene = null;
         /// <summary>シーンスタック</summary>
         private static Stack<SceneObject> SceneStack = new Stack<SceneObject>();
+        /// <summary>スタックしたシーンの名前</summary>
+        private static Stack<string> SceneNameStack = new Stack<string>();
         /// <summary>無効なシーン</summary>
         private static SceneObject DummyScene = new SceneObject();
         /// <summary>無効な遷移エフェクト（フェードイン）</summary>
@@ -288,6 +290,7 @@ namespace Torteza.Scene
                     CurrentScene.Instance.OnSuspend();
                     CurrentScene.Status = SceneObject.States.STATE_SUSPEND;
                     SceneStack.Push(CurrentScene);
+                    SceneNameStack.Push(CurrentSceneName);
                     break;
 
                 case ChangeStates.CHANGE_TRANSITION:
@@ -302,6 +305,7 @@ namespace Torteza.Scene
                     CurrentScene.Status = SceneObject.States.STATE_END;
                     // ChangePop accepts only a non-empty stack, so this Pop has a scene to return.
                     NextScene = SceneStack.Pop();
+                    NextSceneName = SceneNameStack.Pop();
                     break;
 
                 case ChangeStates.CHANGE_ROOT:
@@ -316,8 +320,10 @@ namespace Torteza.Scene
                         SceneObject so = SceneStack.Pop();
                         so.Instance.OnEnd();
                         so.Status = SceneObject.States.STATE_END;
+                        SceneNameStack.Pop();
                     }
                     NextScene = SceneStack.Pop();
+                    NextSceneName = SceneNameStack.Pop();
                     break;
             }
 
