@@ -6,22 +6,30 @@ using UnityEngine;
 
 namespace Example
 {
-	// Starts the server stand-in and the game, and runs frames at 30 a second, printing the log and each scene
-	// change. Each line on standard input (or argument) is a link a page sends, handed to the main web view as the
+	// Starts the game against the server stand-in (its own, or one already running: --server HTTP_PORT HTTPS_PORT)
+	// and runs frames, printing the log and each scene change, until --frames N have run or --until SCENE is
+	// reached. Each line on standard input (or argument) is a link a page sends, handed to the main web view as the
 	// device delivers it, e.g. appcommand://page=profile&userid=1
 	public static class Program
 	{
 		public static int Main(string[] args)
 		{
 			int frames = int.MaxValue;
+			string until = null;
+			GameServer.ServerAddresses addresses = null;
 			var links = new ConcurrentQueue<string>();
 			for (int i = 0; i < args.Length; i++) {
 				if (args[i] == "--frames") frames = int.Parse(args[++i]);
+				else if (args[i] == "--until") until = args[++i];
+				else if (args[i] == "--server") addresses = new GameServer.ServerAddresses { HttpPort = int.Parse(args[++i]), HttpsPort = int.Parse(args[++i]) };
 				else links.Enqueue(args[i]);
 			}
-			var server = new GameServer.Server();
-			var addresses = server.Start();
-			Console.WriteLine("server stand-in: " + addresses.HttpUrl + " " + addresses.HttpsUrl);
+			GameServer.Server server = null;
+			if (addresses == null) {
+				server = new GameServer.Server();
+				addresses = server.Start();
+				Console.WriteLine("server stand-in: " + addresses.HttpUrl + " " + addresses.HttpsUrl);
+			}
 			new Thread(() => { string line; while ((line = Console.In.ReadLine()) != null) links.Enqueue(line.Trim()); }) { IsBackground = true }.Start();
 
 			Start.Boot(addresses);
@@ -31,6 +39,7 @@ namespace Example
 				if (SceneManager.CurrentSceneName != scene) {
 					scene = SceneManager.CurrentSceneName;
 					Console.WriteLine("scene: " + scene);
+					if (scene == until) break;
 				}
 				string link;
 				AndroidWebView view = AndroidWebView.Find("LayoutManagerWebView0");
@@ -38,9 +47,10 @@ namespace Example
 					Console.WriteLine("link: " + link);
 					view.SendUrl(link);
 				}
-				Thread.Sleep(1000 / 30);
+				Thread.Sleep(1);
 			}
-			server.Stop();
+			EngineLoop.Quit();
+			if (server != null) server.Stop();
 			return 0;
 		}
 	}

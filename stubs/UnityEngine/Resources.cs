@@ -137,8 +137,7 @@ namespace UnityEngine
 			}
 			else if (extension == ".prefab")
 			{
-				// A prefab is an engine scene, which is not written here: its file is a blank placeholder.
-				asset = new GameObject(name, false);
+				asset = LoadPrefab(file, name);
 			}
 			else
 			{
@@ -147,6 +146,33 @@ namespace UnityEngine
 			asset.name = name;
 			loaded[file] = asset;
 			return asset;
+		}
+
+		// A prefab is an engine scene, which is not written here: its file is a blank placeholder, an empty object
+		// with, a line each, the scripts that the game expects on it (by type name), which keep their defaults.
+		static GameObject LoadPrefab(string file, string name)
+		{
+			GameObject prefab = new GameObject(name, false);
+			foreach (string line in File.ReadAllLines(file))
+			{
+				string typeName = line.Trim();
+				if (typeName.Length == 0)
+				{
+					continue;
+				}
+				foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+				{
+					Type type = assembly.GetType(typeName);
+					if (type != null)
+					{
+						Component c = (Component)Activator.CreateInstance(type, true);
+						c.gameObject = prefab;
+						prefab.components.Add(c);
+						break;
+					}
+				}
+			}
+			return prefab;
 		}
 
 		// The pixel size written in a PNG or JPEG header (1x1 when the file does not say).
