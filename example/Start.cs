@@ -32,6 +32,10 @@ namespace Example
 			NewCamera("SkyCamera").gameObject.AddComponent<Skybox>();
 			NewCamera("DR2DCamera");
 			NewCamera("DR2DBGCamera");
+			// The NGUI camera and the anchor the game puts its native UI under.
+			Camera ui = NewCamera("NGUICamera");
+			ui.gameObject.AddComponent<UICamera>();
+			new GameObject("NGUIAnchor").transform.parent = ui.transform;
 
 			GameObject audio = new GameObject("CntlAudio");
 			CntlAudio sound = audio.AddComponent<CntlAudio>();

@@ -330,7 +330,13 @@ namespace GameServer
 			}
 			html.Append("<p><a href=\"appcommand://page=mypage\">Home</a></p>\n</body></html>\n");
 			request.SetCookies.Clear();
-			return new Reply { ContentType = "text/html; charset=utf-8", Body = Encoding.UTF8.GetBytes(html.ToString()) };
+			Reply page = new Reply { ContentType = "text/html; charset=utf-8", Body = Encoding.UTF8.GetBytes(html.ToString()) };
+			// The client's web view learns from its pages that the tutorial is over.
+			if (player != null && player.TutorialFinished)
+			{
+				page.SetCookies.Add("tutorialFinished=1; path=/");
+			}
+			return page;
 		}
 	}
 }

@@ -1,6 +1,11 @@
-// Stand-in for the device's web view plug-in (net.gree.unitywebview.WebViewPlugin): no page is shown or fetched; each
-// view keeps what the game gives it and talks back to the game object it was made for, as the device does.
+// Stand-in for the device's web view plug-in (net.gree.unitywebview.WebViewPlugin): no page is shown; a page loaded
+// over HTTP is fetched only for the cookies it sets; each view keeps what the game gives it and talks back to the game
+// object it was made for, as the device does.
+using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Net.Http;
+using System.Threading;
 
 namespace UnityEngine
 {
@@ -30,6 +35,40 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			views.Clear();
+			cookies = null;
+		}
+
+		// The cookies of the game's pages: one store for every view, kept on the device across runs, as the device's
+		// web view keeps them.
+		static List<string> cookies;
+
+		public static List<string> Cookies
+		{
+			get
+			{
+				if (cookies == null)
+				{
+					string file = CookieFile();
+					cookies = File.Exists(file) ? new List<string>(File.ReadAllLines(file)) : new List<string>();
+				}
+				return cookies;
+			}
+		}
+
+		static string CookieFile()
+		{
+			Directory.CreateDirectory(AndroidDevice.Folder);
+			return Path.Combine(AndroidDevice.Folder, "cookies");
+		}
+
+		// "key=value" in place of any cookie of that key (attributes after ';' dropped).
+		static void SetCookie(string cookie)
+		{
+			string pair = cookie.Split(';')[0].Trim();
+			string key = pair.Split('=')[0] + "=";
+			Cookies.RemoveAll(c => c.StartsWith(key, StringComparison.Ordinal));
+			Cookies.Add(pair);
+			File.WriteAllLines(CookieFile(), Cookies);
 		}
 
 		// Given at Init.
@@ -56,8 +95,7 @@ namespace UnityEngine
 
 		// Scripts run in the page, in order.
 		public readonly List<string> EvaluatedJS = new List<string>();
-		// "key=value" cookies given for the game's pages and for Connect's.
-		public readonly List<string> Cookies = new List<string>();
+		// "key=value" cookies given for Connect's pages.
 		public readonly List<string> ConnectCookies = new List<string>();
 
 		public int NextViewsCreated { get; private set; }
@@ -106,9 +144,41 @@ namespace UnityEngine
 		void Load(string url)
 		{
 			Url = url;
+			if (url.StartsWith("http", StringComparison.Ordinal))
+			{
+				Fetch(url);
+			}
 			AndroidDevice.Withdraw(this, "CallFromWebViewLoadFinish");
 			Send("CallFromWebViewLoadStart", Type.ToString());
 			Send("CallFromWebViewLoadFinish", Type.ToString());
+		}
+
+		// The page's answer sets its cookies in the store; a page that can't be had sets none.
+		static void Fetch(string url)
+		{
+			try
+			{
+				using (HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Get, url))
+				using (CancellationTokenSource limit = new CancellationTokenSource(TimeSpan.FromSeconds(10)))
+				{
+					request.Headers.TryAddWithoutValidation("Cookie", string.Join("; ", Cookies));
+					using (HttpResponseMessage response = HostTable.Client.SendAsync(request, limit.Token).GetAwaiter().GetResult())
+					{
+						IEnumerable<string> set;
+						if (response.Headers.TryGetValues("Set-Cookie", out set))
+						{
+							foreach (string cookie in set)
+							{
+								SetCookie(cookie);
+							}
+						}
+					}
+				}
+			}
+			catch (Exception e)
+			{
+				Debug.LogWarning("web view: " + url + ": " + e.Message);
+			}
 		}
 
 		internal sealed class Peer : JavaPeer
@@ -178,20 +248,21 @@ namespace UnityEngine
 					}
 					return null;
 				case "PutSetCookie":
-					v.Cookies.Add(Arg<string>(method, args, 1, 0));
+					SetCookie(Arg<string>(method, args, 1, 0));
 					return null;
 				case "PutSetCookieToConnect":
 					v.ConnectCookies.Add(Arg<string>(method, args, 1, 0));
 					return null;
 				case "ClearCookie":
 					string key = Arg<string>(method, args, 1, 0) + "=";
-					v.Cookies.RemoveAll(c => c.StartsWith(key, System.StringComparison.Ordinal));
-					v.ConnectCookies.RemoveAll(c => c.StartsWith(key, System.StringComparison.Ordinal));
+					Cookies.RemoveAll(c => c.StartsWith(key, StringComparison.Ordinal));
+					File.WriteAllLines(CookieFile(), Cookies);
+					v.ConnectCookies.RemoveAll(c => c.StartsWith(key, StringComparison.Ordinal));
 					return null;
 				case "RequestCookie":
 					// The cookies of the game's pages, as a Cookie header reads.
 					NoArgs(method, args);
-					v.Send("CallFromCookie", string.Join("; ", v.Cookies));
+					v.Send("CallFromCookie", string.Join("; ", Cookies));
 					return null;
 				case "clearWebViewCache":
 					NoArgs(method, args);
