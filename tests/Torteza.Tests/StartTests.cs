@@ -1,14 +1,10 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Text;
 using Xunit;
 
 namespace Torteza.Tests
 {
-	// The program as it starts: the example (the engine's part) in a process of its own, the device's files kept in
-	// a folder between runs, against the server stand-in.
 	public class StartTests
 	{
 		[Fact]
@@ -17,12 +13,12 @@ namespace Torteza.Tests
 			var server = new GameServer.Server();
 			server.State.IsUsedAvatar = false;
 			var addresses = server.Start();
-			string device = Path.Combine(Path.GetTempPath(), "torteza-start-" + Guid.NewGuid().ToString("N"));
+			string device = GameRun.NewDevice();
 			try
 			{
 				// The home's native HUD is a prefab, which is not here: the first run is read up to the home.
 				string[] atHome = null;
-				string first = Run(addresses, device, "--frames 2500", line =>
+				string first = GameRun.Run(addresses, device, "--frames 2500", line =>
 				{
 					if (line == "scene: SceneTutorial") return "appcommand://state=tutorialloginnewaccount&page=mypage";
 					if (line == "scene: SceneWebHome") lock (server.State) atHome = server.State.Requests.ToArray();
@@ -40,7 +36,7 @@ namespace Torteza.Tests
 					server.State.Requests.Clear();
 				}
 
-				string second = Run(addresses, device, "--until SceneWebHome", line => null);
+				string second = GameRun.Run(addresses, device, "--until SceneWebHome", line => null);
 				Assert.EndsWith("scene: SceneTitle\nscene: SceneWebHome\n", second);
 				Assert.DoesNotContain("Exception", second);
 				lock (server.State)
@@ -54,34 +50,6 @@ namespace Torteza.Tests
 				server.Stop();
 				Directory.Delete(device, true);
 			}
-		}
-
-		// Runs the example; what onLine answers to a line of its output is sent as a page's link.
-		static string Run(GameServer.ServerAddresses server, string device, string stop, Func<string, string> onLine)
-		{
-			var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll") + " --server " + server.HttpPort + " " + server.HttpsPort + " " + stop)
-			{
-				RedirectStandardOutput = true,
-				RedirectStandardInput = true,
-				UseShellExecute = false
-			};
-			start.Environment["UNITY_STANDIN_DATA"] = device;
-			var log = new StringBuilder();
-			using (Process example = Process.Start(start))
-			{
-				string line;
-				while ((line = example.StandardOutput.ReadLine()) != null)
-				{
-					log.Append(line).Append('\n');
-					string link = onLine(line);
-					if (link != null)
-					{
-						example.StandardInput.WriteLine(link);
-					}
-				}
-				Assert.True(example.WaitForExit(60000));
-			}
-			return log.ToString();
 		}
 	}
 }

@@ -1,0 +1,75 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using Xunit;
+
+namespace Torteza.Tests
+{
+	// The program as it starts: the example (the engine's part) in a process of its own, the device's files kept in a
+	// folder between runs, against the server stand-in. As a fixture: one server and one device whose player has been
+	// through the tutorial, so that each run signs in with the stored account straight to the home.
+	public sealed class GameRun : IDisposable
+	{
+		public readonly GameServer.Server Server = new GameServer.Server();
+		public readonly GameServer.ServerAddresses Addresses;
+		public readonly string Device = NewDevice();
+
+		public GameRun()
+		{
+			Server.State.IsUsedAvatar = false;
+			Addresses = Server.Start();
+			Run(Addresses, Device, "--frames 2500", line => line == "scene: SceneTutorial" ? "appcommand://state=tutorialloginnewaccount&page=mypage" : null);
+		}
+
+		// From Main to the home, then the links that onLine answers to the lines of the log, until the scene is reached.
+		public string Run(string untilScene, Func<string, string> onLine)
+		{
+			return Run(Addresses, Device, "--frames 5000 --until " + untilScene, onLine);
+		}
+
+		public void Dispose()
+		{
+			Server.Stop();
+			Directory.Delete(Device, true);
+		}
+
+		public static string NewDevice()
+		{
+			return Path.Combine(Path.GetTempPath(), "torteza-device-" + Guid.NewGuid().ToString("N"));
+		}
+
+		// Runs the example; what onLine answers to a line of its output is sent as a page's link.
+		public static string Run(GameServer.ServerAddresses server, string device, string arguments, Func<string, string> onLine)
+		{
+			var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll") + " --server " + server.HttpPort + " " + server.HttpsPort + " " + arguments)
+			{
+				RedirectStandardOutput = true,
+				RedirectStandardInput = true,
+				UseShellExecute = false
+			};
+			start.Environment["UNITY_STANDIN_DATA"] = device;
+			var log = new StringBuilder();
+			using (Process example = Process.Start(start))
+			{
+				string line;
+				while ((line = example.StandardOutput.ReadLine()) != null)
+				{
+					log.Append(line).Append('\n');
+					string link = onLine(line);
+					if (link != null)
+					{
+						example.StandardInput.WriteLine(link);
+					}
+				}
+				Assert.True(example.WaitForExit(60000));
+			}
+			return log.ToString();
+		}
+	}
+
+	[CollectionDefinition("game")]
+	public class GameCollection : ICollectionFixture<GameRun>
+	{
+	}
+}
