@@ -42,6 +42,9 @@ namespace Example
 			sound.bgmSource = audio.AddComponent<AudioSource>();
 			sound.seSource = audio.AddComponent<AudioSource>();
 
+			new GameObject("AppSNS").AddComponent<AppSNS>();
+			new GameObject("ConnectMigrationController").AddComponent<Torteza.ea.ConnectMigrationController>();
+
 			Main game = new GameObject("Main").AddComponent<Main>();
 			game.cameraList = new[] { main };
 			return game;

@@ -1,0 +1,230 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace Torteza.Tests
+{
+	[Collection("game")]
+	public class WebJobTests
+	{
+		readonly GameRun run;
+
+		public WebJobTests(GameRun run)
+		{
+			this.run = run;
+		}
+
+		GameServer.Player Player
+		{
+			get { return run.Server.State.Accounts[0].Player; }
+		}
+
+		string[] Requests()
+		{
+			lock (run.Server.State)
+			{
+				return run.Server.State.Requests.ToArray();
+			}
+		}
+
+		// From the home the links are sent; once the scene is reached, the run waits (10 s at most) until the server
+		// has had the request awaited, then quits. Gives the log and the server's requests of this run.
+		string Visit(string scene, string awaited, out string[] requests, params string[] links)
+		{
+			lock (run.Server.State)
+			{
+				run.Server.State.Requests.Clear();
+			}
+			string[] seen = null;
+			string log = run.Run("None", line =>
+			{
+				if (line == "scene: SceneWebHome" && links.Length > 0)
+				{
+					return string.Join("\n", links);
+				}
+				if (line == "scene: " + scene && seen == null)
+				{
+					seen = WaitFor(awaited);
+					return "appcommand://state=application_quit";
+				}
+				return null;
+			});
+			Assert.Contains("scene: " + scene + "\n", log);
+			requests = seen;
+			return log;
+		}
+
+		// Polls the server (10 s at most) until it has had the request.
+		string[] WaitFor(string awaited)
+		{
+			Stopwatch wait = Stopwatch.StartNew();
+			while (!Requests().Contains(awaited) && wait.ElapsedMilliseconds < 10000)
+			{
+				Thread.Sleep(20);
+			}
+			return Requests();
+		}
+
+		static string After(string log, string marker)
+		{
+			return log.Substring(log.IndexOf(marker));
+		}
+
+		[Fact]
+		public void TheHomeStartsThePlayerAndMyPageThenShowsThePendingNotice()
+		{
+			lock (run.Server.State)
+			{
+				Player.Notices.Add(new Dictionary<string, string> { { "page", "help" } });
+			}
+			string[] requests;
+			string log = Visit("SceneWebMain", "GET help", out requests);
+			Assert.Contains("scene: SceneWebHome\nscene: SceneWebMain\n", log);
+			int profile = Array.IndexOf(requests, "POST profile-api/start");
+			int mypage = Array.IndexOf(requests, "POST mypage-api/start");
+			Assert.True(profile >= 0 && mypage > profile, string.Join(", ", requests));
+			Assert.True(Array.IndexOf(requests, "GET help") > mypage);
+			lock (run.Server.State)
+			{
+				Assert.Empty(Player.Notices);
+			}
+		}
+
+		[Fact]
+		public void TheBootPageIsShownAtTheTitleAndItsCloseLinkGoesOnToTheHome()
+		{
+			lock (run.Server.State)
+			{
+				run.Server.State.BootInfoPageUrl = Uri.EscapeDataString("information/boot");
+				run.Server.State.Requests.Clear();
+			}
+			try
+			{
+				string log = run.Run("SceneWebHome", line => line == "scene: SceneTitle" && WaitFor("GET information/boot").Contains("GET information/boot") ? "appcommand://state=boot_page_close" : null);
+				Assert.EndsWith("scene: SceneTitle\nlink: appcommand://state=boot_page_close\nscene: SceneWebHome\n", log);
+			}
+			finally
+			{
+				lock (run.Server.State)
+				{
+					run.Server.State.BootInfoPageUrl = string.Empty;
+				}
+			}
+		}
+
+		[Fact]
+		public void AWebMainLinkLoadsItsPageInTheMainView()
+		{
+			string[] requests;
+			string log = Visit("SceneWebMain", "GET mypage/news", out requests, "appcommand://page=webmain&url=mypage%2Fnews");
+			Assert.Contains("GET mypage/news", requests);
+			Assert.DoesNotContain("Exception", After(log, "scene: SceneWebMain"));
+		}
+
+		[Fact]
+		public void AProfileLinkFetchesThatPlayersRecordAndLoadsItsAvatar()
+		{
+			string[] requests;
+			Visit("SceneProfile", "GET appli/1_4/Unity/4_6_9f1/android/weapons/weapon_010300.unity3d", out requests, "appcommand://page=profile&userid=2001");
+			int profile = Array.IndexOf(requests, "POST profile-api/start/2001");
+			Assert.True(profile >= 0, string.Join(", ", requests));
+			Assert.True(Array.IndexOf(requests, "GET appli/1_4/Unity/4_6_9f1/android/weapons/weapon_010300.unity3d") > profile);
+		}
+
+		[Fact]
+		public void APartyLinkFetchesTheMembersAndTheirBackground()
+		{
+			string[] requests;
+			Visit("SceneParty", "GET images/party/background/party_bg_001.jpg", out requests, "appcommand://page=party&partyid=1");
+			Assert.Contains("POST party-api/start/1", requests);
+			Assert.Contains("GET images/party/background/party_bg_001.jpg", requests);
+		}
+
+		[Fact]
+		public void VersionUpAndMaintenanceLinksShowTheirErrorPages()
+		{
+			string[] requests;
+			Visit("SceneAlert", "GET error/upgrade", out requests, "appcommand://page=versionup");
+			Assert.Contains("GET error/upgrade", requests);
+			Visit("SceneMaintenance", "GET error/maintenance", out requests, "appcommand://page=maintenance");
+			Assert.Contains("GET error/maintenance", requests);
+		}
+
+		[Fact]
+		public void AWebNetworkErrorIsLoggedOnceToTheServerAndShowsTheErrorScene()
+		{
+			lock (run.Server.State)
+			{
+				run.Server.State.ErrorLogs.Clear();
+			}
+			string[] requests;
+			Visit("SceneWebViewError", "POST native-app/error-log", out requests, "appcommand://state=webnetworkerror&error=quest%20page%20lost");
+			lock (run.Server.State)
+			{
+				Assert.Single(run.Server.State.ErrorLogs, m => m.Contains("quest page lost"));
+			}
+		}
+
+		// Responses slower than timeOverSeconds are kept in a file on the device and sent at the next start.
+		[Fact]
+		public void TheSlowResponsesKeptOnTheDeviceAreSentAtTheNextStart()
+		{
+			string file = Directory.GetFiles(run.Device, "time_over.txt", SearchOption.AllDirectories).Single();
+			File.WriteAllText(file, "boot 6.2s\nmypage 7.9s\n");
+			lock (run.Server.State)
+			{
+				run.Server.State.PerformanceLogs.Clear();
+			}
+			run.Run("SceneWebHome", line => null);
+			lock (run.Server.State)
+			{
+				Assert.StartsWith("boot 6.2s\nmypage 7.9s\n", Assert.Single(run.Server.State.PerformanceLogs));
+			}
+			Assert.Equal(string.Empty, File.ReadAllText(file));
+		}
+
+		[Fact]
+		public void TheSettingPageAndItsSoundSwitchesAreSavedOnTheDevice()
+		{
+			string file = Directory.GetFiles(run.Device, "sound_setting.dat", SearchOption.AllDirectories).Single();
+			byte[] before = File.ReadAllBytes(file);
+			string[] requests;
+			Visit("SceneWebMain", "GET config", out requests, "appcommand://state=setting_bgm_off", "appcommand://page=setting");
+			Assert.Contains("GET config", requests);
+			byte[] off = File.ReadAllBytes(file);
+			Assert.NotEqual(before, off);
+			Visit("SceneWebMain", "GET config", out requests, "appcommand://state=setting_bgm_on", "appcommand://page=setting");
+			Assert.Equal(before, File.ReadAllBytes(file));
+		}
+
+		[Fact]
+		public void AMigrationKeyIsMadeForTheAccount()
+		{
+			int keys;
+			lock (run.Server.State)
+			{
+				keys = run.Server.State.MigrationKeys.Count;
+			}
+			string[] requests;
+			Visit("SceneWebMain", "POST connect_api/index_api.php", out requests, "appcommand://state=createmigrationkey&url=user%40mail.example", "appcommand://page=setting");
+			lock (run.Server.State)
+			{
+				Assert.Equal(keys + 1, run.Server.State.MigrationKeys.Count);
+			}
+		}
+
+		// No partner app is installed on the device: no points are asked for, the page's fallback URL is loaded.
+		[Fact]
+		public void ABootWithPointLinkWithoutThePartnerAppLoadsItsFallbackPage()
+		{
+			string[] requests;
+			Visit("SceneWebMain", "GET config", out requests, "appcommand://state=application_boot_with_point&appname=partner&schemeurl=partner%3A%2F%2Fboot&url=campaign%2Fpartner", "appcommand://page=setting");
+			Assert.Contains("GET campaign/partner", requests);
+			Assert.DoesNotContain("POST campaign_app-boot-api/point", requests);
+		}
+	}
+}
