@@ -32,6 +32,7 @@ namespace Example
 			NewCamera("SkyCamera").gameObject.AddComponent<Skybox>();
 			NewCamera("DR2DCamera");
 			NewCamera("DR2DBGCamera");
+			NewCamera("OrthoCamera");
 			// The NGUI camera and the anchor the game puts its native UI under.
 			Camera ui = NewCamera("NGUICamera");
 			ui.gameObject.AddComponent<UICamera>();

@@ -122,7 +122,7 @@ public class Loading : MonoBehaviour
 	/// <summary>
 	/// マップモデルID設定
 	/// </summary>
-	public	static	string		MapModelId {	set { mapModelId = value; } }
+	public	static	string		MapModelId {	set { mapModelId = value ?? string.Empty; } }
 
 	/// <summary>
 	/// Loadingを取得

@@ -324,7 +324,7 @@ namespace GameServer
 			{
 				foreach (QuestDef quest in state.Catalog.Quests.Where(q => q.AreaId == areaId))
 				{
-					string command = "appcommand://page=questaction&questid=" + quest.QuestId + "&questtype=&questlevel=1&treasureid=0&mapmodelid=" + quest.MapModelId;
+					string command = "appcommand://page=questaction&questid=" + quest.QuestId + "&questtype=&questlevel=1&mapmodelid=" + quest.MapModelId;
 					html.Append("<p><a href=\"").Append(WebUtility.HtmlEncode(command)).Append("\">").Append(WebUtility.HtmlEncode(quest.Name)).Append("</a></p>\n");
 				}
 			}

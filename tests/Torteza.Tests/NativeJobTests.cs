@@ -1,0 +1,186 @@
+using System.Linq;
+using Xunit;
+
+namespace Torteza.Tests
+{
+	// The native scenes' jobs, reached from the home with the link a page sends. Their UIs are prefabs, which are not
+	// here: each run is read up to where the scene creates its UI.
+	[Collection("game")]
+	public class NativeJobTests
+	{
+		readonly GameRun run;
+
+		public NativeJobTests(GameRun run)
+		{
+			this.run = run;
+		}
+
+		// From Main to the home, the link sent there, then a few hundred frames; the log from the link on and the requests.
+		string RunLink(string link, out string[] requests, int frames = 600)
+		{
+			lock (run.Server.State)
+			{
+				run.Server.State.Requests.Clear();
+			}
+			bool sent = false;
+			string log = GameRun.Run(run.Addresses, run.Device, "--frames " + frames, line =>
+			{
+				if (sent || line != "scene: SceneWebHome" || link == null) return null;
+				sent = true;
+				return link;
+			});
+			lock (run.Server.State)
+			{
+				requests = run.Server.State.Requests.ToArray();
+			}
+			return link == null ? log : log.Substring(log.IndexOf("link: " + link + "\n"));
+		}
+
+		// The first exception after the scene change, where the scene creates its UI (prefab): the stack names the step reached.
+		static string FirstException(string log, string scene)
+		{
+			string after = log.Substring(log.IndexOf("scene: " + scene + "\n"));
+			int at = after.IndexOf("[Exception]");
+			Assert.True(at >= 0);
+			int end = after.IndexOf("\n[Exception]", at + 1);
+			return end < 0 ? after.Substring(at) : after.Substring(at, end - at);
+		}
+
+		GameServer.Player Player
+		{
+			get { return run.Server.State.Accounts.Single().Player; }
+		}
+
+		[Fact]
+		public void NativeHomeIsTheHomeWhenTheServerSaysSoAndStartsFromItsInit()
+		{
+			string[] requests;
+			string log;
+			lock (run.Server.State) run.Server.State.IsUsedNativeHome = true;
+			try
+			{
+				log = RunLink(null, out requests);
+			}
+			finally
+			{
+				lock (run.Server.State) run.Server.State.IsUsedNativeHome = false;
+			}
+			Assert.Contains("scene: SceneTitle\nscene: SceneNativeHome\n", log);
+			Assert.DoesNotContain("SceneWebHome", log);
+			Assert.Contains("POST native-mypage_api/init", requests);
+			Assert.DoesNotContain("POST mypage-api/start", requests);
+			// The init's reply parsed without error: the scene goes on to its UI (not here) and not to its error exit.
+			string first = FirstException(log, "SceneNativeHome");
+			Assert.Contains("The Object you want to instantiate is null", first);
+			Assert.Contains("SceneNativeHome.ModePlayingStart", first);
+		}
+
+		[Fact]
+		public void BootCampHomeLoadsItsInitAndThePlayersAvatar()
+		{
+			string[] requests;
+			string log = RunLink("appcommand://page=boot-camp-home", out requests);
+			Assert.Contains("scene: SceneBootCampHome\n", log);
+			Assert.Equal(1, requests.Count(r => r == "POST boot-camp_home-api/init"));
+			// Slot 0 of the reply's members is the player: its avatar is loaded before the UI starts.
+			Assert.Contains(requests, r => r.StartsWith("GET appli/") && r.Contains("/chr/avatar/body/body_m_"));
+			Assert.Contains("SceneBootCampHome.ModePlayingStart", log);
+			Assert.DoesNotContain("SceneBootCampHome.ModeExit", log);
+		}
+
+		[Fact]
+		public void BoostLinksOpenTheBuildUpAndEvolutionPages()
+		{
+			string[] requests;
+			string log = RunLink("appcommand://page=buildup", out requests, 300);
+			Assert.Contains("scene: SceneWebMain\n", log);
+			Assert.Contains("GET buildup-weapon/index", requests);
+			log = RunLink("appcommand://page=evolution-ability", out requests, 300);
+			Assert.Contains("scene: SceneWebMain\n", log);
+			Assert.Contains("GET evolution-ability/index", requests);
+			Assert.DoesNotContain("GET buildup-weapon/index", requests);
+		}
+
+		[Fact]
+		public void AvatarThemeShowcaseLoadsTheThemesOutfit()
+		{
+			string[] requests;
+			string log = RunLink("appcommand://page=avatar-theme-animation&theme=2&group=1", out requests, 1500);
+			Assert.Contains("scene: SceneAvatarShowAnimation\n", log);
+			Assert.Equal(1, requests.Count(r => r == "POST avatar_show-animation-api/avatar-info"));
+			// Theme 2 is the helm (602), the chain mail (702) and the greaves (802): they replace the player's own parts.
+			Assert.Contains(requests, r => r.EndsWith("/head/head_m_20602.unity3d"));
+			Assert.Contains(requests, r => r.EndsWith("/forearm/forearm_m_20702.unity3d"));
+			Assert.Contains(requests, r => r.EndsWith("/waist/waist_m_20802.unity3d"));
+			Assert.DoesNotContain(requests, r => r.Contains("_20701.") || r.Contains("_20801."));
+		}
+
+		[Fact]
+		public void WeaponGachaDrawsFromTheNormalOrTheEventGacha()
+		{
+			long gold;
+			int items;
+			lock (run.Server.State)
+			{
+				Player.Gold = 50000;
+				gold = Player.Gold;
+				items = Player.Items.Count;
+			}
+			string[] requests;
+			string log = RunLink("appcommand://page=gacha-animation&gachaId=1", out requests, 300);
+			Assert.Contains("scene: SceneGachaAnimation\n", log);
+			Assert.Contains("POST gacha-api/start", requests);
+			Assert.DoesNotContain("POST event_box-gacha-api/start", requests);
+			lock (run.Server.State)
+			{
+				Assert.Equal(gold - 1000, Player.Gold);
+				Assert.Equal(items + 1, Player.Items.Count);
+			}
+			// The reply was read: the scene goes on to load its atlas (a prefab, not here).
+			Assert.Contains("SceneGachaAnimation.ModeLoadAtlasStart", FirstException(log, "SceneGachaAnimation"));
+
+			log = RunLink("appcommand://page=gacha-animation&gachaId=1&eventId=1", out requests, 300);
+			Assert.Contains("scene: SceneGachaAnimation\n", log);
+			Assert.Contains("POST event_box-gacha-api/start", requests);
+			Assert.DoesNotContain("POST gacha-api/start", requests);
+			lock (run.Server.State)
+			{
+				Assert.Equal(gold - 1500, Player.Gold);
+				Assert.Equal(items + 2, Player.Items.Count);
+				Assert.Equal(1, Player.Stat("box:1"));
+			}
+
+			// An event gacha with nothing left answers an error: the scene opens the error alert, draws nothing.
+			log = RunLink("appcommand://page=gacha-animation&gachaId=1&eventId=2", out requests, 300);
+			Assert.Contains("scene: SceneGachaAnimation\n", log);
+			Assert.Contains("POST event_box-gacha-api/start", requests);
+			Assert.DoesNotContain("Exception", log.Substring(log.IndexOf("scene: SceneGachaAnimation\n")));
+			lock (run.Server.State)
+			{
+				Assert.Equal(gold - 1500, Player.Gold);
+				Assert.Equal(items + 2, Player.Items.Count);
+			}
+		}
+
+		[Fact]
+		public void NewClothAnimationLoadsTheCharacterAndItsStage()
+		{
+			string[] requests;
+			string log = RunLink("appcommand://state=newclothanimation&jobId=2&clothId=702&gender=2", out requests);
+			Assert.Contains("scene: SceneArmorGetAnimation\n", log);
+			Assert.Contains(requests, r => r.StartsWith("GET appli/") && r.EndsWith("/monster/m6003.unity3d"));
+			// Both loaded: the scene creates the models (blank placeholders, whose main asset is null).
+			Assert.Contains("SceneArmorGetAnimation.ModeNewClothLoadEnd", FirstException(log, "SceneArmorGetAnimation"));
+		}
+
+		[Fact]
+		public void TestAvatarViewIsReachedFromItsLink()
+		{
+			string[] requests;
+			string log = RunLink("appcommand://page=test-avatar-equip", out requests, 300);
+			Assert.Contains("scene: TestAvatarPreview\n", log);
+			// It goes on to create its debug equip UI (a prefab, not here), which then calls the debug API.
+			Assert.Contains("TestAvatarPreview.ModeInit", FirstException(log, "TestAvatarPreview"));
+		}
+	}
+}

@@ -1,0 +1,156 @@
+using System;
+using System.Linq;
+using GameServer;
+using Xunit;
+
+namespace Torteza.Tests
+{
+	// The home's native HUD throws each frame and holds any scene change that comes later than the link's own frame
+	// (a loading request): the jobs start from the raid top or the tyrant top, which the home's link reaches at once.
+	[Collection("game")]
+	public class QuestJobTests
+	{
+		readonly GameRun run;
+
+		public QuestJobTests(GameRun run)
+		{
+			this.run = run;
+		}
+
+		Player Player
+		{
+			get { return run.Server.State.Accounts.Single().Player; }
+		}
+
+		// From the home: the first link, then at scene `at` the second; frames run on after it. The requests the server
+		// got are returned as they were at the first exception after the second link (placeholder models then throw each frame).
+		string[] Walk(string link, string at, string link2, int frames, out string log)
+		{
+			lock (run.Server.State) run.Server.State.Requests.Clear();
+			string[] seen = null;
+			bool reached = false;
+			log = GameRun.Run(run.Addresses, run.Device, "--frames " + frames, line =>
+			{
+				if (reached && link2 != null && seen == null && line.StartsWith("[Exception]")) lock (run.Server.State) seen = run.Server.State.Requests.ToArray();
+				reached |= line == at;
+				return line == "scene: SceneWebHome" ? link : line == at ? link2 : null;
+			});
+			lock (run.Server.State) return seen ?? run.Server.State.Requests.ToArray();
+		}
+
+		[Fact]
+		public void AreaSelectAsksTheInterceptThenTheAreasAndLoadsTheMapsTheyName()
+		{
+			string log;
+			string[] requests = Walk("appcommand://page=quest", "scene: SceneAreaSelect", null, 400, out log);
+			After(log, "scene: SceneAreaSelect");
+			InOrder(requests, "POST quest-area-interceptor-api", "POST quest-area-api", "GET appli/1_4/Unity/4_6_9f1/android/textures/areaselect/01/01_map_world.unity3d", "GET appli/1_4/Unity/4_6_9f1/android/textures/areaselect/01/01_stage_1.unity3d");
+		}
+
+		// questtype picks the quest's kind: its scene and the prefix of its progress API.
+		[Fact]
+		public void QuestActionRunsTheFirstStepOfEachKindSpendingStaminaForExpAndGold()
+		{
+			string[][] kinds =
+			{
+				new[] { "", "SceneNormalQuest", "" },
+				new[] { "event1", "SceneEventQuest", "event_" },
+				new[] { "daily-match", "SceneMatchQuest", "daily-match_" },
+				new[] { "daily", "SceneDailyQuest", "daily-quest_" },
+				new[] { "emergency", "SceneEmergencyQuest", "emergency-quest_" },
+				new[] { "boot-camp", "SceneBootCampQuest", "boot-camp_" }
+			};
+			foreach (string[] kind in kinds)
+			{
+				long gold;
+				int progress;
+				lock (run.Server.State)
+				{
+					Player.Stamina = Player.StaminaMax;
+					Player.Exp = 0;
+					gold = Player.Gold;
+					Player.QuestProgress.TryGetValue(1, out progress);
+				}
+				string log;
+				string[] requests = Walk("appcommand://page=raid-top&serialId=1", "scene: SceneRaidBossTop", "appcommand://page=questaction&questid=1&questtype=" + kind[0] + "&questlevel=1&mapmodelid=9001", 2000, out log);
+				After(log, "scene: SceneInitQuest\nscene: " + kind[1]);
+				InOrder(requests, "POST quest-progress-api/init", "POST " + kind[2] + "quest-progress-api/execute");
+				lock (run.Server.State)
+				{
+					Assert.Equal(Player.StaminaMax - 5, Player.Stamina);
+					Assert.Equal(gold + 100, Player.Gold);
+					Assert.Equal(10, Player.Exp);
+					Assert.Equal((progress + 25) % 100, Player.QuestProgress[1]);
+				}
+			}
+		}
+
+		// The raid link names no map: the loading screen takes its default background.
+		[Fact]
+		public void RaidLinkFromTheRaidTopPreparesTheBossBattle()
+		{
+			string log;
+			int serial;
+			lock (run.Server.State) serial = Player.Bosses.First(b => b.Hp > 0).SerialId;
+			string[] requests = Walk("appcommand://page=raid-top&serialId=1", "scene: SceneRaidBossTop", "appcommand://page=raid&serialId=" + serial, 600, out log);
+			Assert.DoesNotContain("Exception", After(log, "scene: SceneRaidBossTop"));
+			After(log, "scene: SceneInitBossBattle");
+			Assert.Contains("POST team-api/start", requests);
+			InOrder(requests, "POST raid-battle-api/init", "POST raid-battle-api/prepare");
+		}
+
+		[Fact]
+		public void TyrantTopThenItsBattlePrepares()
+		{
+			string log;
+			string[] requests = Walk("appcommand://page=tyrant", "scene: SceneTyrantTop", "appcommand://page=tyrant-battle&mapmodelid=9003", 600, out log);
+			Assert.DoesNotContain("Exception", After(log, "scene: SceneTyrantTop"));
+			After(log, "scene: SceneInitTyrantBattle");
+			Assert.Contains("POST tyrant_display-api/start", requests);
+			InOrder(requests, "POST tyrant_battle-api/init", "POST tyrant_battle-api/prepare");
+		}
+
+		[Fact]
+		public void DailyMatchBattleStartsAMatchOnTheServer()
+		{
+			lock (run.Server.State) Player.Match = null;
+			string log;
+			string[] requests = Walk("appcommand://page=raid-top&serialId=1", "scene: SceneRaidBossTop", "appcommand://page=daily-match-battle&serialId=1", 600, out log);
+			After(log, "scene: SceneInitMatchBattle");
+			InOrder(requests, "POST daily-match_battle-api/init", "POST daily-match_battle-api/prepare");
+			lock (run.Server.State)
+			{
+				Assert.NotNull(Player.Match);
+				Assert.Equal("Rival Guild", Player.Match.Teams[1].Name);
+			}
+		}
+
+		// The background is the bgList entry keyed by "b" and the map for a battle ("q" and the map for a quest).
+		[Fact]
+		public void LoadingScreenTakesTheBattleBackgroundOfTheMap()
+		{
+			string log;
+			string[] requests = Walk("appcommand://page=raid-top&serialId=1", "scene: SceneRaidBossTop", "appcommand://page=raid&serialId=1&mapmodelid=9008", 600, out log);
+			After(log, "scene: SceneInitBossBattle");
+			InOrder(requests, "POST raid-battle-api/init", "GET appli/1_4/Unity/4_6_9f1/android/textures/loading/58.unity3d");
+		}
+
+		static string After(string log, string scene)
+		{
+			int at = log.IndexOf(scene + "\n");
+			Assert.True(at >= 0, log.Length > 4000 ? log.Substring(0, 4000) : log);
+			return log.Substring(at);
+		}
+
+		static void InOrder(string[] requests, params string[] expected)
+		{
+			int from = 0;
+			foreach (string request in expected)
+			{
+				int at = Array.IndexOf(requests, request, from);
+				Assert.True(at >= 0, request + " not after " + from + " in:\n" + string.Join("\n", requests));
+				from = at + 1;
+			}
+		}
+	}
+}
