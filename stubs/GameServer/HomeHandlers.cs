@@ -78,6 +78,10 @@ namespace GameServer
 			int progress;
 			player.QuestProgress.TryGetValue(player.CurrentQuestId, out progress);
 			Comment latest = state.PartyComments.LastOrDefault();
+			if (!state.HomeUi)
+			{
+				return reply;
+			}
 			reply["uiInfo"] = new JsonObject
 			{
 				["messageText"] = latest != null ? latest.UserName + ": " + latest.Text : string.Empty,

@@ -347,6 +347,9 @@ namespace GameServer
 		public bool Maintenance;
 		public bool IsUsedAvatar = true;
 		public bool IsUsedNativeHome;
+		// Whether my page sends the web home's HUD and pet panel (uiInfo, petInfo): their prefabs are engine scenes
+		// not written here, and a home that creates them stops there.
+		public bool HomeUi;
 		public string BootInfoPageUrl = string.Empty;
 		public bool ClearCacheDisk;
 		public string UnityVersion = "4.6.9f1";

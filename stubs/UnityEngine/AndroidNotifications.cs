@@ -62,6 +62,7 @@ namespace UnityEngine
 				{
 				case "setNotification":
 					Scheduled[Arg<string>(method, args, 3, 0)] = new KeyValuePair<string, string>(Arg<string>(method, args, 3, 1), Arg<string>(method, args, 3, 2));
+					Debug.Log("local notification " + Arg<string>(method, args, 3, 0) + " at " + Arg<string>(method, args, 3, 1) + ": " + Arg<string>(method, args, 3, 2));
 					return null;
 				case "cancelNotification":
 					Scheduled.Remove(Arg<string>(method, args, 1, 0));

@@ -151,6 +151,13 @@ namespace UnityEngine
 			AndroidDevice.Withdraw(this, "CallFromWebViewLoadFinish");
 			Send("CallFromWebViewLoadStart", Type.ToString());
 			Send("CallFromWebViewLoadFinish", Type.ToString());
+			// The plug-in's own payment view: no store is reached from this machine, so nothing is paid and the
+			// view reports it closed.
+			if (url.StartsWith("view/connectpayment", StringComparison.Ordinal))
+			{
+				Debug.Log("store: not paid: " + url);
+				Send("CallFromPaymentClose", "cancel");
+			}
 		}
 
 		// The page's answer sets its cookies in the store; a page that can't be had sets none.

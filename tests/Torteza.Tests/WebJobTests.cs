@@ -226,5 +226,75 @@ namespace Torteza.Tests
 			Assert.Contains("GET campaign/partner", requests);
 			Assert.DoesNotContain("POST campaign_app-boot-api/point", requests);
 		}
+
+		// From the home the links are sent; the run quits once a line starts with each of the awaited beginnings.
+		string UntilLines(string[] links, params string[] awaited)
+		{
+			var left = new List<string>(awaited);
+			return run.Run("None", line =>
+			{
+				if (line == "scene: SceneWebHome")
+				{
+					return string.Join("\n", links);
+				}
+				if (left.RemoveAll(line.StartsWith) > 0 && left.Count == 0)
+				{
+					return "appcommand://state=application_quit";
+				}
+				return null;
+			});
+		}
+
+		// The store is not reached from this machine: each purchase a page asks for ends unpaid.
+		[Fact]
+		public void APaymentOrARestoreOpensTheStoresViewWhichClosesUnpaid()
+		{
+			string log = UntilLines(new[] { "appcommand://state=payment&salesitemid=3&salesitemcnt=2", "appcommand://state=connectrestore" }, "store: not paid: view/connectpayment.html?productid=restore");
+			Assert.Contains("store: not paid: view/connectpayment.html?salesitemid=3&salesitemcnt=2\n", log);
+		}
+
+		[Fact]
+		public void TheServersScheduleAndThePagesHpRecoveryAreSetAsLocalNotifications()
+		{
+			lock (run.Server.State)
+			{
+				Player.Stamina = Player.StaminaMax - 2;
+			}
+			string recovered = DateTime.Now.AddHours(1).ToString("yyyy-MM-dd HH:mm:ss");
+			string past = DateTime.Now.AddHours(-1).ToString("yyyy-MM-dd HH:mm:ss");
+			try
+			{
+				string log = UntilLines(new[] { "appcommand://state=userstatechange&aprecoveredat=" + Uri.EscapeDataString(past), "appcommand://state=userstatechange&hprecoveredat=" + Uri.EscapeDataString(recovered) },
+					"local notification stamina at ", "local notification key_hp_recover at " + recovered + ": ");
+				Assert.DoesNotContain("local notification key_ap_recover", log);
+			}
+			finally
+			{
+				lock (run.Server.State)
+				{
+					Player.Stamina = Player.StaminaMax;
+				}
+			}
+		}
+
+		// The capture takes a few frames: empty lines let them pass before the page asks to confirm the post.
+		[Fact]
+		public void ACaptureIsPostedWithThePagesMessageWithTheAccountsSnsTokens()
+		{
+			lock (run.Server.State)
+			{
+				run.Server.State.SnsPosts.Clear();
+			}
+			var links = new List<string> { "appcommand://state=captureforsns" };
+			links.AddRange(Enumerable.Repeat(string.Empty, 15));
+			links.Add("appcommand://state=snscaptureconfirm&message=Boss%20down");
+			links.Add("appcommand://state=twitterpostcapture");
+			string[] requests;
+			Visit("SceneWebHome", "POST web-service_twitter-api/post", out requests, links.ToArray());
+			lock (run.Server.State)
+			{
+				Assert.Matches(":Boss down \\[image [1-9][0-9]* bytes\\]$", Assert.Single(run.Server.State.SnsPosts));
+			}
+		}
 	}
 }
