@@ -169,6 +169,23 @@ namespace Torteza.Tests
 			}
 		}
 
+		[Fact]
+		public void AFileErrorLogsTheFileAndDeletesItsBundleFromTheDevice()
+		{
+			string file = Directory.GetFiles(run.Device, "Home.unity3d", SearchOption.AllDirectories).Single();
+			lock (run.Server.State)
+			{
+				run.Server.State.ErrorLogs.Clear();
+			}
+			string[] requests;
+			Visit("SceneFileError", "POST native-app/error-log", out requests, "appcommand://state=fileerror&error=" + Uri.EscapeDataString("1_4/Unity/4_6_9f1/android/home/Home.unity3d"));
+			Assert.False(File.Exists(file));
+			lock (run.Server.State)
+			{
+				Assert.Single(run.Server.State.ErrorLogs, m => m.Contains("FileError : 1_4/Unity/4_6_9f1/android/home/Home.unity3d"));
+			}
+		}
+
 		// Responses slower than timeOverSeconds are kept in a file on the device and sent at the next start.
 		[Fact]
 		public void TheSlowResponsesKeptOnTheDeviceAreSentAtTheNextStart()
@@ -201,6 +218,30 @@ namespace Torteza.Tests
 			Assert.Equal(before, File.ReadAllBytes(file));
 		}
 
+		// On a device of its own: the sign-in, tutorial, sound and cached resource files go, the app quits, and the next run is a
+		// first run.
+		[Fact]
+		public void InitializingTheApplicationForgetsTheAccountAndItsFiles()
+		{
+			string device = GameRun.NewDevice();
+			try
+			{
+				GameRun.Run(run.Addresses, device, "--frames 2500", line => line == "scene: SceneTutorial" ? "appcommand://state=tutorialloginnewaccount&page=mypage" : null);
+				string files = Path.Combine(device, "files");
+				Assert.NotEmpty(Directory.GetFiles(Path.Combine(files, "chr"), "*.unity3d", SearchOption.AllDirectories));
+				string log = GameRun.Run(run.Addresses, device, "--frames 5000", line => line == "scene: SceneWebHome" ? "appcommand://state=application_initialize" : null);
+				Assert.Contains("link: appcommand://state=application_initialize\nApplication.Quit\n", log);
+				Assert.Empty(Directory.GetFiles(Path.Combine(files, "chr"), "*.unity3d", SearchOption.AllDirectories));
+				Assert.Empty(Directory.GetFiles(Path.Combine(files, "json"), "*", SearchOption.AllDirectories));
+				Assert.False(File.Exists(Path.Combine(files, "sound_setting.dat")));
+				Assert.EndsWith("scene: SceneTutorial\n", GameRun.Run(run.Addresses, device, "--frames 2500 --until SceneTutorial", line => null));
+			}
+			finally
+			{
+				Directory.Delete(device, true);
+			}
+		}
+
 		[Fact]
 		public void AMigrationKeyIsMadeForTheAccount()
 		{
@@ -214,6 +255,34 @@ namespace Torteza.Tests
 			lock (run.Server.State)
 			{
 				Assert.Equal(keys + 1, run.Server.State.MigrationKeys.Count);
+			}
+		}
+
+		// On a new device the key, given on the tutorial's page, signs in with the account: the next run goes to its home.
+		[Fact]
+		public void AMigrationKeyMovesTheAccountToANewDevice()
+		{
+			int accounts;
+			lock (run.Server.State)
+			{
+				run.Server.State.MigrationKeys["Kmove1"] = run.Server.State.Accounts[0];
+				accounts = run.Server.State.Accounts.Count;
+			}
+			string device = GameRun.NewDevice();
+			try
+			{
+				GameRun.Run(run.Addresses, device, "--frames 2500", line => line == "scene: SceneTutorial" ? "appcommand://state=getmigrationdata&migrationkey=Kmove1" : null);
+				string log = GameRun.Run(run.Addresses, device, "--frames 5000 --until SceneWebHome", line => null);
+				Assert.EndsWith("scene: SceneTitle\nscene: SceneWebHome\n", log);
+				lock (run.Server.State)
+				{
+					Assert.Equal(accounts, run.Server.State.Accounts.Count);
+					Assert.DoesNotContain("Kmove1", run.Server.State.MigrationKeys.Keys);
+				}
+			}
+			finally
+			{
+				Directory.Delete(device, true);
 			}
 		}
 
