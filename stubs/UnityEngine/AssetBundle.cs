@@ -15,11 +15,12 @@ namespace UnityEngine
 			this.name = name;
 		}
 
-		// The art is not here: a downloaded bundle is a blank placeholder whose main asset is an empty object.
+		// The art is not here: a downloaded bundle is a blank placeholder whose main asset is an empty object, named
+		// after the bundle with the "_prefab" ending the game's code cuts off.
 		internal static AssetBundle FromBytes(byte[] data, string name)
 		{
 			AssetBundle bundle = new AssetBundle(name);
-			bundle.mainAsset = new GameObject(name, false);
+			bundle.mainAsset = new GameObject(System.IO.Path.GetFileNameWithoutExtension(name) + "_prefab", false);
 			return bundle;
 		}
 

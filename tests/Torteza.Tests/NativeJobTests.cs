@@ -48,7 +48,7 @@ namespace Torteza.Tests
 
 		GameServer.Player Player
 		{
-			get { return run.Server.State.Accounts.Single().Player; }
+			get { return run.Server.State.Accounts[0].Player; }
 		}
 
 		[Fact]

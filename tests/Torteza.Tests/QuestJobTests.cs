@@ -19,7 +19,7 @@ namespace Torteza.Tests
 
 		Player Player
 		{
-			get { return run.Server.State.Accounts.Single().Player; }
+			get { return run.Server.State.Accounts[0].Player; }
 		}
 
 		// From the home: the first link, then at scene `at` the second; frames run on after it. The requests the server
