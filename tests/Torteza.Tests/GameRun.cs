@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace Torteza.Tests
@@ -39,8 +40,9 @@ namespace Torteza.Tests
 			return Path.Combine(Path.GetTempPath(), "torteza-device-" + Guid.NewGuid().ToString("N"));
 		}
 
-		// Runs the example; what onLine answers to a line of its output is sent as a page's link.
-		public static string Run(GameServer.ServerAddresses server, string device, string arguments, Func<string, string> onLine)
+		// Runs the example; what onLine answers to a line of its output is sent as a page's link, as is what the driver,
+		// if any, sends from a thread of its own while the run goes on.
+		public static string Run(GameServer.ServerAddresses server, string device, string arguments, Func<string, string> onLine, Action<Action<string>> driver = null)
 		{
 			var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll") + " --server " + server.HttpPort + " " + server.HttpsPort + " " + arguments)
 			{
@@ -52,6 +54,24 @@ namespace Torteza.Tests
 			var log = new StringBuilder();
 			using (Process example = Process.Start(start))
 			{
+				Action<string> send = link =>
+				{
+					lock (example)
+					{
+						try
+						{
+							example.StandardInput.WriteLine(link);
+						}
+						catch (IOException)
+						{
+							// The run is over.
+						}
+					}
+				};
+				if (driver != null)
+				{
+					new Thread(() => driver(send)) { IsBackground = true }.Start();
+				}
 				string line;
 				while ((line = example.StandardOutput.ReadLine()) != null)
 				{
@@ -59,7 +79,7 @@ namespace Torteza.Tests
 					string link = onLine(line);
 					if (link != null)
 					{
-						example.StandardInput.WriteLine(link);
+						send(link);
 					}
 				}
 				Assert.True(example.WaitForExit(60000));

@@ -5,8 +5,9 @@ using Xunit;
 
 namespace Torteza.Tests
 {
-	// The home's native HUD throws each frame and holds any scene change that comes later than the link's own frame
-	// (a loading request): the jobs start from the raid top or the tyrant top, which the home's link reaches at once.
+	// The home's avatar (a blank placeholder model, with no bones) throws each frame and holds any scene change that
+	// comes later than the link's own frame (a loading request): the jobs start from the raid top or the tyrant top,
+	// which the home's link reaches at once.
 	[Collection("game")]
 	public class QuestJobTests
 	{
@@ -82,6 +83,61 @@ namespace Torteza.Tests
 					Assert.Equal(10, Player.Exp);
 					Assert.Equal((progress + 25) % 100, Player.QuestProgress[1]);
 				}
+			}
+		}
+
+		// Sends the page's commands in turn every 300 ms until done holds on the server (20 s at most): a command is
+		// only taken once the quest waits for it.
+		void SendUntil(Action<string> send, Func<bool> done, params string[] commands)
+		{
+			var wait = System.Diagnostics.Stopwatch.StartNew();
+			for (int i = 0; wait.ElapsedMilliseconds < 20000; i++)
+			{
+				lock (run.Server.State) if (done()) return;
+				send("appcommand://state=" + commands[i % commands.Length]);
+				System.Threading.Thread.Sleep(300);
+			}
+		}
+
+		// Four steps from the start: a monster, a treasure kept for later, a battle point, and the quest's end with the
+		// raid boss it calls; the player then returns home.
+		[Fact]
+		public void ANormalQuestIsWalkedStepByStepToItsClearAndBackHome()
+		{
+			int treasures, bosses;
+			lock (run.Server.State)
+			{
+				Player.QuestProgress[1] = 0;
+				Player.ClearedQuests.Remove(1);
+				Player.Stamina = Player.StaminaMax;
+				Player.Bp = 0;
+				treasures = Player.PendingTreasures;
+				bosses = Player.Bosses.Count;
+				run.Server.State.Requests.Clear();
+			}
+			bool walking = false, home = false;
+			string log = GameRun.Run(run.Addresses, run.Device, "--frames 100000", line =>
+			{
+				if (line == "scene: SceneWebHome" && walking) home = true;
+				if (line == "scene: SceneWebHome" && !walking) return "appcommand://page=raid-top&serialId=1";
+				if (line == "scene: SceneRaidBossTop") return "appcommand://page=questaction&questid=1&questtype=&questlevel=1&mapmodelid=9001";
+				walking |= line == "scene: SceneNormalQuest";
+				return home ? "appcommand://state=application_quit" : null;
+			}, send =>
+			{
+				SendUntil(send, () => Player.QuestProgress[1] == 50, "questexecute");
+				SendUntil(send, () => run.Server.State.Requests.Contains("POST quest-progress-api/treasure-inform"), "questtreasureinform");
+				SendUntil(send, () => Player.QuestProgress[1] == 75, "questnext", "questexecute");
+				SendUntil(send, () => Player.ClearedQuests.Contains(1), "questnext", "questexecute");
+				SendUntil(send, () => home, "questnext", "questreturn");
+			});
+			After(After(log, "scene: SceneNormalQuest"), "scene: SceneWebHome");
+			lock (run.Server.State)
+			{
+				Assert.Equal(0, Player.QuestProgress[1]);
+				Assert.Equal(treasures + 1, Player.PendingTreasures);
+				Assert.Equal(1, Player.Bp);
+				Assert.Equal(bosses + 1, Player.Bosses.Count);
 			}
 		}
 
