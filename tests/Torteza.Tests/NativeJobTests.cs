@@ -173,6 +173,26 @@ namespace Torteza.Tests
 			Assert.Contains("SceneArmorGetAnimation.ModeNewClothLoadEnd", FirstException(log, "SceneArmorGetAnimation"));
 		}
 
+		// The pet's model is the one whose levels hold the level that the elementals given, the player's and the party's,
+		// have reached.
+		[Fact]
+		public void PetEventTopShowsThePetGrownToTheElementalsGiven()
+		{
+			string[] requests;
+			lock (run.Server.State) Player.GiveElemental = 1800;
+			try
+			{
+				RunLink("appcommand://page=event-pet-top&eventId=1", out requests);
+			}
+			finally
+			{
+				lock (run.Server.State) Player.GiveElemental = 0;
+			}
+			int status = System.Array.IndexOf(requests, "POST event_pet_api/status");
+			Assert.True(status >= 0, string.Join(", ", requests));
+			Assert.True(System.Array.IndexOf(requests, "GET appli/1_4/Unity/4_6_9f1/android/monster/m7025.unity3d") > status);
+		}
+
 		[Fact]
 		public void TestAvatarViewIsReachedFromItsLink()
 		{
