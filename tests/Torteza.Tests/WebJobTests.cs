@@ -154,6 +154,64 @@ namespace Torteza.Tests
 			Assert.Contains("GET error/maintenance", requests);
 		}
 
+		// The restart forgets when the resources were last listed: the title asks for the bundles' hashes and the web,
+		// Unity and image lists again before the home, which a plain start does not.
+		[Fact]
+		public void ARestartGoesBackThroughTheTitleAndItsResourceListsToTheHome()
+		{
+			string[] first = null, requests = null;
+			int homes = 0;
+			lock (run.Server.State)
+			{
+				run.Server.State.Requests.Clear();
+			}
+			string log = run.Run("None", line =>
+			{
+				if (line != "scene: SceneWebHome") return null;
+				homes++;
+				if (homes == 1)
+				{
+					first = Requests();
+					lock (run.Server.State) run.Server.State.Requests.Clear();
+					return "appcommand://page=restart";
+				}
+				requests = Requests();
+				return "appcommand://state=application_quit";
+			});
+			Assert.Contains("link: appcommand://page=restart\nscene: SceneTitle\nscene: SceneWebHome\n", log);
+			Assert.DoesNotContain("POST native-app/resource-list", first);
+			Assert.Equal(4, requests.Count(r => r == "POST native-app/resource-list"));
+			Assert.True(Array.IndexOf(requests, "POST native-app/boot") < Array.IndexOf(requests, "POST native-app/resource-list"));
+		}
+
+		[Fact]
+		public void AReloginFromTheHomeSignsInAgainThenReloadsMyPage()
+		{
+			string[] requests = null;
+			var home = new ManualResetEventSlim();
+			GameRun.Run(run.Addresses, run.Device, "--frames 5000", line =>
+			{
+				if (line != "scene: SceneWebHome" || home.IsSet) return null;
+				lock (run.Server.State) run.Server.State.Requests.Clear();
+				home.Set();
+				return "appcommand://page=relogin";
+			}, send =>
+			{
+				home.Wait();
+				Stopwatch wait = Stopwatch.StartNew();
+				do
+				{
+					Thread.Sleep(20);
+					requests = Requests();
+				}
+				while (!(Array.IndexOf(requests, "POST connect/ja/index.php") >= 0 && Array.LastIndexOf(requests, "POST mypage-api/start") > Array.IndexOf(requests, "POST connect/ja/index.php")) && wait.ElapsedMilliseconds < 10000);
+				send("appcommand://state=application_quit");
+			});
+			int login = Array.IndexOf(requests, "POST connect/ja/index.php");
+			Assert.True(login >= 0, string.Join(", ", requests));
+			Assert.True(Array.LastIndexOf(requests, "POST mypage-api/start") > login);
+		}
+
 		[Fact]
 		public void AWebNetworkErrorIsLoggedOnceToTheServerAndShowsTheErrorScene()
 		{
