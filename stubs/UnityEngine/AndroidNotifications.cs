@@ -1,6 +1,9 @@
 // Stand-in for the device's notification services (the GCM push plug-in and the local push plug-in): no push service
-// is reached from here; local notifications are kept, and a push or a registration is given by the start or a test.
+// is reached from here. The device registers once under a token of its own, kept on the device; a push the player
+// touched waits in the device's file push_id until the game clears it; local notifications are kept and logged.
+using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace UnityEngine
 {
@@ -22,11 +25,17 @@ namespace UnityEngine
 			Scheduled.Clear();
 		}
 
-		// The push service gives the device a token: the push game object's "registered" gets it on the next frame.
-		public static void Register(string token)
+		static string DeviceFile(string name)
 		{
-			DeviceToken = token;
-			AndroidDevice.UnitySendMessage(PushObjectName, "registered", token);
+			Directory.CreateDirectory(AndroidDevice.Folder);
+			return Path.Combine(AndroidDevice.Folder, name);
+		}
+
+		// The push the player touched: given by a test, or waiting on the device.
+		static string PushId()
+		{
+			string file = DeviceFile("push_id");
+			return PendingPushId ?? (File.Exists(file) ? File.ReadAllText(file).Trim() : null);
 		}
 
 		internal sealed class PushPeer : JavaPeer
@@ -36,18 +45,27 @@ namespace UnityEngine
 				switch (method)
 				{
 				case "Initialize":
-					// No token yet: registration with the push service never completes from this machine.
 					PushObjectName = Arg<string>(method, args, 1, 0);
-					return DeviceToken ?? string.Empty;
+					if (DeviceToken == null)
+					{
+						string file = DeviceFile("push_token");
+						if (!File.Exists(file))
+						{
+							File.WriteAllText(file, Guid.NewGuid().ToString("N"));
+						}
+						DeviceToken = File.ReadAllText(file);
+					}
+					return DeviceToken;
 				case "HasPushID":
 					NoArgs(method, args);
-					return !string.IsNullOrEmpty(PendingPushId);
+					return !string.IsNullOrEmpty(PushId());
 				case "GetPushID":
 					NoArgs(method, args);
-					return PendingPushId ?? string.Empty;
+					return PushId() ?? string.Empty;
 				case "ClearPushID":
 					NoArgs(method, args);
 					PendingPushId = null;
+					File.Delete(DeviceFile("push_id"));
 					return null;
 				}
 				return base.Invoke(method, args);

@@ -404,6 +404,47 @@ namespace Torteza.Tests
 			}
 		}
 
+		// Once signed in, the device's push token is registered with Connect; at a later start, a push the player touched
+		// is reported with it, once.
+		[Fact]
+		public void TheDevicesPushTokenIsRegisteredAndThePushTouchedReported()
+		{
+			lock (run.Server.State)
+			{
+				run.Server.State.PushDevices.Clear();
+				run.Server.State.PushTouches.Clear();
+			}
+			RunUntil(() => run.Server.State.PushDevices.Count > 0);
+			string token = File.ReadAllText(Path.Combine(run.Device, "device", "push_token"));
+			lock (run.Server.State)
+			{
+				Assert.Matches(":" + token + ":", Assert.Single(run.Server.State.PushDevices));
+			}
+			string pushId = Path.Combine(run.Device, "device", "push_id");
+			File.WriteAllText(pushId, "push42");
+			RunUntil(() => run.Server.State.PushTouches.Count > 0);
+			lock (run.Server.State)
+			{
+				Assert.Equal("push42:" + token, Assert.Single(run.Server.State.PushTouches));
+			}
+			Assert.False(File.Exists(pushId));
+		}
+
+		// A run from Main that quits once done holds on the server (10 s at most).
+		void RunUntil(Func<bool> done)
+		{
+			GameRun.Run(run.Addresses, run.Device, "--frames 5000", line => null, send =>
+			{
+				Stopwatch wait = Stopwatch.StartNew();
+				while (wait.ElapsedMilliseconds < 10000)
+				{
+					lock (run.Server.State) if (done()) break;
+					Thread.Sleep(20);
+				}
+				send("appcommand://state=application_quit");
+			});
+		}
+
 		// The capture takes a few frames: empty lines let them pass before the page asks to confirm the post.
 		[Fact]
 		public void ACaptureIsPostedWithThePagesMessageWithTheAccountsSnsTokens()
