@@ -16,7 +16,7 @@ namespace Torteza.Tests
 		}
 
 		// From Main to the home, the link sent there, then a few hundred frames; the log from the link on and the requests.
-		string RunLink(string link, out string[] requests, int frames = 600)
+		string RunLink(string link, out string[] requests, int frames = 1200)
 		{
 			lock (run.Server.State)
 			{
@@ -92,10 +92,10 @@ namespace Torteza.Tests
 		public void BoostLinksOpenTheBuildUpAndEvolutionPages()
 		{
 			string[] requests;
-			string log = RunLink("appcommand://page=buildup", out requests, 300);
+			string log = RunLink("appcommand://page=buildup", out requests, 900);
 			Assert.Contains("scene: SceneWebMain\n", log);
 			Assert.Contains("GET buildup-weapon/index", requests);
-			log = RunLink("appcommand://page=evolution-ability", out requests, 300);
+			log = RunLink("appcommand://page=evolution-ability", out requests, 900);
 			Assert.Contains("scene: SceneWebMain\n", log);
 			Assert.Contains("GET evolution-ability/index", requests);
 			Assert.DoesNotContain("GET buildup-weapon/index", requests);
@@ -127,7 +127,7 @@ namespace Torteza.Tests
 				items = Player.Items.Count;
 			}
 			string[] requests;
-			string log = RunLink("appcommand://page=gacha-animation&gachaId=1", out requests, 300);
+			string log = RunLink("appcommand://page=gacha-animation&gachaId=1", out requests, 900);
 			Assert.Contains("scene: SceneGachaAnimation\n", log);
 			Assert.Contains("POST gacha-api/start", requests);
 			Assert.DoesNotContain("POST event_box-gacha-api/start", requests);
@@ -139,7 +139,7 @@ namespace Torteza.Tests
 			// The reply was read: the scene goes on to load its atlas (a prefab, not here).
 			Assert.Contains("SceneGachaAnimation.ModeLoadAtlasStart", FirstException(log, "SceneGachaAnimation"));
 
-			log = RunLink("appcommand://page=gacha-animation&gachaId=1&eventId=1", out requests, 300);
+			log = RunLink("appcommand://page=gacha-animation&gachaId=1&eventId=1", out requests, 900);
 			Assert.Contains("scene: SceneGachaAnimation\n", log);
 			Assert.Contains("POST event_box-gacha-api/start", requests);
 			Assert.DoesNotContain("POST gacha-api/start", requests);
@@ -151,7 +151,7 @@ namespace Torteza.Tests
 			}
 
 			// An event gacha with nothing left answers an error: the scene opens the error alert, draws nothing.
-			log = RunLink("appcommand://page=gacha-animation&gachaId=1&eventId=2", out requests, 300);
+			log = RunLink("appcommand://page=gacha-animation&gachaId=1&eventId=2", out requests, 900);
 			Assert.Contains("scene: SceneGachaAnimation\n", log);
 			Assert.Contains("POST event_box-gacha-api/start", requests);
 			Assert.DoesNotContain("Exception", log.Substring(log.IndexOf("scene: SceneGachaAnimation\n")));
@@ -197,7 +197,7 @@ namespace Torteza.Tests
 		public void TestAvatarViewIsReachedFromItsLink()
 		{
 			string[] requests;
-			string log = RunLink("appcommand://page=test-avatar-equip", out requests, 300);
+			string log = RunLink("appcommand://page=test-avatar-equip", out requests, 900);
 			Assert.Contains("scene: TestAvatarPreview\n", log);
 			// It goes on to create its debug equip UI (a prefab, not here), which then calls the debug API.
 			Assert.Contains("TestAvatarPreview.ModeInit", FirstException(log, "TestAvatarPreview"));

@@ -23,8 +23,9 @@ namespace Torteza.Tests
 			get { return run.Server.State.Accounts[0].Player; }
 		}
 
-		// From the home: the first link, then at scene `at` the second; frames run on after it. The requests the server
-		// got are returned as they were at the first exception after the second link (placeholder models then throw each frame).
+		// From the home: the first link, then at scene `at` the second; frames run on after it, up to a battle scene
+		// (whose placeholder models throw each frame). The requests the server got are returned as they were at the first
+		// exception after the second link.
 		string[] Walk(string link, string at, string link2, int frames, out string log)
 		{
 			lock (run.Server.State) run.Server.State.Requests.Clear();
@@ -34,6 +35,7 @@ namespace Torteza.Tests
 			{
 				if (reached && link2 != null && seen == null && line.StartsWith("[Exception]")) lock (run.Server.State) seen = run.Server.State.Requests.ToArray();
 				reached |= line == at;
+				if (line == "scene: SceneBossBattle" || line == "scene: SceneTyrantBattle") return "appcommand://state=application_quit";
 				return line == "scene: SceneWebHome" ? link : line == at ? link2 : null;
 			});
 			lock (run.Server.State) return seen ?? run.Server.State.Requests.ToArray();
@@ -43,7 +45,7 @@ namespace Torteza.Tests
 		public void AreaSelectAsksTheInterceptThenTheAreasAndLoadsTheMapsTheyName()
 		{
 			string log;
-			string[] requests = Walk("appcommand://page=quest", "scene: SceneAreaSelect", null, 400, out log);
+			string[] requests = Walk("appcommand://page=quest", "scene: SceneAreaSelect", null, 1500, out log);
 			After(log, "scene: SceneAreaSelect");
 			InOrder(requests, "POST quest-area-interceptor-api", "POST quest-area-api", "GET appli/1_4/Unity/4_6_9f1/android/textures/areaselect/01/01_map_world.unity3d", "GET appli/1_4/Unity/4_6_9f1/android/textures/areaselect/01/01_stage_1.unity3d");
 		}
@@ -148,9 +150,9 @@ namespace Torteza.Tests
 			string log;
 			int serial;
 			lock (run.Server.State) serial = Player.Bosses.First(b => b.Hp > 0).SerialId;
-			string[] requests = Walk("appcommand://page=raid-top&serialId=1", "scene: SceneRaidBossTop", "appcommand://page=raid&serialId=" + serial, 600, out log);
-			Assert.DoesNotContain("Exception", After(log, "scene: SceneRaidBossTop"));
-			After(log, "scene: SceneInitBossBattle");
+			string[] requests = Walk("appcommand://page=raid-top&serialId=1", "scene: SceneRaidBossTop", "appcommand://page=raid&serialId=" + serial, 3000, out log);
+			Assert.DoesNotContain("Exception", After(log, "scene: SceneRaidBossTop").Split("scene: SceneBossBattle")[0]);
+			After(log, "scene: SceneInitBossBattle\nscene: SceneBossBattle");
 			Assert.Contains("POST team-api/start", requests);
 			InOrder(requests, "POST raid-battle-api/init", "POST raid-battle-api/prepare");
 		}
@@ -159,9 +161,9 @@ namespace Torteza.Tests
 		public void TyrantTopThenItsBattlePrepares()
 		{
 			string log;
-			string[] requests = Walk("appcommand://page=tyrant", "scene: SceneTyrantTop", "appcommand://page=tyrant-battle&mapmodelid=9003", 600, out log);
-			Assert.DoesNotContain("Exception", After(log, "scene: SceneTyrantTop"));
-			After(log, "scene: SceneInitTyrantBattle");
+			string[] requests = Walk("appcommand://page=tyrant", "scene: SceneTyrantTop", "appcommand://page=tyrant-battle&mapmodelid=9003", 3000, out log);
+			Assert.DoesNotContain("Exception", After(log, "scene: SceneTyrantTop").Split("scene: SceneTyrantBattle")[0]);
+			After(log, "scene: SceneInitTyrantBattle\nscene: SceneTyrantBattle");
 			Assert.Contains("POST tyrant_display-api/start", requests);
 			InOrder(requests, "POST tyrant_battle-api/init", "POST tyrant_battle-api/prepare");
 		}

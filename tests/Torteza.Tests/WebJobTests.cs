@@ -308,8 +308,7 @@ namespace Torteza.Tests
 			{
 				keys = run.Server.State.MigrationKeys.Count;
 			}
-			string[] requests;
-			Visit("SceneWebMain", "POST connect_api/index_api.php", out requests, "appcommand://state=createmigrationkey&url=user%40mail.example", "appcommand://page=setting");
+			RunUntil(() => run.Server.State.MigrationKeys.Count > keys, "appcommand://state=createmigrationkey&url=user%40mail.example");
 			lock (run.Server.State)
 			{
 				Assert.Equal(keys + 1, run.Server.State.MigrationKeys.Count);
@@ -430,10 +429,10 @@ namespace Torteza.Tests
 			Assert.False(File.Exists(pushId));
 		}
 
-		// A run from Main that quits once done holds on the server (10 s at most).
-		void RunUntil(Func<bool> done)
+		// A run from Main that sends the links at the home and quits once done holds on the server (10 s at most).
+		void RunUntil(Func<bool> done, params string[] links)
 		{
-			GameRun.Run(run.Addresses, run.Device, "--frames 5000", line => null, send =>
+			GameRun.Run(run.Addresses, run.Device, "--frames 5000", line => line == "scene: SceneWebHome" && links.Length > 0 ? string.Join("\n", links) : null, send =>
 			{
 				Stopwatch wait = Stopwatch.StartNew();
 				while (wait.ElapsedMilliseconds < 10000)

@@ -58,7 +58,7 @@ namespace Torteza.ea
             processes.Add( Modes.CreateBossBattle, ModeCreateBossBattle );
             processes.Add( Modes.PrepareError, ModeApiErrorStart, ModeApiErrorProcess );	// エラー表示
             processes.Add( Modes.LoadData, ModeLoadData );
-            processes.Add( Modes.ToBattle, ModeToBattleStart );
+            processes.Add( Modes.ToBattle, ModeToBattleStart, null );
             processes.Add( Modes.End, ModeEndStart, ModeEndProcess );	// メッセージ待ち
 
             processes.Change( Modes.Init );
