@@ -120,22 +120,31 @@ namespace UnityEngine
 		// A stable id of this device, made once and kept in Folder.
 		public static string DeviceId
 		{
-			get
+			get { return KeptId("device_id"); }
+		}
+
+		// The path of a file the device keeps in Folder (the folder made if need be).
+		internal static string FileInFolder(string name)
+		{
+			Directory.CreateDirectory(Folder);
+			return Path.Combine(Folder, name);
+		}
+
+		// An id made once and kept in that file of Folder.
+		internal static string KeptId(string name)
+		{
+			string file = FileInFolder(name);
+			if (File.Exists(file))
 			{
-				string file = Path.Combine(Folder, "device_id");
-				if (File.Exists(file))
+				string id = File.ReadAllText(file).Trim();
+				if (id.Length > 0)
 				{
-					string id = File.ReadAllText(file).Trim();
-					if (id.Length > 0)
-					{
-						return id;
-					}
+					return id;
 				}
-				Directory.CreateDirectory(Folder);
-				string made = Guid.NewGuid().ToString();
-				File.WriteAllText(file, made);
-				return made;
 			}
+			string made = Guid.NewGuid().ToString();
+			File.WriteAllText(file, made);
+			return made;
 		}
 
 		// Java's form of the current culture ("ja_JP"); "en_US" where the machine sets none.
@@ -242,8 +251,7 @@ namespace UnityEngine
 					Directory.CreateDirectory(Application.persistentDataPath);
 					return Application.persistentDataPath;
 				case "saveAccount":
-					Directory.CreateDirectory(Folder);
-					File.WriteAllLines(Path.Combine(Folder, "account"), new string[] { Arg<string>(method, args, 2, 0) ?? string.Empty, Arg<string>(method, args, 2, 1) ?? string.Empty });
+					File.WriteAllLines(FileInFolder("account"), new string[] { Arg<string>(method, args, 2, 0) ?? string.Empty, Arg<string>(method, args, 2, 1) ?? string.Empty });
 					return true;
 				case "getAccountId":
 					NoArgs(method, args);

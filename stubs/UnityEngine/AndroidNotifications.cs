@@ -1,7 +1,6 @@
 // Stand-in for the device's notification services (the GCM push plug-in and the local push plug-in): no push service
 // is reached from here. The device registers once under a token of its own, kept on the device; a push the player
 // touched waits in the device's file push_id until the game clears it; local notifications are kept and logged.
-using System;
 using System.Collections.Generic;
 using System.IO;
 
@@ -25,16 +24,10 @@ namespace UnityEngine
 			Scheduled.Clear();
 		}
 
-		static string DeviceFile(string name)
-		{
-			Directory.CreateDirectory(AndroidDevice.Folder);
-			return Path.Combine(AndroidDevice.Folder, name);
-		}
-
 		// The push the player touched: given by a test, or waiting on the device.
 		static string PushId()
 		{
-			string file = DeviceFile("push_id");
+			string file = AndroidDevice.FileInFolder("push_id");
 			return PendingPushId ?? (File.Exists(file) ? File.ReadAllText(file).Trim() : null);
 		}
 
@@ -48,12 +41,7 @@ namespace UnityEngine
 					PushObjectName = Arg<string>(method, args, 1, 0);
 					if (DeviceToken == null)
 					{
-						string file = DeviceFile("push_token");
-						if (!File.Exists(file))
-						{
-							File.WriteAllText(file, Guid.NewGuid().ToString("N"));
-						}
-						DeviceToken = File.ReadAllText(file);
+						DeviceToken = AndroidDevice.KeptId("push_token");
 					}
 					return DeviceToken;
 				case "HasPushID":
@@ -65,7 +53,7 @@ namespace UnityEngine
 				case "ClearPushID":
 					NoArgs(method, args);
 					PendingPushId = null;
-					File.Delete(DeviceFile("push_id"));
+					File.Delete(AndroidDevice.FileInFolder("push_id"));
 					return null;
 				}
 				return base.Invoke(method, args);

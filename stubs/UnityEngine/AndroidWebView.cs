@@ -48,17 +48,11 @@ namespace UnityEngine
 			{
 				if (cookies == null)
 				{
-					string file = CookieFile();
+					string file = AndroidDevice.FileInFolder("cookies");
 					cookies = File.Exists(file) ? new List<string>(File.ReadAllLines(file)) : new List<string>();
 				}
 				return cookies;
 			}
-		}
-
-		static string CookieFile()
-		{
-			Directory.CreateDirectory(AndroidDevice.Folder);
-			return Path.Combine(AndroidDevice.Folder, "cookies");
 		}
 
 		// "key=value" in place of any cookie of that key (attributes after ';' dropped).
@@ -68,7 +62,7 @@ namespace UnityEngine
 			string key = pair.Split('=')[0] + "=";
 			Cookies.RemoveAll(c => c.StartsWith(key, StringComparison.Ordinal));
 			Cookies.Add(pair);
-			File.WriteAllLines(CookieFile(), Cookies);
+			File.WriteAllLines(AndroidDevice.FileInFolder("cookies"), Cookies);
 		}
 
 		// Given at Init.
@@ -263,7 +257,7 @@ namespace UnityEngine
 				case "ClearCookie":
 					string key = Arg<string>(method, args, 1, 0) + "=";
 					Cookies.RemoveAll(c => c.StartsWith(key, StringComparison.Ordinal));
-					File.WriteAllLines(CookieFile(), Cookies);
+					File.WriteAllLines(AndroidDevice.FileInFolder("cookies"), Cookies);
 					v.ConnectCookies.RemoveAll(c => c.StartsWith(key, StringComparison.Ordinal));
 					return null;
 				case "RequestCookie":

@@ -61,12 +61,19 @@ namespace Torteza.Tests
 		// Polls the server (10 s at most) until it has had the request.
 		string[] WaitFor(string awaited)
 		{
+			return WaitFor(requests => requests.Contains(awaited));
+		}
+
+		// Polls the server (10 s at most) until its requests so far make done true; gives them.
+		string[] WaitFor(Func<string[], bool> done)
+		{
 			Stopwatch wait = Stopwatch.StartNew();
-			while (!Requests().Contains(awaited) && wait.ElapsedMilliseconds < 10000)
+			string[] requests;
+			while (!done(requests = Requests()) && wait.ElapsedMilliseconds < 10000)
 			{
 				Thread.Sleep(20);
 			}
-			return Requests();
+			return requests;
 		}
 
 		static string After(string log, string marker)
@@ -198,13 +205,7 @@ namespace Torteza.Tests
 			}, send =>
 			{
 				home.Wait();
-				Stopwatch wait = Stopwatch.StartNew();
-				do
-				{
-					Thread.Sleep(20);
-					requests = Requests();
-				}
-				while (!(Array.IndexOf(requests, "POST connect/ja/index.php") >= 0 && Array.LastIndexOf(requests, "POST mypage-api/start") > Array.IndexOf(requests, "POST connect/ja/index.php")) && wait.ElapsedMilliseconds < 10000);
+				requests = WaitFor(seen => Array.IndexOf(seen, "POST connect/ja/index.php") >= 0 && Array.LastIndexOf(seen, "POST mypage-api/start") > Array.IndexOf(seen, "POST connect/ja/index.php"));
 				send("appcommand://state=application_quit");
 			});
 			int login = Array.IndexOf(requests, "POST connect/ja/index.php");
@@ -434,12 +435,10 @@ namespace Torteza.Tests
 		{
 			GameRun.Run(run.Addresses, run.Device, "--frames 5000", line => line == "scene: SceneWebHome" && links.Length > 0 ? string.Join("\n", links) : null, send =>
 			{
-				Stopwatch wait = Stopwatch.StartNew();
-				while (wait.ElapsedMilliseconds < 10000)
+				WaitFor(requests =>
 				{
-					lock (run.Server.State) if (done()) break;
-					Thread.Sleep(20);
-				}
+					lock (run.Server.State) return done();
+				});
 				send("appcommand://state=application_quit");
 			});
 		}
