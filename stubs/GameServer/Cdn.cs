@@ -90,12 +90,31 @@ namespace GameServer
 			SetFile(TypeWeb, "csv/ability-name.csv", Encoding.UTF8.GetBytes(string.Join("\n", catalog.Items.Where(i => i.ItemType == 2).Select(i => i.ItemId + "," + i.Name + "," + i.SkillName + " ability"))));
 			foreach (string bundle in Bundles)
 			{
-				SetFile(TypeUnity, bundle + ".unity3d", Encoding.UTF8.GetBytes("placeholder asset bundle: " + bundle + "\n"));
+				SetFile(TypeUnity, bundle + ".unity3d", Placeholder(bundle + ".unity3d"));
 			}
 			foreach (string image in Images)
 			{
 				SetFile(TypeImages, image, BlankPng);
 			}
+		}
+
+		// A player model's bones and parts, as the game's code finds them by name.
+		const string CharParts = "UnityEngine.Animation\n/ch1:bone/ch1:root\n/ch1:bone/ch1:head\n/ch1:bone/ch1:item_Hand_0_L\n/ch1:bone/ch1:item_Hand_0_R\n"
+			+ "/ch1:bone/ch1:forearm_L\n/ch1:bone/ch1:forearm_R\n/ch1:mesh/ch1:body UnityEngine.SkinnedMeshRenderer\n";
+
+		// A blank placeholder bundle: its text names the assets that the game's code loads from a bundle of that kind,
+		// as the engine stand-in's AssetBundle reads them; a bundle of no known kind holds an empty object.
+		static byte[] Placeholder(string bundle)
+		{
+			string path = bundle.EndsWith(".unity3d") ? bundle.Substring(0, bundle.Length - ".unity3d".Length) : bundle;
+			string name = path.Substring(path.LastIndexOf('/') + 1);
+			StringBuilder text = new StringBuilder("placeholder asset bundle: " + bundle + "\n");
+			if (path.StartsWith("chr/job/"))
+			{
+				text.Append("main GameObject ").Append(name).Append("_prefab\n").Append(CharParts);
+				text.Append("asset GameObject ").Append(name).Append("_hair_00_prefab\nasset GameObject ").Append(name).Append("_head_00_prefab\n");
+			}
+			return Encoding.UTF8.GetBytes(text.ToString());
 		}
 
 		// The localize table: every key the client asks for, formats where it formats them.
@@ -292,7 +311,7 @@ namespace GameServer
 				}
 				CdnFile file = Find(TypeUnity, parts[2]);
 				// Bundles the list does not name are made on demand: a blank placeholder named after the bundle.
-				return Bytes(file != null ? file.Content : Encoding.UTF8.GetBytes("placeholder asset bundle: " + parts[2] + "\n"), "application/octet-stream");
+				return Bytes(file != null ? file.Content : Placeholder(parts[2]), "application/octet-stream");
 			}
 			if (path.StartsWith("images/"))
 			{

@@ -15,13 +15,63 @@ namespace UnityEngine
 			this.name = name;
 		}
 
-		// The art is not here: a downloaded bundle is a blank placeholder whose main asset is an empty object, named
-		// after the bundle with the "_prefab" ending the game's code cuts off.
+		// The art is not here: a downloaded bundle is a blank placeholder. Its text names the assets it holds, a line
+		// each, "main TYPE NAME" for the main asset and "asset TYPE NAME" for the others (GameObject, Texture2D,
+		// AudioClip, AnimationClip NAME SECONDS, TextAsset), the lines below a GameObject describing it as a blank
+		// prefab does (Resources.Describe). A bundle whose text names no main asset has an empty object, named after
+		// the bundle with the "_prefab" ending the game's code cuts off.
 		internal static AssetBundle FromBytes(byte[] data, string name)
 		{
 			AssetBundle bundle = new AssetBundle(name);
-			bundle.mainAsset = new GameObject(System.IO.Path.GetFileNameWithoutExtension(name) + "_prefab", false);
+			GameObject described = null;
+			foreach (string line in System.Text.Encoding.UTF8.GetString(data).Split('\n'))
+			{
+				string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+				if (words.Length < 3 || (words[0] != "main" && words[0] != "asset"))
+				{
+					if (described != null)
+					{
+						Resources.Describe(described, line);
+					}
+					continue;
+				}
+				Object asset = Blank(words[1], words[2], words.Length > 3 ? words[3] : "1");
+				described = asset as GameObject;
+				bundle.Add(words[2], asset);
+				if (words[0] == "main")
+				{
+					bundle.mainAsset = asset;
+				}
+			}
+			if (ReferenceEquals(bundle.mainAsset, null))
+			{
+				bundle.mainAsset = new GameObject(System.IO.Path.GetFileNameWithoutExtension(name) + "_prefab", false);
+			}
 			return bundle;
+		}
+
+		static Object Blank(string type, string name, string seconds)
+		{
+			Object asset;
+			switch (type)
+			{
+				case "Texture2D":
+					asset = new Texture2D(1, 1);
+					break;
+				case "AudioClip":
+					asset = new AudioClip();
+					break;
+				case "AnimationClip":
+					return Resources.Clip(name, float.Parse(seconds, System.Globalization.CultureInfo.InvariantCulture));
+				case "TextAsset":
+					asset = new TextAsset(new byte[0]);
+					break;
+				default:
+					asset = new GameObject(name, false);
+					break;
+			}
+			asset.name = name;
+			return asset;
 		}
 
 		public Object mainAsset { get; set; }

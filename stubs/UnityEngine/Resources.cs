@@ -114,7 +114,8 @@ namespace UnityEngine
 			loaded.Clear();
 		}
 
-		// A text file gives a TextAsset, an image a Texture2D of its size; anything else is no asset.
+		// A text file gives a TextAsset, an image a Texture2D of its size, a .prefab or .anim file a blank placeholder;
+		// anything else is no asset.
 		static Object LoadFile(string file)
 		{
 			Object asset;
@@ -139,6 +140,12 @@ namespace UnityEngine
 			{
 				asset = LoadPrefab(file, name);
 			}
+			else if (extension == ".anim")
+			{
+				// A blank clip: its file holds the seconds it lasts.
+				string seconds = File.ReadAllText(file).Trim();
+				asset = Clip(name, seconds.Length > 0 ? float.Parse(seconds, System.Globalization.CultureInfo.InvariantCulture) : 1f);
+			}
 			else
 			{
 				return null;
@@ -149,30 +156,81 @@ namespace UnityEngine
 		}
 
 		// A prefab is an engine scene, which is not written here: its file is a blank placeholder, an empty object
-		// with, a line each, the scripts that the game expects on it (by type name), which keep their defaults.
+		// described a line each (see Describe).
 		static GameObject LoadPrefab(string file, string name)
 		{
 			GameObject prefab = new GameObject(name, false);
 			foreach (string line in File.ReadAllLines(file))
 			{
-				string typeName = line.Trim();
-				if (typeName.Length == 0)
-				{
-					continue;
-				}
-				foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
-				{
-					Type type = assembly.GetType(typeName);
-					if (type != null)
-					{
-						Component c = (Component)Activator.CreateInstance(type, true);
-						c.gameObject = prefab;
-						prefab.components.Add(c);
-						break;
-					}
-				}
+				Describe(prefab, line);
 			}
 			return prefab;
+		}
+
+		// One line of a blank placeholder object: a script the game expects on it, by type name, which keeps its
+		// defaults ("AppRemoteNotification"), or on a part the code finds by name, made empty along its path
+		// ("/ch1:mesh/ch1:body UnityEngine.SkinnedMeshRenderer"). An Animation's words are the clips it holds,
+		// name:seconds ("UnityEngine.Animation wait:1 attack:1.5").
+		internal static void Describe(GameObject prefab, string line)
+		{
+			string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0)
+			{
+				return;
+			}
+			GameObject holder = prefab;
+			int first = 0;
+			if (words[0].StartsWith("/"))
+			{
+				foreach (string part in words[0].Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+				{
+					Transform child = holder.transform.Find(part);
+					if (child == null)
+					{
+						child = new GameObject(part, false).transform;
+						child.parent = holder.transform;
+					}
+					holder = child.gameObject;
+				}
+				first = 1;
+			}
+			if (words.Length <= first)
+			{
+				return;
+			}
+			Type type = FindType(words[first]);
+			if (type == null)
+			{
+				return;
+			}
+			Component c = (Component)Activator.CreateInstance(type, true);
+			c.gameObject = holder;
+			holder.components.Add(c);
+			Animation animation = c as Animation;
+			for (int i = first + 1; animation != null && i < words.Length; i++)
+			{
+				string[] clip = words[i].Split(':');
+				animation.AddClip(Clip(clip[0], clip.Length > 1 ? float.Parse(clip[1], System.Globalization.CultureInfo.InvariantCulture) : 1f), clip[0]);
+			}
+		}
+
+		// A blank clip: it lasts its length and moves nothing.
+		internal static AnimationClip Clip(string name, float length)
+		{
+			return new AnimationClip { name = name, length = length };
+		}
+
+		internal static Type FindType(string typeName)
+		{
+			foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+			{
+				Type type = assembly.GetType(typeName);
+				if (type != null)
+				{
+					return type;
+				}
+			}
+			return null;
 		}
 
 		// The pixel size written in a PNG or JPEG header (1x1 when the file does not say).

@@ -169,8 +169,8 @@ namespace Torteza.Tests
 			string log = RunLink("appcommand://state=newclothanimation&jobId=2&clothId=702&gender=2", out requests);
 			Assert.Contains("scene: SceneArmorGetAnimation\n", log);
 			Assert.Contains(requests, r => r.StartsWith("GET appli/") && r.EndsWith("/monster/m6003.unity3d"));
-			// Both loaded: the scene creates the models (blank placeholders, whose main asset is null).
-			Assert.Contains("SceneArmorGetAnimation.ModeNewClothLoadEnd", FirstException(log, "SceneArmorGetAnimation"));
+			// Both loaded: the scene creates the models and starts the animation.
+			Assert.Contains("SceneArmorGetAnimation.ModeNewClothStart", FirstException(log, "SceneArmorGetAnimation"));
 		}
 
 		// The pet's model is the one whose levels hold the level that the elementals given, the player's and the party's,
