@@ -102,6 +102,18 @@ namespace GameServer
 		const string CharParts = "UnityEngine.Animation\n/ch1:bone/ch1:root\n/ch1:bone/ch1:head\n/ch1:bone/ch1:item_Hand_0_L\n/ch1:bone/ch1:item_Hand_0_R\n"
 			+ "/ch1:bone/ch1:forearm_L\n/ch1:bone/ch1:forearm_R\n/ch1:mesh/ch1:body UnityEngine.SkinnedMeshRenderer\n";
 
+		// The raid and tyrant battles' boss: the clips the battle plays by name (MonsterObject.Motions) and its touch point.
+		const string BattleBossParts = "UnityEngine.Animation Idling:1 Attack1:1 Attack2:1.5 Damage1:0.5 Damage2:0.5 Death:1 Move:1\n/null_c_touch UnityEngine.MeshRenderer\n";
+
+		// The effects the raid and tyrant battles create by name (the client's action table and recovery items).
+		static IEnumerable<string> BattleEffects()
+		{
+			string[] fixedNames = { "effect_h_0001", "effect_s_0001", "effect_s_0002", "effect_s_0003", "effect_a_1101_01", "effect_a_1102_01", "effect_a_1103_01", "effect_cure_0001_01", "effect_cure_0001_02", "effect_cure_0002_01", "effect_cure_0002_02", "effect_cure_0003_01" };
+			IEnumerable<string> weapons = Enumerable.Range(1, 5).SelectMany(w => Enumerable.Range(1, 3).Select(n => "effect_a_000" + w + "_0" + n).Append("effect_a_120" + w + "_01"));
+			IEnumerable<string> abilities = new[] { "0003", "0004", "0005", "0008", "0016" }.SelectMany(a => Enumerable.Range(1, 5).Select(n => "effect_" + a + "_0" + n));
+			return fixedNames.Concat(weapons).Concat(abilities);
+		}
+
 		// A blank placeholder bundle: its text names the assets that the game's code loads from a bundle of that kind,
 		// as the engine stand-in's AssetBundle reads them; a bundle of no known kind holds an empty object.
 		static byte[] Placeholder(string bundle)
@@ -113,6 +125,17 @@ namespace GameServer
 			{
 				text.Append("main GameObject ").Append(name).Append("_prefab\n").Append(CharParts);
 				text.Append("asset GameObject ").Append(name).Append("_hair_00_prefab\nasset GameObject ").Append(name).Append("_head_00_prefab\n");
+			}
+			else if (path.StartsWith("monster/m"))
+			{
+				text.Append("main GameObject ").Append(name).Append("_prefab\n").Append(BattleBossParts);
+			}
+			else if (path == "effect/eff_001")
+			{
+				foreach (string effect in BattleEffects())
+				{
+					text.Append("asset GameObject ").Append(effect).Append("_prefab\nUnityEngine.Animation\n");
+				}
 			}
 			return Encoding.UTF8.GetBytes(text.ToString());
 		}

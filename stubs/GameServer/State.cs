@@ -477,9 +477,9 @@ namespace GameServer
 			AddItem(1002, 1, "Iron Axe", 2, 2, 160, 320, 30, 60, 10100, 3, "Cleave");
 			AddItem(1003, 1, "Flame Blade", 3, 3, 260, 520, 40, 90, 10200, 1, "Fire Slash");
 			AddItem(1004, 1, "Holy Spear", 4, 4, 400, 800, 60, 120, 10300, 6, "Judgement");
-			AddItem(2001, 2, "Spark", 1, 2, 60, 120, 30, 60, 500, 0, "Spark");
-			AddItem(2002, 2, "Frost Nova", 2, 3, 120, 240, 50, 100, 501, 0, "Frost");
-			AddItem(2003, 2, "Meteor", 3, 1, 220, 440, 80, 160, 502, 0, "Meteor");
+			AddItem(2001, 2, "Spark", 1, 2, 60, 120, 30, 60, 4, 0, "Spark");
+			AddItem(2002, 2, "Frost Nova", 2, 3, 120, 240, 50, 100, 3, 0, "Frost");
+			AddItem(2003, 2, "Meteor", 3, 1, 220, 440, 80, 160, 8, 0, "Meteor");
 
 			// questId, stage, area, name, map, stamina cost, exp, gold, monster, area boss
 			Quests.Add(new QuestDef { QuestId = 1, StageId = 1, AreaId = 1, Name = "Meadow Path", MapModelId = 9001, StaminaCost = 5, Exp = 10, Gold = 100, MonsterModelId = 1001, AreaBossModelId = 0 });

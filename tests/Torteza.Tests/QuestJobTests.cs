@@ -143,18 +143,42 @@ namespace Torteza.Tests
 			}
 		}
 
-		// The raid link names no map: the loading screen takes its default background.
+		// The raid top, then the raid link its page sends (naming no map: the loading screen takes its default
+		// background). The player spends a battle point (raidapset) once the boss has entered, the fight plays to its
+		// result page, and the player returns (raidreturn) to the list of bosses met.
 		[Fact]
-		public void RaidLinkFromTheRaidTopPreparesTheBossBattle()
+		public void ARaidBattleIsPlayedToItsResultAndBackToTheBossList()
 		{
-			string log;
-			int serial;
-			lock (run.Server.State) serial = Player.Bosses.First(b => b.Hp > 0).SerialId;
-			string[] requests = Walk("appcommand://page=raid-top&serialId=1", "scene: SceneRaidBossTop", "appcommand://page=raid&serialId=" + serial, 3000, out log);
-			Assert.DoesNotContain("Exception", After(log, "scene: SceneRaidBossTop").Split("scene: SceneBossBattle")[0]);
-			After(log, "scene: SceneInitBossBattle\nscene: SceneBossBattle");
-			Assert.Contains("POST team-api/start", requests);
-			InOrder(requests, "POST raid-battle-api/init", "POST raid-battle-api/prepare");
+			Boss boss;
+			long hp;
+			lock (run.Server.State)
+			{
+				boss = Player.Bosses.First(b => b.Hp > 0);
+				hp = boss.Hp;
+				Player.Bp = Player.BpMax;
+				run.Server.State.Requests.Clear();
+			}
+			bool battle = false, back = false;
+			string log = GameRun.Run(run.Addresses, run.Device, "--frames 100000", line =>
+			{
+				battle |= line == "scene: SceneBossBattle";
+				back |= battle && line == "scene: SceneGuild";
+				if (line == "scene: SceneWebHome") return "appcommand://page=raid-top&serialId=" + boss.SerialId;
+				if (line == "scene: SceneRaidBossTop") return "appcommand://page=raid&serialId=" + boss.SerialId;
+				return back ? "appcommand://state=application_quit" : null;
+			}, send =>
+			{
+				SendUntil(send, () => battle && run.Server.State.Requests.Contains("POST raid-battle-api/fight/1"), "raidapset&point=1");
+				SendUntil(send, () => back, "raidreturn");
+			});
+			Assert.DoesNotContain("Exception", log);
+			After(After(log, "scene: SceneBossBattle"), "scene: SceneGuild");
+			lock (run.Server.State)
+			{
+				InOrder(run.Server.State.Requests.ToArray(), "POST team-api/start", "POST raid-battle-api/init", "POST raid-battle-api/prepare", "POST raid-battle-api/fight/1", "GET raid/lose");
+				Assert.Equal(Player.BpMax - 1, Player.Bp);
+				Assert.True(boss.Hp < hp);
+			}
 		}
 
 		[Fact]
