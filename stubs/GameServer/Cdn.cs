@@ -108,7 +108,7 @@ namespace GameServer
 		// The effects the raid and tyrant battles create by name (the client's action table and recovery items).
 		static IEnumerable<string> BattleEffects()
 		{
-			string[] fixedNames = { "effect_h_0001", "effect_s_0001", "effect_s_0002", "effect_s_0003", "effect_a_1101_01", "effect_a_1102_01", "effect_a_1103_01", "effect_cure_0001_01", "effect_cure_0001_02", "effect_cure_0002_01", "effect_cure_0002_02", "effect_cure_0003_01" };
+			string[] fixedNames = { "effect_h_0001", "effect_s_0001", "effect_s_0002", "effect_s_0003", "effect_a_1101_01", "effect_a_1102_01", "effect_a_1103_01", "effect_cure_0001_01", "effect_cure_0001_02", "effect_cure_0002_01", "effect_cure_0002_02", "effect_cure_0003_01", "effect_cure_0004_01" };
 			IEnumerable<string> weapons = Enumerable.Range(1, 5).SelectMany(w => Enumerable.Range(1, 3).Select(n => "effect_a_000" + w + "_0" + n).Append("effect_a_120" + w + "_01"));
 			IEnumerable<string> abilities = new[] { "0003", "0004", "0005", "0008", "0016" }.SelectMany(a => Enumerable.Range(1, 5).Select(n => "effect_" + a + "_0" + n));
 			return fixedNames.Concat(weapons).Concat(abilities);

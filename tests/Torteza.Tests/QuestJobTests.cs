@@ -23,9 +23,8 @@ namespace Torteza.Tests
 			get { return run.Server.State.Accounts[0].Player; }
 		}
 
-		// From the home: the first link, then at scene `at` the second; frames run on after it, up to a battle scene
-		// (whose placeholder models throw each frame). The requests the server got are returned as they were at the first
-		// exception after the second link.
+		// From the home: the first link, then at scene `at` the second; frames run on after it, up to a battle scene.
+		// The requests the server got are returned as they were at the first exception after the second link.
 		string[] Walk(string link, string at, string link2, int frames, out string log)
 		{
 			lock (run.Server.State) run.Server.State.Requests.Clear();
@@ -181,15 +180,40 @@ namespace Torteza.Tests
 			}
 		}
 
+		// The tyrant top, then its battle: a spent point, the fight against the server's tyrant to its result page, and
+		// back to the tyrant top.
 		[Fact]
-		public void TyrantTopThenItsBattlePrepares()
+		public void TheTyrantBattleIsPlayedToItsResultAndBackToTheTop()
 		{
-			string log;
-			string[] requests = Walk("appcommand://page=tyrant", "scene: SceneTyrantTop", "appcommand://page=tyrant-battle&mapmodelid=9003", 3000, out log);
-			Assert.DoesNotContain("Exception", After(log, "scene: SceneTyrantTop").Split("scene: SceneTyrantBattle")[0]);
-			After(log, "scene: SceneInitTyrantBattle\nscene: SceneTyrantBattle");
-			Assert.Contains("POST tyrant_display-api/start", requests);
-			InOrder(requests, "POST tyrant_battle-api/init", "POST tyrant_battle-api/prepare");
+			long hp;
+			lock (run.Server.State)
+			{
+				hp = run.Server.State.Tyrant.Hp;
+				Player.Bp = Player.BpMax;
+				run.Server.State.Requests.Clear();
+			}
+			bool battle = false, back = false;
+			string log = GameRun.Run(run.Addresses, run.Device, "--frames 100000", line =>
+			{
+				battle |= line == "scene: SceneTyrantBattle";
+				back |= battle && line == "scene: SceneTyrantTop";
+				if (line == "scene: SceneWebHome") return "appcommand://page=tyrant";
+				if (line == "scene: SceneTyrantTop" && !battle) return "appcommand://page=tyrant-battle&mapmodelid=9003";
+				return back ? "appcommand://state=application_quit" : null;
+			}, send =>
+			{
+				SendUntil(send, () => battle && run.Server.State.Requests.Contains("POST tyrant_battle-api/fight/1"), "raidapset&point=1");
+				SendUntil(send, () => back, "raidreturn");
+			});
+			Assert.DoesNotContain("Exception", log);
+			After(After(log, "scene: SceneTyrantBattle"), "scene: SceneTyrantTop");
+			lock (run.Server.State)
+			{
+				Assert.Contains("POST tyrant_display-api/start", run.Server.State.Requests);
+				InOrder(run.Server.State.Requests.ToArray(), "POST tyrant_battle-api/init", "POST tyrant_battle-api/prepare", "POST tyrant_battle-api/fight/1", "GET tyrant_battle-view/lose");
+				Assert.Equal(Player.BpMax - 1, Player.Bp);
+				Assert.True(run.Server.State.Tyrant.Hp < hp);
+			}
 		}
 
 		[Fact]
