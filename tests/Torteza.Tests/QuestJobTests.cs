@@ -142,9 +142,34 @@ namespace Torteza.Tests
 			}
 		}
 
+		// From the home: the top's link, then at the top the battle's link; in the battle the player spends a point
+		// (raidapset) until the fight is sent, then leaves (raidreturn) until the scene `back` is reached, and quits.
+		void PlayBattle(string topLink, string top, string battleLink, string battleScene, string fight, string back)
+		{
+			lock (run.Server.State)
+			{
+				Player.Bp = Player.BpMax;
+				run.Server.State.Requests.Clear();
+			}
+			bool battle = false, left = false;
+			string log = GameRun.Run(run.Addresses, run.Device, "--frames 100000", line =>
+			{
+				battle |= line == "scene: " + battleScene;
+				left |= battle && line == "scene: " + back;
+				if (line == "scene: SceneWebHome") return topLink;
+				return line == "scene: " + top && !battle ? battleLink : null;
+			}, send =>
+			{
+				SendUntil(send, () => battle && run.Server.State.Requests.Contains(fight), "raidapset&point=1");
+				SendUntil(send, () => left, "raidreturn");
+				send("appcommand://state=application_quit");
+			});
+			Assert.DoesNotContain("Exception", log);
+			After(After(log, "scene: " + battleScene), "scene: " + back);
+		}
+
 		// The raid top, then the raid link its page sends (naming no map: the loading screen takes its default
-		// background). The player spends a battle point (raidapset) once the boss has entered, the fight plays to its
-		// result page, and the player returns (raidreturn) to the list of bosses met.
+		// background); the fight plays to its result page, and the player returns to the list of bosses met.
 		[Fact]
 		public void ARaidBattleIsPlayedToItsResultAndBackToTheBossList()
 		{
@@ -154,24 +179,8 @@ namespace Torteza.Tests
 			{
 				boss = Player.Bosses.First(b => b.Hp > 0);
 				hp = boss.Hp;
-				Player.Bp = Player.BpMax;
-				run.Server.State.Requests.Clear();
 			}
-			bool battle = false, back = false;
-			string log = GameRun.Run(run.Addresses, run.Device, "--frames 100000", line =>
-			{
-				battle |= line == "scene: SceneBossBattle";
-				back |= battle && line == "scene: SceneGuild";
-				if (line == "scene: SceneWebHome") return "appcommand://page=raid-top&serialId=" + boss.SerialId;
-				if (line == "scene: SceneRaidBossTop") return "appcommand://page=raid&serialId=" + boss.SerialId;
-				return back ? "appcommand://state=application_quit" : null;
-			}, send =>
-			{
-				SendUntil(send, () => battle && run.Server.State.Requests.Contains("POST raid-battle-api/fight/1"), "raidapset&point=1");
-				SendUntil(send, () => back, "raidreturn");
-			});
-			Assert.DoesNotContain("Exception", log);
-			After(After(log, "scene: SceneBossBattle"), "scene: SceneGuild");
+			PlayBattle("appcommand://page=raid-top&serialId=" + boss.SerialId, "SceneRaidBossTop", "appcommand://page=raid&serialId=" + boss.SerialId, "SceneBossBattle", "POST raid-battle-api/fight/1", "SceneGuild");
 			lock (run.Server.State)
 			{
 				InOrder(run.Server.State.Requests.ToArray(), "POST team-api/start", "POST raid-battle-api/init", "POST raid-battle-api/prepare", "POST raid-battle-api/fight/1", "GET raid/lose");
@@ -180,33 +189,14 @@ namespace Torteza.Tests
 			}
 		}
 
-		// The tyrant top, then its battle: a spent point, the fight against the server's tyrant to its result page, and
-		// back to the tyrant top.
+		// The tyrant top, then its battle: the fight against the server's tyrant plays to its result page, and the
+		// player returns to the tyrant top.
 		[Fact]
 		public void TheTyrantBattleIsPlayedToItsResultAndBackToTheTop()
 		{
 			long hp;
-			lock (run.Server.State)
-			{
-				hp = run.Server.State.Tyrant.Hp;
-				Player.Bp = Player.BpMax;
-				run.Server.State.Requests.Clear();
-			}
-			bool battle = false, back = false;
-			string log = GameRun.Run(run.Addresses, run.Device, "--frames 100000", line =>
-			{
-				battle |= line == "scene: SceneTyrantBattle";
-				back |= battle && line == "scene: SceneTyrantTop";
-				if (line == "scene: SceneWebHome") return "appcommand://page=tyrant";
-				if (line == "scene: SceneTyrantTop" && !battle) return "appcommand://page=tyrant-battle&mapmodelid=9003";
-				return back ? "appcommand://state=application_quit" : null;
-			}, send =>
-			{
-				SendUntil(send, () => battle && run.Server.State.Requests.Contains("POST tyrant_battle-api/fight/1"), "raidapset&point=1");
-				SendUntil(send, () => back, "raidreturn");
-			});
-			Assert.DoesNotContain("Exception", log);
-			After(After(log, "scene: SceneTyrantBattle"), "scene: SceneTyrantTop");
+			lock (run.Server.State) hp = run.Server.State.Tyrant.Hp;
+			PlayBattle("appcommand://page=tyrant", "SceneTyrantTop", "appcommand://page=tyrant-battle&mapmodelid=9003", "SceneTyrantBattle", "POST tyrant_battle-api/fight/1", "SceneTyrantTop");
 			lock (run.Server.State)
 			{
 				Assert.Contains("POST tyrant_display-api/start", run.Server.State.Requests);
