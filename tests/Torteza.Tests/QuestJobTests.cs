@@ -46,7 +46,7 @@ namespace Torteza.Tests
 		{
 			string log;
 			string[] requests = Walk("appcommand://page=quest", "scene: SceneAreaSelect", null, 1500, out log);
-			After(log, "scene: SceneAreaSelect");
+			Assert.DoesNotContain("[Exception]", After(log, "scene: SceneAreaSelect"));
 			InOrder(requests, "POST quest-area-interceptor-api", "POST quest-area-api", "GET appli/1_4/Unity/4_6_9f1/android/textures/areaselect/01/01_map_world.unity3d", "GET appli/1_4/Unity/4_6_9f1/android/textures/areaselect/01/01_stage_1.unity3d");
 		}
 
@@ -74,9 +74,11 @@ namespace Torteza.Tests
 					gold = Player.Gold;
 					Player.QuestProgress.TryGetValue(1, out progress);
 				}
-				string log;
-				string[] requests = Walk("appcommand://page=raid-top&serialId=1", "scene: SceneRaidBossTop", "appcommand://page=questaction&questid=1&questtype=" + kind[0] + "&questlevel=1&mapmodelid=9001", 2000, out log);
+				lock (run.Server.State) run.Server.State.Requests.Clear();
+				string log = FromAreaSelect("appcommand://page=questaction&questid=1&questtype=" + kind[0] + "&questlevel=1&mapmodelid=9001", "--frames 3000", line => null);
 				After(log, "scene: SceneInitQuest\nscene: " + kind[1]);
+				string[] requests;
+				lock (run.Server.State) requests = run.Server.State.Requests.ToArray();
 				InOrder(requests, "POST quest-progress-api/init", "POST " + kind[2] + "quest-progress-api/execute");
 				lock (run.Server.State)
 				{
@@ -92,17 +94,42 @@ namespace Torteza.Tests
 		// only taken once the quest waits for it.
 		void SendUntil(Action<string> send, Func<bool> done, params string[] commands)
 		{
+			SendLinksUntil(send, done, commands.Select(command => "appcommand://state=" + command).ToArray());
+		}
+
+		void SendLinksUntil(Action<string> send, Func<bool> done, params string[] links)
+		{
 			var wait = System.Diagnostics.Stopwatch.StartNew();
 			for (int i = 0; wait.ElapsedMilliseconds < 20000; i++)
 			{
 				lock (run.Server.State) if (done()) return;
-				send("appcommand://state=" + commands[i % commands.Length]);
+				send(links[i % links.Length]);
 				System.Threading.Thread.Sleep(300);
 			}
 		}
 
-		// Four steps from the start: a monster, a treasure kept for later, a battle point, and the quest's end with the
-		// raid boss it calls; the player then returns home.
+		// From the home as a player goes: the home's quest link, then on the area select the quest link its area page
+		// sends, again until the quest takes it (the map is first loaded and shown, its page locked); then the driver.
+		string FromAreaSelect(string questLink, string arguments, Func<string, string> onLine, Action<Action<string>> then = null)
+		{
+			bool areaSelect = false, quest = false;
+			return GameRun.Run(run.Addresses, run.Device, arguments, line =>
+			{
+				string link = onLine(line);
+				quest |= line == "scene: SceneInitQuest";
+				if (line == "scene: SceneWebHome" && !areaSelect) link = "appcommand://page=quest";
+				areaSelect |= line == "scene: SceneAreaSelect";
+				return link;
+			}, send =>
+			{
+				System.Threading.SpinWait.SpinUntil(() => areaSelect, 60000);
+				SendLinksUntil(send, () => quest, questLink);
+				if (then != null) then(send);
+			});
+		}
+
+		// From the home through the area select, four steps from the start: a monster, a treasure kept for later, a battle
+		// point, and the quest's end with the raid boss it calls; the player then returns home.
 		[Fact]
 		public void ANormalQuestIsWalkedStepByStepToItsClearAndBackHome()
 		{
@@ -118,11 +145,9 @@ namespace Torteza.Tests
 				run.Server.State.Requests.Clear();
 			}
 			bool walking = false, home = false;
-			string log = GameRun.Run(run.Addresses, run.Device, "--frames 100000", line =>
+			string log = FromAreaSelect("appcommand://page=questaction&questid=1&questtype=&questlevel=1&mapmodelid=9001", "--frames 100000", line =>
 			{
 				if (line == "scene: SceneWebHome" && walking) home = true;
-				if (line == "scene: SceneWebHome" && !walking) return "appcommand://page=raid-top&serialId=1";
-				if (line == "scene: SceneRaidBossTop") return "appcommand://page=questaction&questid=1&questtype=&questlevel=1&mapmodelid=9001";
 				walking |= line == "scene: SceneNormalQuest";
 				return home ? "appcommand://state=application_quit" : null;
 			}, send =>
@@ -134,6 +159,7 @@ namespace Torteza.Tests
 				SendUntil(send, () => home, "questnext", "questreturn");
 			});
 			After(After(log, "scene: SceneNormalQuest"), "scene: SceneWebHome");
+			Assert.DoesNotContain("[Exception]", log);
 			lock (run.Server.State)
 			{
 				Assert.Equal(0, Player.QuestProgress[1]);
