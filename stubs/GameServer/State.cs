@@ -477,9 +477,11 @@ namespace GameServer
 			AddItem(1002, 1, "Iron Axe", 2, 2, 160, 320, 30, 60, 10100, 3, "Cleave");
 			AddItem(1003, 1, "Flame Blade", 3, 3, 260, 520, 40, 90, 10200, 1, "Fire Slash");
 			AddItem(1004, 1, "Holy Spear", 4, 4, 400, 800, 60, 120, 10300, 6, "Judgement");
-			AddItem(2001, 2, "Spark", 1, 2, 60, 120, 30, 60, 500, 0, "Spark");
-			AddItem(2002, 2, "Frost Nova", 2, 3, 120, 240, 50, 100, 501, 0, "Frost");
-			AddItem(2003, 2, "Meteor", 3, 1, 220, 440, 80, 160, 502, 0, "Meteor");
+			// An ability's model is the effect id of the client's ability table (thunder 4, water 3, fire 8), which holds
+			// colours 1-5 of each (the ability's evolutions, Views) and types 1-3.
+			AddItem(2001, 2, "Spark", 1, 2, 60, 120, 30, 60, 4, 0, "Spark");
+			AddItem(2002, 2, "Frost Nova", 2, 3, 120, 240, 50, 100, 3, 0, "Frost");
+			AddItem(2003, 2, "Meteor", 3, 1, 220, 440, 80, 160, 8, 0, "Meteor");
 
 			// questId, stage, area, name, map, stamina cost, exp, gold, monster, area boss
 			Quests.Add(new QuestDef { QuestId = 1, StageId = 1, AreaId = 1, Name = "Meadow Path", MapModelId = 9001, StaminaCost = 5, Exp = 10, Gold = 100, MonsterModelId = 1001, AreaBossModelId = 0 });

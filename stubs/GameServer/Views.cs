@@ -121,7 +121,7 @@ namespace GameServer
 				["defTotal"] = player.DefTotal,
 				["weaponRarity"] = weapon != null ? weapon.Def.Rarity : 1,
 				["abilityEffectId"] = ability != null ? ability.Def.ModelId : 0,
-				["abilityColor"] = 0,
+				["abilityColor"] = ability != null ? 1 + ability.EvolutionCount : 0,
 				["abilityType"] = ability != null ? ability.Def.Attribute : 0,
 				["abilityRarity"] = ability != null ? ability.Def.Rarity : 1
 			};
@@ -157,7 +157,7 @@ namespace GameServer
 			record["weaponType"] = weapon != null ? weapon.Def.WeaponType : 1;
 			record["weaponRarity"] = weapon != null ? weapon.Def.Rarity : 1;
 			record["abilityEffectId"] = ability != null ? ability.Def.ModelId : 0;
-			record["abilityColor"] = 0;
+			record["abilityColor"] = ability != null ? 1 + ability.EvolutionCount : 0;
 			record["abilityType"] = ability != null ? ability.Def.Attribute : 0;
 			record["abilityRarity"] = ability != null ? ability.Def.Rarity : 1;
 			record["hp"] = player.Hp;
