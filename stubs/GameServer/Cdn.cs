@@ -102,6 +102,44 @@ namespace GameServer
 		const string CharParts = "UnityEngine.Animation\n/ch1:bone/ch1:root\n/ch1:bone/ch1:head\n/ch1:bone/ch1:item_Hand_0_L\n/ch1:bone/ch1:item_Hand_0_R\n"
 			+ "/ch1:bone/ch1:forearm_L\n/ch1:bone/ch1:forearm_R\n/ch1:mesh/ch1:body UnityEngine.SkinnedMeshRenderer\n";
 
+		// A monster's clips (MonsterObject.Motions, played by name) and its touch point (a part whose name holds
+		// "null_c_touch", whose renderer's bounds the battles read); its effect part (em..._bas_fbx) is looked for and
+		// may be missing.
+		const string MonsterParts = "UnityEngine.Animation Idling Attack1 Attack2 Damage1 Damage2 Death Move\n/null_c_touch UnityEngine.MeshRenderer\n";
+
+		// A weapon's mesh: the code reads its renderers' bounds and the mesh filter under it.
+		const string WeaponParts = "UnityEngine.MeshFilter\nUnityEngine.MeshRenderer\n";
+
+		// The effects that the game's code creates from the effect bundle by name (EffectAsset.Create): weapon swings and
+		// their hits, abilities by element and colour, monster attacks, cures, skills and the quest boss's fall.
+		static IEnumerable<string> EffectNames()
+		{
+			for (int weapon = 1; weapon <= 5; weapon++)
+			{
+				for (int swing = 1; swing <= 3; swing++)
+				{
+					yield return "effect_a_000" + weapon + "_0" + swing;
+				}
+				yield return "effect_a_12" + weapon.ToString("00") + "_01";
+				if (weapon <= 3)
+				{
+					yield return "effect_a_11" + weapon.ToString("00") + "_01";
+					yield return "effect_s_000" + weapon;
+				}
+			}
+			foreach (int element in new[] { 3, 4, 5, 8, 16 })
+			{
+				for (int color = 1; color <= 5; color++)
+				{
+					yield return "effect_" + element.ToString("0000") + "_0" + color;
+				}
+			}
+			foreach (string name in new[] { "h_0001", "quest_0001_01", "skill_0001_01", "skill_0002_01", "cure_0001_01", "cure_0001_02", "cure_0002_01", "cure_0002_02", "cure_0003_01", "cure_0004_01" })
+			{
+				yield return "effect_" + name;
+			}
+		}
+
 		// A blank placeholder bundle: its text names the assets that the game's code loads from a bundle of that kind,
 		// as the engine stand-in's AssetBundle reads them; a bundle of no known kind holds an empty object.
 		static byte[] Placeholder(string bundle)
@@ -113,6 +151,22 @@ namespace GameServer
 			{
 				text.Append("main GameObject ").Append(name).Append("_prefab\n").Append(CharParts);
 				text.Append("asset GameObject ").Append(name).Append("_hair_00_prefab\nasset GameObject ").Append(name).Append("_head_00_prefab\n");
+			}
+			else if (path.StartsWith("monster/m"))
+			{
+				text.Append("main GameObject ").Append(name).Append("_prefab\n").Append(MonsterParts);
+			}
+			else if (path.StartsWith("weapons/"))
+			{
+				text.Append("main GameObject ").Append(name).Append("_prefab\n").Append(WeaponParts);
+			}
+			else if (path == "effect/eff_001")
+			{
+				// Each effect plays its blank animation.
+				foreach (string effect in EffectNames())
+				{
+					text.Append("asset GameObject ").Append(effect).Append("_prefab\nUnityEngine.Animation\n");
+				}
 			}
 			return Encoding.UTF8.GetBytes(text.ToString());
 		}

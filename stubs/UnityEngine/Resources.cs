@@ -114,7 +114,7 @@ namespace UnityEngine
 			loaded.Clear();
 		}
 
-		// A text file gives a TextAsset, an image a Texture2D of its size, a .prefab or .anim file a blank placeholder;
+		// A text file gives a TextAsset, an image a Texture2D of its size, a .prefab, .mat or .anim file a blank placeholder;
 		// anything else is no asset.
 		static Object LoadFile(string file)
 		{
@@ -139,6 +139,11 @@ namespace UnityEngine
 			else if (extension == ".prefab")
 			{
 				asset = LoadPrefab(file, name);
+			}
+			else if (extension == ".mat")
+			{
+				// A blank material: no shader, its properties at their defaults.
+				asset = new Material((Shader)null);
 			}
 			else if (extension == ".anim")
 			{

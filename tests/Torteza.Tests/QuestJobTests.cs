@@ -5,9 +5,8 @@ using Xunit;
 
 namespace Torteza.Tests
 {
-	// The home's avatar (a blank placeholder model, with no bones) throws each frame and holds any scene change that
-	// comes later than the link's own frame (a loading request): the jobs start from the raid top or the tyrant top,
-	// which the home's link reaches at once.
+	// The quests start from the home's quest link through the area select; the battle jobs from the raid top or the
+	// tyrant top, which the home's link reaches at once.
 	[Collection("game")]
 	public class QuestJobTests
 	{
@@ -76,7 +75,7 @@ namespace Torteza.Tests
 				}
 				lock (run.Server.State) run.Server.State.Requests.Clear();
 				string log = FromAreaSelect("appcommand://page=questaction&questid=1&questtype=" + kind[0] + "&questlevel=1&mapmodelid=9001", "--frames 3000", line => null);
-				After(log, "scene: SceneInitQuest\nscene: " + kind[1]);
+				After(After(log, "scene: SceneInitQuest"), "scene: " + kind[1]);
 				string[] requests;
 				lock (run.Server.State) requests = run.Server.State.Requests.ToArray();
 				InOrder(requests, "POST quest-progress-api/init", "POST " + kind[2] + "quest-progress-api/execute");
@@ -108,8 +107,9 @@ namespace Torteza.Tests
 			}
 		}
 
-		// From the home as a player goes: the home's quest link, then on the area select the quest link its area page
-		// sends, again until the quest takes it (the map is first loaded and shown, its page locked); then the driver.
+		// From the home as a player goes: the home's quest link once its page is loaded (the player's model made), then on
+		// the area select the quest link its area page sends, again until the quest takes it (the map is first loaded and
+		// shown, its page locked); then the driver.
 		string FromAreaSelect(string questLink, string arguments, Func<string, string> onLine, Action<Action<string>> then = null)
 		{
 			bool areaSelect = false, quest = false;
@@ -117,11 +117,12 @@ namespace Torteza.Tests
 			{
 				string link = onLine(line);
 				quest |= line == "scene: SceneInitQuest";
-				if (line == "scene: SceneWebHome" && !areaSelect) link = "appcommand://page=quest";
 				areaSelect |= line == "scene: SceneAreaSelect";
 				return link;
 			}, send =>
 			{
+				System.Threading.SpinWait.SpinUntil(() => { lock (run.Server.State) return run.Server.State.Requests.Contains("GET mypage/main"); }, 60000);
+				send("appcommand://page=quest");
 				System.Threading.SpinWait.SpinUntil(() => areaSelect, 60000);
 				SendLinksUntil(send, () => quest, questLink);
 				if (then != null) then(send);
@@ -166,6 +167,46 @@ namespace Torteza.Tests
 				Assert.Equal(treasures + 1, Player.PendingTreasures);
 				Assert.Equal(1, Player.Bp);
 				Assert.Equal(bosses + 1, Player.Bosses.Count);
+			}
+		}
+
+		// The second quest's last step calls its area boss: the player and the partners of the fight reply play it out;
+		// the boss falls, its ability is won, and the quest goes on to its end and home.
+		[Fact]
+		public void AQuestsAreaBossIsFoughtToItsEnd()
+		{
+			int wins, abilities;
+			lock (run.Server.State)
+			{
+				Player.ClearedQuests.Add(1);
+				Player.QuestProgress[2] = 75;
+				Player.Stamina = Player.StaminaMax;
+				wins = Player.Stat("area_boss_win");
+				abilities = Player.Items.Count(i => i.Def.ItemId == 2002);
+				run.Server.State.Requests.Clear();
+			}
+			bool fighting = false, home = false;
+			string log = FromAreaSelect("appcommand://page=questaction&questid=2&questtype=&questlevel=1&mapmodelid=9001", "--frames 100000", line =>
+			{
+				if (line.StartsWith("[Exception]")) return "appcommand://state=application_quit";
+				if (line == "scene: SceneWebHome" && fighting) home = true;
+				fighting |= line == "scene: SceneNormalQuest";
+				return home ? "appcommand://state=application_quit" : null;
+			}, send =>
+			{
+				SendUntil(send, () => run.Server.State.Requests.Contains("POST quest-boss-api/fight"), "questnext", "quest-boss-start");
+				SendUntil(send, () => run.Server.State.Requests.Contains("GET quest-boss/result-win3d"), "quest-boss-message-end");
+				SendUntil(send, () => run.Server.State.Requests.LastIndexOf("GET quest-progress/head") > run.Server.State.Requests.IndexOf("GET quest-boss/result-win3d"), "quest-boss-win");
+				SendUntil(send, () => home, "questnext", "questreturn");
+			});
+			Assert.DoesNotContain("[Exception]", log);
+			After(After(log, "scene: SceneNormalQuest"), "scene: SceneWebHome");
+			lock (run.Server.State)
+			{
+				InOrder(run.Server.State.Requests.ToArray(), "POST quest-boss-api/fight", "GET quest-boss/message-start", "GET quest-boss/message-win", "GET quest-boss/result-win3d", "GET quest-progress/head");
+				Assert.Contains(2, Player.ClearedQuests);
+				Assert.Equal(wins + 1, Player.Stat("area_boss_win"));
+				Assert.Equal(abilities + 1, Player.Items.Count(i => i.Def.ItemId == 2002));
 			}
 		}
 

@@ -404,11 +404,6 @@ namespace Torteza.ea
             monsterObj = _monsterObj;
             playerObj = GameVariables.GetPlayerObjectAt(0);
             partyObjs = GameVariables.GetPlayerObjectList();
-            weaponObjs = new WeaponObject[partyObjs.Length];
-            for (int i=0;i< weaponObjs.Length;i++)
-            {
-                weaponObjs[i] = GameVariables.GetWeaponObjectAt(i);
-            }
             effectAsset = _effectAsset;
 
             // The player's dash-out motion is what WaitDash waits on before the encounter banner
@@ -790,6 +785,12 @@ namespace Torteza.ea
                 SetBattleSpeedMode(GameSetting.BattleSpeedMode.Normal, false);
 
                 this.taskManager = new TaskManager();
+                // The weapons are taken once the partners' own are made (from the fight reply).
+                weaponObjs = new WeaponObject[partyObjs.Length];
+                for (int i=0;i< weaponObjs.Length;i++)
+                {
+                    weaponObjs[i] = GameVariables.GetWeaponObjectAt(i);
+                }
                 // Configs are chosen once for every action before playback, so the random weapon
                 // variants are fixed for the whole battle.
                 foreach (BossActionInfo ainfo in scenarioInfo.ActionInfo)
@@ -914,6 +915,7 @@ namespace Torteza.ea
                     ShowMessageWindow(62, Web.LayoutUrl.GetUrl(Web.LayoutUrl.PARTS_URL.QUEST_BOSS_MESSAGE_LOSE), Mode.ResultLose, 65);
                 }
                 playingSequenceIndex = -1;
+                return;
             }else{
                 BossActionInfo ainfo = scenarioInfo.ActionInfo[this.playingSequenceIndex];
                 if (ainfo.Config != null)
