@@ -131,12 +131,6 @@ namespace Torteza
 			Scene.SceneCreator.AddCreator("SceneBootCampQuest", ()=>
 				new Scene.SceneObject(ea.SceneBaseQuest.GetInstance(typeof(ea.SceneBootCampQuest)), new object[0])
 			);
-			Scene.SceneCreator.AddCreator("SceneDailyQuest", ()=>
-				new Scene.SceneObject(ea.SceneBaseQuest.GetInstance(typeof(ea.SceneDailyQuest)), new object[0])
-			);
-			Scene.SceneCreator.AddCreator("SceneEmergencyQuest", ()=>
-				new Scene.SceneObject(ea.SceneBaseQuest.GetInstance(typeof(ea.SceneEmergencyQuest)), new object[0])
-			);
 			Scene.SceneCreator.AddCreator("SceneNetworkError", ()=>
 				new Scene.SceneObject(new ea.SceneNetworkError(), new object[0])
 			);
