@@ -469,6 +469,7 @@ public class NativeHomeMainInfo : BaseNativeHomeInfo
 
         if (wrap.ContainsKey("linkAppcommandInfo"))
         {
+            this.ParseLinkCommand(wrap.GetJsonObject("linkAppcommandInfo"));
         }
 
         // ボードの最大数

@@ -11,7 +11,8 @@ namespace Torteza.ea
 	/// player's avatar, gives it the home map (homeInfo.mapModelId) once loaded, and leaves to the
 	/// screen chosen there. The map stays in GameVariables (hidden) for the next visit to the same
 	/// map. Pages the client has no screen of its own for are the commands the reply gives in
-	/// "linkAppcommandInfo" (keys as NativeHomeMainInfo.LinkCommand names them).
+	/// "linkAppcommandInfo" (keys as NativeHomeMainInfo.LinkCommand names them); the quest and
+	/// the raid bosses are its commands (info.linkCommand) where it gives them.
 	/// </summary>
 	public class SceneNativeHome : SceneEaBase
 	{
@@ -237,12 +238,26 @@ namespace Torteza.ea
 				break;
 
 			case NativeHomeMainUI.Exit.Quest:
-				lm.ChangeSceneAreaSelect( null );
+				if( string.IsNullOrEmpty(info.linkCommand.quest) )
+				{
+					lm.ChangeSceneAreaSelect( null );
+				}
+				else
+				{
+					LayoutManager.ExecuteAppCommand( info.linkCommand.quest );
+				}
 				break;
 
 			case NativeHomeMainUI.Exit.Assisted:
 			case NativeHomeMainUI.Exit.RaidBoss:
-				lm.ChangeSceneEncounteredList();
+				if( string.IsNullOrEmpty(info.linkCommand.boss) )
+				{
+					lm.ChangeSceneEncounteredList();
+				}
+				else
+				{
+					LayoutManager.ExecuteAppCommand( info.linkCommand.boss );
+				}
 				break;
 
 			case NativeHomeMainUI.Exit.AssistedSerial:
