@@ -253,11 +253,8 @@ namespace Torteza.ea
 				break;
 
 			case BootCampHomeUI.Exit.Profile:
-				lm.ChangeSceneProfile( param );
-				break;
-
 			case BootCampHomeUI.Exit.Comment:
-				lm.ChangeSceneLounge();
+				lm.ChangeSceneProfile( param );
 				break;
 
 			// Error, and any exit not listed.

@@ -317,11 +317,8 @@ namespace Torteza.ea
 				break;
 
 			case NativeHomeMainUI.Exit.Profile:
-				lm.ChangeSceneProfile( param );
-				break;
-
 			case NativeHomeMainUI.Exit.Comment:
-				lm.ChangeSceneLounge();
+				lm.ChangeSceneProfile( param );
 				break;
 
 			case NativeHomeMainUI.Exit.CommentEdit:
@@ -343,7 +340,8 @@ namespace Torteza.ea
 				break;
 
 			case NativeHomeMainUI.Exit.Promoter:
-				ExecuteLinkCommand( "promoter" );
+				// The item type ("weapon" or "ability") goes with the command as a link's itemType.
+				ExecuteLinkCommand( "promoter", "&itemType=" + param );
 				break;
 
 			case NativeHomeMainUI.Exit.Egg:
@@ -368,7 +366,7 @@ namespace Torteza.ea
 		/// <summary>
 		/// The command the reply gives for a page; without one, the home again.
 		/// </summary>
-		void ExecuteLinkCommand( string key )
+		void ExecuteLinkCommand( string key, string linkParams = "" )
 		{
 			string command = (linkCommands != null) ? linkCommands.GetUrlEncodeString( key, string.Empty ) : string.Empty;
 			if( string.IsNullOrEmpty(command) )
@@ -377,7 +375,7 @@ namespace Torteza.ea
 				lm.ChangeSceneMypage();
 				return;
 			}
-			LayoutManager.ExecuteAppCommand( command );
+			LayoutManager.ExecuteAppCommand( command + linkParams );
 		}
 
 		#endregion
