@@ -139,6 +139,8 @@ namespace Torteza.ea
 
 		void ModePlayingStart()
 		{
+			lm.OpenLayout(30);
+
 			GameObject obj = PrefabTools.InstantiateInNguiTransform( "boost/BoostMain" );
 			mainUI = obj.GetComponent<BoostMainUI>();
 
