@@ -2,9 +2,9 @@ using System.Collections.Generic;
 
 /// <summary>
 /// レスポンスBootCamp(ホームトップ情報)
-/// The boot camp home reply (BOOT_CAMP_HOME_INIT): the home block, the player followed by the
-/// party members, missions, party, the premium and avatar gacha tickets, the quest results,
-/// ranking, job and equipment.
+/// The boot camp home replies: the player, missions, party, the premium and avatar gacha
+/// tickets, the quest results, ranking, job and equipment (BOOT_CAMP_HOME_INIT), the home block
+/// (BOOT_CAMP_HOME_INFO) and the party members after the player (BOOT_CAMP_HOME_MEMBERS).
 /// </summary>
 public class BootCampHomeInfo
 {
@@ -18,6 +18,8 @@ public class BootCampHomeInfo
 	public int advPattern = -1;
 	public int systemHelpPattern;
 	public double remainingSeconds;
+	/// <summary>The home's map; none for 0.</summary>
+	public int mapModelId;
 	/// <summary>Index 0 is the player (myselfInfo), the party members follow.</summary>
 	public List<HomeMemberInfo> memberInfoList = new List<HomeMemberInfo>();
 	public List<EaMissionInfo> missionInfoList = new List<EaMissionInfo>();
@@ -41,15 +43,6 @@ public class BootCampHomeInfo
 		this.equipmentInfoList.Clear();
 
 		JSONObjectWrapper wrap = new JSONObjectWrapper(jObj);
-		if (wrap.ContainsKey("homeInfo"))
-		{
-			JSONObjectWrapper homeInfo = wrap.GetJsonWrapper("homeInfo");
-			this.presentBoxCount = homeInfo.GetInt("presentBoxCount", 0);
-			this.advPattern = homeInfo.GetInt("advPattern", -1);
-			this.systemHelpPattern = homeInfo.GetInt("systemHelpPattern", 0);
-			this.remainingSeconds = homeInfo.GetLong("remainingSeconds", 0);
-		}
-
 		HomeMemberInfo myself = null;
 		if (wrap.ContainsKey("myselfInfo"))
 		{
@@ -57,26 +50,6 @@ public class BootCampHomeInfo
 			myself.Parse(wrap.GetJsonObject("myselfInfo"));
 			myself.memberType = HomeMemberInfo.MemberType.Myself;
 			this.memberInfoList.Add(myself);
-		}
-
-		if (wrap.ContainsKeyWithData("members"))
-		{
-			JSONObjectWrapper members = wrap.GetJsonWrapper("members");
-			foreach (string key in members.GetKeys())
-			{
-				if (this.memberInfoList.Count >= MEMBER_MAX)
-				{
-					break;
-				}
-				JSONObject job = members.GetJsonObject(key);
-				if (job != null)
-				{
-					HomeMemberInfo member = new HomeMemberInfo();
-					member.Parse(job);
-					member.memberType = HomeMemberInfo.MemberType.Member;
-					this.memberInfoList.Add(member);
-				}
-			}
 		}
 
 		if (wrap.ContainsKeyWithData("missionInfo"))
@@ -145,6 +118,51 @@ public class BootCampHomeInfo
 					EaEquipmentItemInfo item = new EaEquipmentItemInfo();
 					item.Parse(job);
 					this.equipmentInfoList.Add(item);
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// The home's view (BOOT_CAMP_HOME_INFO): the present box count, the intro and help patterns,
+	/// the time left and the map.
+	/// </summary>
+	public void ParseHomeInfo(JSONObject jObj)
+	{
+		JSONObjectWrapper wrap = new JSONObjectWrapper(jObj);
+		if (wrap.ContainsKey("homeInfo"))
+		{
+			JSONObjectWrapper homeInfo = wrap.GetJsonWrapper("homeInfo");
+			this.presentBoxCount = homeInfo.GetInt("presentBoxCount", 0);
+			this.advPattern = homeInfo.GetInt("advPattern", -1);
+			this.systemHelpPattern = homeInfo.GetInt("systemHelpPattern", 0);
+			this.remainingSeconds = homeInfo.GetLong("remainingSeconds", 0);
+			this.mapModelId = homeInfo.GetInt("mapModelId", 0);
+		}
+	}
+
+	/// <summary>
+	/// The party members (BOOT_CAMP_HOME_MEMBERS), after the player.
+	/// </summary>
+	public void ParseMemberInfo(JSONObject jObj)
+	{
+		JSONObjectWrapper wrap = new JSONObjectWrapper(jObj);
+		if (wrap.ContainsKeyWithData("members"))
+		{
+			JSONObjectWrapper members = wrap.GetJsonWrapper("members");
+			foreach (string key in members.GetKeys())
+			{
+				if (this.memberInfoList.Count >= MEMBER_MAX)
+				{
+					break;
+				}
+				JSONObject job = members.GetJsonObject(key);
+				if (job != null)
+				{
+					HomeMemberInfo member = new HomeMemberInfo();
+					member.Parse(job);
+					member.memberType = HomeMemberInfo.MemberType.Member;
+					this.memberInfoList.Add(member);
 				}
 			}
 		}

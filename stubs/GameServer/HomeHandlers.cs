@@ -36,6 +36,8 @@ namespace GameServer
 			server.Api("native-mypage_api/change-deck", ChangeDeck);
 
 			server.Api("boot-camp_home-api/init", BootCampInit);
+			server.Api("boot-camp_home-api/view-info", request => new JsonObject { ["homeInfo"] = new JsonObject { ["presentBoxCount"] = request.Player.PresentBoxCount, ["advPattern"] = FirstVisit(request.Player, "boot_camp_visit") ? 1 : -1, ["systemHelpPattern"] = 2, ["remainingSeconds"] = 3600 * 24 * 7, ["mapModelId"] = 9102 } });
+			server.Api("boot-camp_home-api/members-info", Members);
 			server.Api("boot-camp_home-api/get-mission-bonus", request => MissionBonus(request, state.Catalog.CampMissions));
 			server.Api("boot-camp_home-api/party-comment", request => new JsonObject { ["commentInfo"] = LatestComment() });
 		}
@@ -488,7 +490,8 @@ namespace GameServer
 			return new JsonObject { ["equipmentInfo"] = EquipmentInfo(player) };
 		}
 
-		// The boot camp home: the native home's blocks plus the camp's quest, ranking, tickets and equipment.
+		// The boot camp home: the native home's blocks plus the camp's quest, ranking, tickets and equipment; its view
+		// (homeInfo) and members come from view-info and members-info.
 		JsonObject BootCampInit(ApiRequest request)
 		{
 			Player player = request.Player;
@@ -507,9 +510,7 @@ namespace GameServer
 			}
 			return new JsonObject
 			{
-				["homeInfo"] = new JsonObject { ["presentBoxCount"] = player.PresentBoxCount, ["advPattern"] = FirstVisit(player, "boot_camp_visit") ? 1 : -1, ["systemHelpPattern"] = 2, ["remainingSeconds"] = 3600 * 24 * 7 },
 				["myselfInfo"] = Json.HomeMember(player, state),
-				["members"] = Json.Indexed("member", state.PartyMembers.Select(m => (JsonNode)Json.HomeMember(m, state))),
 				["missionInfo"] = Missions(player, state.Catalog.CampMissions),
 				["partyInfo"] = PartyInfo(player),
 				["premiumGachaInfo"] = new JsonObject { ["bannerImageFullPath"] = Json.Escape("banner/premium.png"), ["ticketInfo"] = tickets },

@@ -76,14 +76,19 @@ namespace Torteza.Tests
 		}
 
 		[Fact]
-		public void BootCampHomeLoadsItsInitAndThePlayersAvatar()
+		public void BootCampHomeLoadsItsInitViewMembersMapAndThePlayersAvatar()
 		{
 			string[] requests;
 			string log = RunLink("appcommand://page=boot-camp-home", out requests);
 			Assert.Contains("scene: SceneBootCampHome\n", log);
 			Assert.Equal(1, requests.Count(r => r == "POST boot-camp_home-api/init"));
-			// Slot 0 of the reply's members is the player: its avatar is loaded before the UI starts.
+			// The reply's player (shared slot 0): its avatar is loaded before the UI starts, while the home's view is asked.
 			Assert.Contains(requests, r => r.StartsWith("GET appli/") && r.Contains("/chr/avatar/body/body_m_"));
+			int view = System.Array.IndexOf(requests, "POST boot-camp_home-api/view-info");
+			Assert.True(view > System.Array.IndexOf(requests, "POST boot-camp_home-api/init"));
+			// Then the members are asked and the view's map (9102) loaded as the UI starts.
+			Assert.True(System.Array.IndexOf(requests, "POST boot-camp_home-api/members-info") > view);
+			Assert.Contains(requests, r => r.EndsWith("/map/home/map_h_9102.unity3d"));
 			Assert.Contains("SceneBootCampHome.ModePlayingStart", log);
 			Assert.DoesNotContain("SceneBootCampHome.ModeExit", log);
 		}

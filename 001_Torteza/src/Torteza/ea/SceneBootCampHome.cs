@@ -7,8 +7,9 @@ namespace Torteza.ea
 	/// <summary>
 	/// シーン: 戦闘訓練トップ (the boot camp home).
 	/// Asks for the home (BOOT_CAMP_HOME_INIT), makes sure the player's avatar (shared slot 0) is
-	/// the one the reply names and loaded, runs BootCampHomeUI with the reply, and leaves to the
-	/// screen chosen there. Pages the client has no screen of its own for are the commands the
+	/// the one the reply names and loaded while it asks for the home's view (BOOT_CAMP_HOME_INFO),
+	/// runs BootCampHomeUI with the replies, gives it the members (BOOT_CAMP_HOME_MEMBERS) and the
+	/// home map (homeInfo.mapModelId) once loaded, and leaves to the screen chosen there. Pages the client has no screen of its own for are the commands the
 	/// reply gives in "linkAppcommandInfo" (keys as NativeHomeMainInfo.LinkCommand names them,
 	/// "ranking" for the ranking detail).
 	/// </summary>
@@ -31,6 +32,8 @@ namespace Torteza.ea
 		BootCampHomeInfo				info = null;
 		JSONObjectWrapper				linkCommands = null;
 		BootCampHomeUI					homeUI = null;
+		MapObject						mapObject = null;
+		bool							isLoadingMember = false;
 		BootCampHomeUI.Exit				exit = BootCampHomeUI.Exit.None;
 		object							exitParams = null;
 
@@ -132,12 +135,14 @@ namespace Torteza.ea
 			{
 				GameVariables.updateSharedAvatarInfo( info.memberInfoList[0].avatarInfo, 0 );
 			}
+			api.RequestHomeInfo();
 		}
 
 		void ModeLoadAvatarProcess()
 		{
-			if( GameVariables.isDoneSharedPlayer(0) )
+			if( GameVariables.isDoneSharedPlayer(0) && api.IsDone() )
 			{
+				info.ParseHomeInfo( api.GetJsonObject() );
 				lm.CloseIndicator("[SceneBootCampHome] ModeLoadAvatarProcess");
 				processes.Change( Modes.Playing );
 			}
@@ -151,17 +156,43 @@ namespace Torteza.ea
 		{
 			lm.OpenLayout(30);
 
+			api.RequestHomeMembers();
+			isLoadingMember = true;
+			if( info.mapModelId > 0 )
+			{
+				MapInfo mapInfo = new MapInfo();
+				mapInfo.Type = MapInfo.Types.TypeHome;
+				mapInfo.mapModelId = info.mapModelId;
+				mapObject = mapInfo.Load();
+			}
+
 			GameObject obj = PrefabTools.InstantiateInNguiTransform( UI_PREFAB_PATH );
 			homeUI = obj.GetComponent<BootCampHomeUI>();
 			homeUI.StartUI( info, isDebug );
-			// The other members load one by one from here.
-			homeUI.StartMembersUI();
 
 			SetEnabledBackScene(true);
 		}
 
 		void ModePlayingProcess()
 		{
+			if( isLoadingMember && api.IsDone() )
+			{
+				info.ParseMemberInfo( api.GetJsonObject() );
+				// The other members load one by one from here.
+				homeUI.StartMembersUI();
+				isLoadingMember = false;
+			}
+
+			if( mapObject != null && mapObject.IsLoadDone )
+			{
+				if( mapObject.obj == null )
+				{
+					mapObject.Create();
+				}
+				homeUI.SetMapObject( mapObject );
+				mapObject = null;
+			}
+
 			if( homeUI.IsEndUI() )
 			{
 				// Read before DestroyUI, which destroys the UI.
