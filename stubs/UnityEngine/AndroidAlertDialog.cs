@@ -1,20 +1,15 @@
-// Stand-in for the device's alert dialog (jp.co.torteza.ea.EaAlertDialog): keeps the dialog shown; the player's
-// answer is given by the start or a test and reaches the game object "AlertDialog" as on the device.
+// Stand-in for the device's alert dialog (jp.co.torteza.ea.EaAlertDialog): keeps the dialog shown; no player answers
+// it here.
 namespace UnityEngine
 {
 	public static class AndroidAlertDialog
 	{
-		const string ObjectName = "AlertDialog";
-
 		public static bool IsOpen { get; private set; }
 		public static string Title { get; private set; }
 		public static string Message { get; private set; }
 		public static string OkButton { get; private set; }
 		public static string CancelButton { get; private set; }
 		public static int TimesOpened { get; private set; }
-
-		// When set, each dialog is answered so at once (true: OK, false: cancel); when null it waits for Answer.
-		public static bool? PresetAnswer { get; set; }
 
 		internal static void Reset()
 		{
@@ -24,21 +19,6 @@ namespace UnityEngine
 			OkButton = null;
 			CancelButton = null;
 			TimesOpened = 0;
-			PresetAnswer = null;
-		}
-
-		// The player touches OK (true) or cancel (false): AlertDialog.SelectedOk / SelectedCancel on the next frame.
-		public static void Answer(bool ok)
-		{
-			IsOpen = false;
-			if (ok)
-			{
-				AndroidDevice.UnitySendMessage(ObjectName, "SelectedOk", OkButton);
-			}
-			else
-			{
-				AndroidDevice.UnitySendMessage(ObjectName, "SelectedCancel", CancelButton);
-			}
 		}
 
 		internal sealed class Peer : JavaPeer
@@ -53,10 +33,6 @@ namespace UnityEngine
 					CancelButton = Arg<string>(method, args, 4, 3);
 					IsOpen = true;
 					TimesOpened++;
-					if (PresetAnswer.HasValue)
-					{
-						Answer(PresetAnswer.Value);
-					}
 					return null;
 				}
 				return base.InvokeStatic(method, args);

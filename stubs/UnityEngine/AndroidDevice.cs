@@ -43,11 +43,6 @@ namespace UnityEngine
 		}
 
 		// As the device does: the message reaches the object's method on the next frame (or at DeliverMessages).
-		public static void UnitySendMessage(string gameObjectName, string methodName, string message)
-		{
-			Post(gameObjectName, methodName, message, null);
-		}
-
 		internal static void Post(string gameObjectName, string methodName, string message, object sender)
 		{
 			lock (sync)

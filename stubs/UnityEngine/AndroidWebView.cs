@@ -114,20 +114,6 @@ namespace UnityEngine
 			Send("CallFromUrl", url);
 		}
 
-		// A message the page's script sends to the app: WebViewObject.CallFromJS (callback 0).
-		public void SendJS(string message)
-		{
-			Send("CallFromJS", message);
-		}
-
-		// The player touches a footer button: its URL reaches WebViewObject.CallFromButton (callback 3).
-		public void PressFooterButton(int index)
-		{
-			string url;
-			FooterButtonUrls.TryGetValue(index, out url);
-			Send("CallFromButton", url);
-		}
-
 		// Any other message of the plug-in to the view's game object (CallFromPayment, CallFromSNS, ...).
 		public void Send(string methodName, string message)
 		{

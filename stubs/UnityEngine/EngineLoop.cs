@@ -58,7 +58,6 @@ namespace UnityEngine
 				return;
 			}
 			Time.Advance();
-			Input.NextFrame();
 			BeforeEndOfFrame = true;
 			try
 			{
@@ -162,7 +161,7 @@ namespace UnityEngine
 			}
 		}
 
-		// Destroys every object and clears the engine's state (time, input, log callback, PlayerPrefs read from
+		// Destroys every object and clears the engine's state (time, log callback, PlayerPrefs read from
 		// the file again, loaded resources), so the game can start again in the same process.
 		public static void Reset()
 		{
@@ -175,8 +174,6 @@ namespace UnityEngine
 			HasQuit = false;
 			BeforeEndOfFrame = false;
 			Time.Reset();
-			Input.Reset();
-			Screen.Reset();
 			Application.Reset();
 			PlayerPrefs.Reset();
 			Resources.Reset();

@@ -12,13 +12,11 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-	// Set by the start or a test. A request whose host (and port) is mapped connects to the loopback address and
-	// port given instead, keeping its URL: the Host header, the TLS server name and the path stay as written.
+	// Set by the start or a test. A request whose host and port are mapped connects to the loopback port given
+	// instead, keeping its URL: the Host header, the TLS server name and the path stay as written.
 	// A host that is not mapped is resolved as usual. The certificate of a server reached on loopback is accepted.
 	public static class HostTable
 	{
-		const int AnyPort = -1;
-
 		static readonly object sync = new object();
 		static readonly Dictionary<string, IPEndPoint> entries = new Dictionary<string, IPEndPoint>(StringComparer.OrdinalIgnoreCase);
 		// Rebuilt when the table changes, so no pooled connection keeps going where an old entry sent it.
@@ -26,66 +24,23 @@ namespace UnityEngine
 		// Hosts that a connection reached on a non-loopback address: their certificates are checked as usual.
 		static readonly HashSet<string> reachedOutside = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
-		// Every port of the host goes to 127.0.0.1:targetPort.
-		public static void Map(string host, int targetPort)
-		{
-			Map(host, AnyPort, IPAddress.Loopback, targetPort);
-		}
-
-		// Only this port of the host goes to 127.0.0.1:targetPort (a mapping for the port wins over one for the host).
+		// This port of the host goes to 127.0.0.1:targetPort.
 		public static void Map(string host, int port, int targetPort)
 		{
-			Map(host, port, IPAddress.Loopback, targetPort);
-		}
-
-		// port -1: every port of the host. The address must be a loopback address (127.0.0.0/8 or ::1).
-		public static void Map(string host, int port, IPAddress loopbackAddress, int targetPort)
-		{
-			if (string.IsNullOrEmpty(host))
-			{
-				throw new ArgumentException("host is empty");
-			}
-			if (loopbackAddress == null || !IPAddress.IsLoopback(loopbackAddress))
-			{
-				throw new ArgumentException("the host table sends only to loopback addresses: " + loopbackAddress);
-			}
 			lock (sync)
 			{
-				entries[Key(host, port)] = new IPEndPoint(loopbackAddress, targetPort);
-				client = null;
-			}
-		}
-
-		public static void Unmap(string host, int port = AnyPort)
-		{
-			lock (sync)
-			{
-				entries.Remove(Key(host, port));
-				client = null;
-			}
-		}
-
-		public static void Clear()
-		{
-			lock (sync)
-			{
-				entries.Clear();
-				reachedOutside.Clear();
+				entries[Key(host, port)] = new IPEndPoint(IPAddress.Loopback, targetPort);
 				client = null;
 			}
 		}
 
 		// Where a connection to host:port goes, or null when the host is resolved as usual.
-		public static IPEndPoint Lookup(string host, int port)
+		static IPEndPoint Lookup(string host, int port)
 		{
 			lock (sync)
 			{
 				IPEndPoint ep;
-				if (entries.TryGetValue(Key(host, port), out ep) || entries.TryGetValue(Key(host, AnyPort), out ep))
-				{
-					return ep;
-				}
-				return null;
+				return entries.TryGetValue(Key(host, port), out ep) ? ep : null;
 			}
 		}
 

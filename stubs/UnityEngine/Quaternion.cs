@@ -173,29 +173,6 @@ namespace UnityEngine
 			return Normalized(q);
 		}
 
-		// Blend at a constant angular speed along the shorter arc; t is clamped to [0, 1].
-		public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
-		{
-			t = Mathf.Clamp01(t);
-			a = Normalized(a);
-			b = Normalized(b);
-			float cos = Dot(a, b);
-			if (cos < 0f)
-			{
-				b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-				cos = -cos;
-			}
-			if (cos > 0.9995f)
-			{
-				return Lerp(a, b, t);
-			}
-			float theta = (float)System.Math.Acos(cos);
-			float sin = Mathf.Sin(theta);
-			float wa = Mathf.Sin((1f - t) * theta) / sin;
-			float wb = Mathf.Sin(t * theta) / sin;
-			return new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb);
-		}
-
 		// The angle in degrees between the two rotations.
 		public static float Angle(Quaternion a, Quaternion b)
 		{

@@ -3,24 +3,15 @@ namespace UnityEngine
 {
 	public static class Screen
 	{
-		const int DefaultWidth = 640;
-		const int DefaultHeight = 960;
-
-		// A portrait phone screen unless the start sets another size through SetResolution.
-		public static int width { get; private set; } = DefaultWidth;
-
-		public static int height { get; private set; } = DefaultHeight;
-
-		public static void SetResolution(int width, int height, bool fullscreen)
+		// A portrait phone screen.
+		public static int width
 		{
-			Screen.width = width;
-			Screen.height = height;
+			get { return 640; }
 		}
 
-		internal static void Reset()
+		public static int height
 		{
-			width = DefaultWidth;
-			height = DefaultHeight;
+			get { return 960; }
 		}
 	}
 }
