@@ -50,44 +50,6 @@ namespace Torteza.Tests
 			InOrder(requests, "POST quest-area-interceptor-api", "POST quest-area-api", "GET appli/1_4/Unity/4_6_9f1/android/textures/areaselect/01/01_map_world.unity3d", "GET appli/1_4/Unity/4_6_9f1/android/textures/areaselect/01/01_stage_1.unity3d");
 		}
 
-		// questtype picks the quest's kind: its scene and the prefix of its progress API.
-		[Fact]
-		public void QuestActionRunsTheFirstStepOfEachKindSpendingStaminaForExpAndGold()
-		{
-			string[][] kinds =
-			{
-				new[] { "", "SceneNormalQuest", "" },
-				new[] { "event1", "SceneEventQuest", "event_" },
-				new[] { "daily-match", "SceneMatchQuest", "daily-match_" },
-				new[] { "daily", "SceneDailyQuest", "daily-quest_" },
-				new[] { "emergency", "SceneEmergencyQuest", "emergency-quest_" },
-				new[] { "boot-camp", "SceneBootCampQuest", "boot-camp_" }
-			};
-			foreach (string[] kind in kinds)
-			{
-				long gold;
-				int progress;
-				lock (run.Server.State)
-				{
-					Player.Stamina = Player.StaminaMax;
-					Player.Exp = 0;
-					gold = Player.Gold;
-					Player.QuestProgress.TryGetValue(1, out progress);
-				}
-				string log;
-				string[] requests = Walk("appcommand://page=raid-top&serialId=1", "scene: SceneRaidBossTop", "appcommand://page=questaction&questid=1&questtype=" + kind[0] + "&questlevel=1&mapmodelid=9001", 2000, out log);
-				After(log, "scene: SceneInitQuest\nscene: " + kind[1]);
-				InOrder(requests, "POST quest-progress-api/init", "POST " + kind[2] + "quest-progress-api/execute");
-				lock (run.Server.State)
-				{
-					Assert.Equal(Player.StaminaMax - 5, Player.Stamina);
-					Assert.Equal(gold + 100, Player.Gold);
-					Assert.Equal(10, Player.Exp);
-					Assert.Equal((progress + 25) % 100, Player.QuestProgress[1]);
-				}
-			}
-		}
-
 		// Sends the page's commands in turn every 300 ms until done holds on the server (20 s at most): a command is
 		// only taken once the quest waits for it.
 		void SendUntil(Action<string> send, Func<bool> done, params string[] commands)
@@ -143,17 +105,18 @@ namespace Torteza.Tests
 			}
 		}
 
-		// The raid link names no map: the loading screen takes its default background.
+		// The background is the bgList entry keyed by "b" and the map for a battle ("q" and the map for a quest).
 		[Fact]
-		public void RaidLinkFromTheRaidTopPreparesTheBossBattle()
+		public void RaidLinkFromTheRaidTopPreparesTheBossBattleOnTheMapsLoadingBackground()
 		{
 			string log;
 			int serial;
 			lock (run.Server.State) serial = Player.Bosses.First(b => b.Hp > 0).SerialId;
-			string[] requests = Walk("appcommand://page=raid-top&serialId=1", "scene: SceneRaidBossTop", "appcommand://page=raid&serialId=" + serial, 3000, out log);
+			string[] requests = Walk("appcommand://page=raid-top&serialId=1", "scene: SceneRaidBossTop", "appcommand://page=raid&serialId=" + serial + "&mapmodelid=9008", 3000, out log);
 			Assert.DoesNotContain("Exception", After(log, "scene: SceneRaidBossTop").Split("scene: SceneBossBattle")[0]);
 			After(log, "scene: SceneInitBossBattle\nscene: SceneBossBattle");
 			Assert.Contains("POST team-api/start", requests);
+			InOrder(requests, "POST raid-battle-api/init", "GET appli/1_4/Unity/4_6_9f1/android/textures/loading/58.unity3d");
 			InOrder(requests, "POST raid-battle-api/init", "POST raid-battle-api/prepare");
 		}
 
@@ -181,16 +144,6 @@ namespace Torteza.Tests
 				Assert.NotNull(Player.Match);
 				Assert.Equal("Rival Guild", Player.Match.Teams[1].Name);
 			}
-		}
-
-		// The background is the bgList entry keyed by "b" and the map for a battle ("q" and the map for a quest).
-		[Fact]
-		public void LoadingScreenTakesTheBattleBackgroundOfTheMap()
-		{
-			string log;
-			string[] requests = Walk("appcommand://page=raid-top&serialId=1", "scene: SceneRaidBossTop", "appcommand://page=raid&serialId=1&mapmodelid=9008", 600, out log);
-			After(log, "scene: SceneInitBossBattle");
-			InOrder(requests, "POST raid-battle-api/init", "GET appli/1_4/Unity/4_6_9f1/android/textures/loading/58.unity3d");
 		}
 
 		static string After(string log, string scene)

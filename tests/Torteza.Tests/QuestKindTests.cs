@@ -12,7 +12,8 @@ using Xunit;
 
 namespace Torteza.Tests
 {
-	// SceneInitQuest picks the quest scene by questType; the scene's loader sends each command to its own API.
+	// SceneInitQuest picks the quest scene by questType; the scene's loader sends each command to its own API, whose
+	// first step spends stamina for exp and gold.
 	public class QuestKindTests
 	{
 		const string Domain = "dev1.app-server.example";
@@ -33,7 +34,9 @@ namespace Torteza.Tests
 				ServerAddresses addresses = server.Start();
 				HostTable.Map(Domain, 443, addresses.HttpsPort);
 				AppConfig.SetDebugDomain(Domain);
-				DrateDor.Controller.ConnectSessionID = server.State.NewSession(server.State.AddAccount("quest-kind", "pw")).Token;
+				Account account = server.State.AddAccount("quest-kind", "pw");
+				Player player = account.Player;
+				DrateDor.Controller.ConnectSessionID = server.State.NewSession(account).Token;
 
 				// questType, in the tutorial, resume: the scene, the scenario request, the status request (null: none)
 				var cases = new[] {
@@ -50,19 +53,38 @@ namespace Torteza.Tests
 					var c = cases[i];
 					lm.SetTutorialFinished(!c.Item2);
 					lm.questType = c.Item1;
-					lm.QuestId = "10" + i;
+					lm.QuestId = "1";
 					lm.TreasureId = string.Empty;
 					lm.questLevel = 2;
 					lm.TreasureResume = c.Item3;
+					long gold;
+					int progress;
+					lock (server.State)
+					{
+						player.Stamina = player.StaminaMax;
+						player.Exp = 0;
+						gold = player.Gold;
+						player.QuestProgress.TryGetValue(1, out progress);
+					}
 					SceneInitQuest init = new SceneInitQuest();
 					init.OnStart();
 					init.OnProcess();
 
 					SceneBaseQuest scene = SceneBaseQuest.GetInstance(c.Item4);
-					Assert.Equal("10" + i, scene.questId);
+					Assert.Equal("1", scene.questId);
 					Assert.Equal(c.Item1, scene.questType);
 					Assert.False(lm.TreasureResume);
 					Assert.Equal("POST " + c.Item5, Answered(scene, server));
+					if (!c.Item3)
+					{
+						lock (server.State)
+						{
+							Assert.Equal(player.StaminaMax - 5, player.Stamina);
+							Assert.Equal(gold + 100, player.Gold);
+							Assert.Equal(10, player.Exp);
+							Assert.Equal((progress + 25) % 100, player.QuestProgress[1]);
+						}
+					}
 
 					scene.requestScenario(false);
 					if (c.Item6 == null)
