@@ -9,9 +9,9 @@ namespace UnityEngine
 {
 	public static class AndroidDevice
 	{
-		// The package's version (the manifest's versionName / versionCode), set by the start or a test.
-		public static string VersionName = "1.0.0";
-		public static int VersionCode = 1;
+		// The package's version (the manifest's versionName / versionCode).
+		const string VersionName = "1.0.0";
+		const int VersionCode = 1;
 
 		static string folder;
 

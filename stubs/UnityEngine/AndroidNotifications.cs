@@ -8,9 +8,8 @@ namespace UnityEngine
 {
 	public static class AndroidNotifications
 	{
-		// The game object the push plug-in reports to (given to Initialize), and the push id waiting to be read.
+		// The game object the push plug-in reports to (given to Initialize).
 		public static string PushObjectName { get; private set; }
-		public static string PendingPushId { get; set; }
 		public static string DeviceToken { get; private set; }
 
 		// Local notifications scheduled and not cancelled: id -> (time "yyyy-MM-dd HH:mm:ss", message).
@@ -19,16 +18,15 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			PushObjectName = null;
-			PendingPushId = null;
 			DeviceToken = null;
 			Scheduled.Clear();
 		}
 
-		// The push the player touched: given by a test, or waiting on the device.
+		// The push the player touched, waiting on the device.
 		static string PushId()
 		{
 			string file = AndroidDevice.FileInFolder("push_id");
-			return PendingPushId ?? (File.Exists(file) ? File.ReadAllText(file).Trim() : null);
+			return File.Exists(file) ? File.ReadAllText(file).Trim() : null;
 		}
 
 		internal sealed class PushPeer : JavaPeer
@@ -52,7 +50,6 @@ namespace UnityEngine
 					return PushId() ?? string.Empty;
 				case "ClearPushID":
 					NoArgs(method, args);
-					PendingPushId = null;
 					File.Delete(AndroidDevice.FileInFolder("push_id"));
 					return null;
 				}

@@ -101,8 +101,6 @@ namespace UnityEngine
 		// "in" or "out" while a fade was asked for, null after resetFade; FadeSeconds its length.
 		public string Fade { get; private set; }
 		public float FadeSeconds { get; private set; }
-		// Set by a test: whether the footer menu is open (the player opens it on the device).
-		public bool FooterMenuOpen { get; set; }
 		public readonly Dictionary<int, string> FooterButtonImages = new Dictionary<int, string>();
 		public readonly Dictionary<int, string> FooterButtonUrls = new Dictionary<int, string>();
 		public readonly Dictionary<int, int> FooterButtonCounts = new Dictionary<int, int>();
@@ -312,11 +310,11 @@ namespace UnityEngine
 					return null;
 				case "closeFooterMenu":
 					NoArgs(method, args);
-					v.FooterMenuOpen = false;
 					return null;
 				case "isOpenFooterMenu":
+					// The player opens it on the device; nobody does here.
 					NoArgs(method, args);
-					return v.FooterMenuOpen;
+					return false;
 				}
 				return base.Invoke(method, args);
 			}
