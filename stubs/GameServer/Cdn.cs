@@ -102,6 +102,13 @@ namespace GameServer
 		const string CharParts = "UnityEngine.Animation\n/ch1:bone/ch1:root\n/ch1:bone/ch1:head\n/ch1:bone/ch1:item_Hand_0_L\n/ch1:bone/ch1:item_Hand_0_R\n"
 			+ "/ch1:bone/ch1:forearm_L\n/ch1:bone/ch1:forearm_R\n/ch1:mesh/ch1:body UnityEngine.SkinnedMeshRenderer\n";
 
+		// An avatar's base body: the bones its parts attach to and the skin materials the code finds by name.
+		const string AvatarBodyParts = "UnityEngine.Animation\n/ch1:bone/ch1:root\n/ch1:bone/ch1:head\n/ch1:bone/ch1:waist\n/ch1:bone/ch1:item_Hand_0_L\n/ch1:bone/ch1:item_Hand_0_R\n"
+			+ "/ch1:bone/ch1:forearm_L\n/ch1:bone/ch1:forearm_R\n/ch1:bone/ch1:calf_L\n/ch1:bone/ch1:calf_R\n/ch1:mesh/ch1:body UnityEngine.SkinnedMeshRenderer body_ leg_\n";
+
+		// The stage model of the new-armor animation (SceneArmorGetAnimation's STAGE_MODEL_ID).
+		const string NewClothStage = "monster/m6003";
+
 		// A blank placeholder bundle: its text names the assets that the game's code loads from a bundle of that kind,
 		// as the engine stand-in's AssetBundle reads them; a bundle of no known kind holds an empty object.
 		static byte[] Placeholder(string bundle)
@@ -113,6 +120,15 @@ namespace GameServer
 			{
 				text.Append("main GameObject ").Append(name).Append("_prefab\n").Append(CharParts);
 				text.Append("asset GameObject ").Append(name).Append("_hair_00_prefab\nasset GameObject ").Append(name).Append("_head_00_prefab\n");
+			}
+			else if (path.StartsWith("chr/avatar/body/"))
+			{
+				text.Append("main GameObject ").Append(name).Append("_prefab\n").Append(AvatarBodyParts);
+			}
+			else if (path == NewClothStage)
+			{
+				// The new-armor animation's stage, loaded as a monster model: it plays its attack, then idles.
+				text.Append("main GameObject ").Append(name).Append("_prefab\nUnityEngine.Animation Attack1:1 Idling:1\n");
 			}
 			return Encoding.UTF8.GetBytes(text.ToString());
 		}

@@ -113,6 +113,16 @@ namespace UnityEngine
 			get { return null; }
 		}
 
+		// A blank placeholder's materials, shared, named by the words from first on (Resources.Describe).
+		internal void BlankMaterials(string[] names, int first)
+		{
+			slots = new Material[names.Length - first];
+			for (int i = first; i < names.Length; i++)
+			{
+				slots[i - first] = new Material((Shader)null) { name = names[i] };
+			}
+		}
+
 		// Values drawn over the materials' own for this renderer; a copy is kept.
 		public void SetPropertyBlock(MaterialPropertyBlock properties)
 		{

@@ -114,8 +114,8 @@ namespace UnityEngine
 			loaded.Clear();
 		}
 
-		// A text file gives a TextAsset, an image a Texture2D of its size, a .prefab or .anim file a blank placeholder;
-		// anything else is no asset.
+		// A text file gives a TextAsset, an image a Texture2D of its size, a .prefab, .anim or .mat file a blank
+		// placeholder; anything else is no asset.
 		static Object LoadFile(string file)
 		{
 			Object asset;
@@ -146,6 +146,10 @@ namespace UnityEngine
 				string seconds = File.ReadAllText(file).Trim();
 				asset = Clip(name, seconds.Length > 0 ? float.Parse(seconds, System.Globalization.CultureInfo.InvariantCulture) : 1f);
 			}
+			else if (extension == ".mat")
+			{
+				asset = new Material((Shader)null);
+			}
 			else
 			{
 				return null;
@@ -170,7 +174,8 @@ namespace UnityEngine
 		// One line of a blank placeholder object: a script the game expects on it, by type name, which keeps its
 		// defaults ("AppRemoteNotification"), or on a part the code finds by name, made empty along its path
 		// ("/ch1:mesh/ch1:body UnityEngine.SkinnedMeshRenderer"). An Animation's words are the clips it holds,
-		// name:seconds ("UnityEngine.Animation wait:1 attack:1.5").
+		// name:seconds ("UnityEngine.Animation wait:1 attack:1.5"); a renderer's words name its blank materials
+		// ("UnityEngine.SkinnedMeshRenderer body_m leg_m").
 		internal static void Describe(GameObject prefab, string line)
 		{
 			string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -211,6 +216,11 @@ namespace UnityEngine
 			{
 				string[] clip = words[i].Split(':');
 				animation.AddClip(Clip(clip[0], clip.Length > 1 ? float.Parse(clip[1], System.Globalization.CultureInfo.InvariantCulture) : 1f), clip[0]);
+			}
+			Renderer renderer = c as Renderer;
+			if (renderer != null && words.Length > first + 1)
+			{
+				renderer.BlankMaterials(words, first + 1);
 			}
 		}
 

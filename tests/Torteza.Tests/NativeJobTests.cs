@@ -1,4 +1,6 @@
+using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace Torteza.Tests
@@ -34,6 +36,53 @@ namespace Torteza.Tests
 				requests = run.Server.State.Requests.ToArray();
 			}
 			return link == null ? log : log.Substring(log.IndexOf("link: " + link + "\n"));
+		}
+
+		// From the home the link is sent; once the server has had the awaited request (10 s at most), the page's next
+		// link is sent, and the run quits at the scene it leads to. The log from the link on and the requests.
+		string Follow(string link, string awaited, string next, string nextScene, out string[] requests)
+		{
+			lock (run.Server.State)
+			{
+				run.Server.State.Requests.Clear();
+			}
+			var home = new ManualResetEventSlim();
+			bool left = false;
+			string log = GameRun.Run(run.Addresses, run.Device, "--frames 8000", line =>
+			{
+				if (line == "scene: SceneWebHome" && !home.IsSet)
+				{
+					home.Set();
+					return link;
+				}
+				if (home.IsSet && !left && line == "link: " + next)
+				{
+					left = true;
+				}
+				return left && line == "scene: " + nextScene ? "appcommand://state=application_quit" : null;
+			}, send =>
+			{
+				home.Wait();
+				Stopwatch wait = Stopwatch.StartNew();
+				while (wait.ElapsedMilliseconds < 10000 && !Had(awaited))
+				{
+					Thread.Sleep(20);
+				}
+				send(next);
+			});
+			lock (run.Server.State)
+			{
+				requests = run.Server.State.Requests.ToArray();
+			}
+			return log.Substring(log.IndexOf("link: " + link + "\n"));
+		}
+
+		bool Had(string request)
+		{
+			lock (run.Server.State)
+			{
+				return run.Server.State.Requests.Contains(request);
+			}
 		}
 
 		// The first exception after the scene change, where the scene creates its UI (prefab): the stack names the step reached.
@@ -82,8 +131,9 @@ namespace Torteza.Tests
 			string log = RunLink("appcommand://page=boot-camp-home", out requests);
 			Assert.Contains("scene: SceneBootCampHome\n", log);
 			Assert.Equal(1, requests.Count(r => r == "POST boot-camp_home-api/init"));
-			// Slot 0 of the reply's members is the player: its avatar is loaded before the UI starts.
-			Assert.Contains(requests, r => r.StartsWith("GET appli/") && r.Contains("/chr/avatar/body/body_m_"));
+			// Slot 0 of the reply's members is the player: its avatar is loaded (from the device once an earlier run has
+			// it) before the UI starts.
+			Assert.NotEmpty(System.IO.Directory.GetFiles(run.Device, "body_m_*.unity3d", System.IO.SearchOption.AllDirectories));
 			Assert.Contains("SceneBootCampHome.ModePlayingStart", log);
 			Assert.DoesNotContain("SceneBootCampHome.ModeExit", log);
 		}
@@ -101,11 +151,12 @@ namespace Torteza.Tests
 			Assert.DoesNotContain("GET buildup-weapon/index", requests);
 		}
 
+		// The theme's outfit is shown on its stage, then its product page opens; the next link there is taken.
 		[Fact]
-		public void AvatarThemeShowcaseLoadsTheThemesOutfit()
+		public void AvatarThemeShowcaseShowsTheThemesOutfitThenTakesThePagesNextLink()
 		{
 			string[] requests;
-			string log = RunLink("appcommand://page=avatar-theme-animation&theme=2&group=1", out requests, 1500);
+			string log = Follow("appcommand://page=avatar-theme-animation&theme=2&group=1", "GET avatar/theme", "appcommand://page=gacha-animation&gachaId=1", "SceneGachaAnimation", out requests);
 			Assert.Contains("scene: SceneAvatarShowAnimation\n", log);
 			Assert.Equal(1, requests.Count(r => r == "POST avatar_show-animation-api/avatar-info"));
 			// Theme 2 is the helm (602), the chain mail (702) and the greaves (802): they replace the player's own parts.
@@ -113,6 +164,9 @@ namespace Torteza.Tests
 			Assert.Contains(requests, r => r.EndsWith("/forearm/forearm_m_20702.unity3d"));
 			Assert.Contains(requests, r => r.EndsWith("/waist/waist_m_20802.unity3d"));
 			Assert.DoesNotContain(requests, r => r.Contains("_20701.") || r.Contains("_20801."));
+			// Opened once the outfit, the atlas and the stage have loaded.
+			Assert.Contains("GET avatar/theme", requests);
+			Assert.DoesNotContain("[Exception]", log.Substring(0, log.IndexOf("scene: SceneGachaAnimation\n")));
 		}
 
 		[Fact]
@@ -136,8 +190,10 @@ namespace Torteza.Tests
 				Assert.Equal(gold - 1000, Player.Gold);
 				Assert.Equal(items + 1, Player.Items.Count);
 			}
-			// The reply was read: the scene goes on to load its atlas (a prefab, not here).
-			Assert.Contains("SceneGachaAnimation.ModeLoadAtlasStart", FirstException(log, "SceneGachaAnimation"));
+			// The reply was read: the atlas's texture pack and the weapons drawn are loaded and made, up to the draw's
+			// animation (an engine scene whose script reads the objects wired to it in the editor, not here).
+			Assert.Contains(requests, r => r.StartsWith("GET appli/") && r.EndsWith("/texturepack/gacha.unity3d"));
+			Assert.Contains("SceneGachaAnimation.CreateAnimationObject", FirstException(log, "SceneGachaAnimation"));
 
 			log = RunLink("appcommand://page=gacha-animation&gachaId=1&eventId=1", out requests, 900);
 			Assert.Contains("scene: SceneGachaAnimation\n", log);
@@ -162,15 +218,17 @@ namespace Torteza.Tests
 			}
 		}
 
+		// The character and its stage play the new cloth's animation, then its page opens, whose link goes home.
 		[Fact]
-		public void NewClothAnimationLoadsTheCharacterAndItsStage()
+		public void NewClothAnimationPlaysOnItsStageThenItsPageLeadsHome()
 		{
 			string[] requests;
-			string log = RunLink("appcommand://state=newclothanimation&jobId=2&clothId=702&gender=2", out requests);
+			string log = Follow("appcommand://state=newclothanimation&jobId=2&clothId=702&gender=2", "GET job-degree/brandnew-effect", "appcommand://page=mypage", "SceneWebHome", out requests);
 			Assert.Contains("scene: SceneArmorGetAnimation\n", log);
-			Assert.Contains(requests, r => r.StartsWith("GET appli/") && r.EndsWith("/monster/m6003.unity3d"));
-			// Both loaded: the scene creates the models and starts the animation.
-			Assert.Contains("SceneArmorGetAnimation.ModeNewClothStart", FirstException(log, "SceneArmorGetAnimation"));
+			// Opened once the character and the stage (monster model 6003) have loaded.
+			Assert.Contains("GET job-degree/brandnew-effect", requests);
+			Assert.Contains("link: appcommand://page=mypage\nscene: SceneWebHome\n", log);
+			Assert.DoesNotContain("[Exception]", log);
 		}
 
 		// The pet's model is the one whose levels hold the level that the elementals given, the player's and the party's,
