@@ -231,6 +231,36 @@ namespace Torteza.Tests
 			Assert.DoesNotContain("[Exception]", log);
 		}
 
+		// The equip scene asks its init and loads its atlas, then makes its window (whose preview reads the camera and
+		// menu wired to it in the editor, not here); the closet's link is taken from there.
+		[Fact]
+		public void AvatarEquipAsksItsInitAndLoadsItsAtlasThenTakesTheClosetsLink()
+		{
+			string[] requests;
+			string log = Follow("appcommand://page=avatar-equip", "GET appli/1_4/Unity/4_6_9f1/android/texturepack/avatar-equip.unity3d", "appcommand://page=avatar-closet", "SceneAvatarPartsBox", out requests);
+			Assert.Contains("scene: SceneAvatarEquip\n", log);
+			Assert.True(System.Array.IndexOf(requests, "POST avatar_equipment-api/init") >= 0, string.Join(", ", requests));
+			Assert.True(System.Array.IndexOf(requests, "GET appli/1_4/Unity/4_6_9f1/android/texturepack/avatar-equip.unity3d") > System.Array.IndexOf(requests, "POST avatar_equipment-api/init"));
+			Assert.Contains("scene: SceneAvatarPartsBox\n", log.Substring(log.IndexOf("link: appcommand://page=avatar-closet\n")));
+		}
+
+		// The closet asks its init and loads its atlases, then opens its layout and makes its UI (whose fade, with no
+		// texture wired to it, ends at once: the UI is started before its own Start, which sets it back to waiting); its
+		// link home is taken.
+		[Fact]
+		public void AvatarClosetAsksItsInitLoadsItsAtlasesAndOpensItsLayoutThenGoesHome()
+		{
+			string[] requests;
+			string log = Follow("appcommand://page=avatar-closet", "GET widget/header", "appcommand://page=mypage", "SceneWebHome", out requests);
+			Assert.Contains("scene: SceneAvatarPartsBox\n", log);
+			int init = System.Array.IndexOf(requests, "POST avatar_repository-api/init");
+			Assert.True(init >= 0, string.Join(", ", requests));
+			Assert.True(System.Array.IndexOf(requests, "GET appli/1_4/Unity/4_6_9f1/android/texturepack/avatar-closet-ui.unity3d") > init);
+			Assert.True(System.Array.IndexOf(requests, "GET widget/header") > System.Array.IndexOf(requests, "GET appli/1_4/Unity/4_6_9f1/android/texturepack/avatar-closet-bg.unity3d"));
+			Assert.Contains("link: appcommand://page=mypage\nscene: SceneWebHome\n", log);
+			Assert.DoesNotContain("[Exception]", log);
+		}
+
 		// The pet's model is the one whose levels hold the level that the elementals given, the player's and the party's,
 		// have reached.
 		[Fact]
