@@ -125,6 +125,11 @@ namespace GameServer
 			{
 				text.Append("main GameObject ").Append(name).Append("_prefab\n").Append(AvatarBodyParts);
 			}
+			else if (path.TrimStart('/') == "textures/event/pet/farm")
+			{
+				// The pet event's ground: a texture the scenes show behind the pet.
+				text.Append("main Texture2D farm\n");
+			}
 			else if (path == NewClothStage)
 			{
 				// The new-armor animation's stage, loaded as a monster model: it plays its attack, then idles.

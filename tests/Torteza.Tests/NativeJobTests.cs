@@ -38,9 +38,10 @@ namespace Torteza.Tests
 			return link == null ? log : log.Substring(log.IndexOf("link: " + link + "\n"));
 		}
 
-		// From the home the link is sent; once the server has had the awaited request (10 s at most), the page's next
-		// link is sent, and the run quits at the scene it leads to. The log from the link on and the requests.
-		string Follow(string link, string awaited, string next, string nextScene, out string[] requests)
+		// From the home the link is sent; once the server has had the awaited request, the page's next link is sent, and
+		// the run quits at the scene it leads to (once the server has had the last request, if any). The log from the
+		// link on and the requests.
+		string Follow(string link, string awaited, string next, string nextScene, out string[] requests, string last = null)
 		{
 			lock (run.Server.State)
 			{
@@ -59,15 +60,16 @@ namespace Torteza.Tests
 				{
 					left = true;
 				}
-				return left && line == "scene: " + nextScene ? "appcommand://state=application_quit" : null;
+				if (!left || line != "scene: " + nextScene)
+				{
+					return null;
+				}
+				WaitFor(last);
+				return "appcommand://state=application_quit";
 			}, send =>
 			{
 				home.Wait();
-				Stopwatch wait = Stopwatch.StartNew();
-				while (wait.ElapsedMilliseconds < 10000 && !Had(awaited))
-				{
-					Thread.Sleep(20);
-				}
+				WaitFor(awaited);
 				send(next);
 			});
 			lock (run.Server.State)
@@ -77,11 +79,20 @@ namespace Torteza.Tests
 			return log.Substring(log.IndexOf("link: " + link + "\n"));
 		}
 
-		bool Had(string request)
+		// Polls the server (10 s at most) until it has had the request, if any.
+		void WaitFor(string request)
 		{
-			lock (run.Server.State)
+			Stopwatch wait = Stopwatch.StartNew();
+			while (request != null && wait.ElapsedMilliseconds < 10000)
 			{
-				return run.Server.State.Requests.Contains(request);
+				lock (run.Server.State)
+				{
+					if (run.Server.State.Requests.Contains(request))
+					{
+						return;
+					}
+				}
+				Thread.Sleep(20);
 			}
 		}
 
@@ -262,15 +273,17 @@ namespace Torteza.Tests
 		}
 
 		// The pet's model is the one whose levels hold the level that the elementals given, the player's and the party's,
-		// have reached.
+		// have reached. The top's link to the show is taken: the show asks the status again and opens its page, up to its
+		// UI (an NGUI window whose script reads the labels wired to it in the editor, not here).
 		[Fact]
-		public void PetEventTopShowsThePetGrownToTheElementalsGiven()
+		public void PetEventTopShowsThePetGrownToTheElementalsGivenThenTakesTheShowsLink()
 		{
 			string[] requests;
+			string log;
 			lock (run.Server.State) Player.GiveElemental = 1800;
 			try
 			{
-				RunLink("appcommand://page=event-pet-top&eventId=1", out requests);
+				log = Follow("appcommand://page=event-pet-top&eventId=1", "GET appli/1_4/Unity/4_6_9f1/android/monster/m7025.unity3d", "appcommand://page=event-pet-show&eventId=1", "SceneEventPetShow", out requests, "GET event_pet/show");
 			}
 			finally
 			{
@@ -279,6 +292,10 @@ namespace Torteza.Tests
 			int status = System.Array.IndexOf(requests, "POST event_pet_api/status");
 			Assert.True(status >= 0, string.Join(", ", requests));
 			Assert.True(System.Array.IndexOf(requests, "GET appli/1_4/Unity/4_6_9f1/android/monster/m7025.unity3d") > status);
+			Assert.DoesNotContain("[Exception]", log.Substring(0, log.IndexOf("scene: SceneEventPetShow\n")));
+			Assert.True(System.Array.LastIndexOf(requests, "POST event_pet_api/status") > System.Array.IndexOf(requests, "GET appli/1_4/Unity/4_6_9f1/android/monster/m7025.unity3d"));
+			Assert.Contains("GET event_pet/show", requests);
+			Assert.Contains("SceneEventPetShow.CreateUI", FirstException(log, "SceneEventPetShow"));
 		}
 
 		[Fact]
