@@ -102,6 +102,13 @@ namespace GameServer
 		const string CharParts = "UnityEngine.Animation\n/ch1:bone/ch1:root\n/ch1:bone/ch1:head\n/ch1:bone/ch1:item_Hand_0_L\n/ch1:bone/ch1:item_Hand_0_R\n"
 			+ "/ch1:bone/ch1:forearm_L\n/ch1:bone/ch1:forearm_R\n/ch1:mesh/ch1:body UnityEngine.SkinnedMeshRenderer\n";
 
+		// An avatar's base body: the bones its parts attach to and the skin materials the code finds by name.
+		const string AvatarBodyParts = "UnityEngine.Animation\n/ch1:bone/ch1:root\n/ch1:bone/ch1:head\n/ch1:bone/ch1:waist\n/ch1:bone/ch1:item_Hand_0_L\n/ch1:bone/ch1:item_Hand_0_R\n"
+			+ "/ch1:bone/ch1:forearm_L\n/ch1:bone/ch1:forearm_R\n/ch1:bone/ch1:calf_L\n/ch1:bone/ch1:calf_R\n/ch1:mesh/ch1:body UnityEngine.SkinnedMeshRenderer body_ leg_\n";
+
+		// The stage model of the new-armor animation (SceneArmorGetAnimation's STAGE_MODEL_ID).
+		const string NewClothStage = "monster/m6003";
+
 		// A monster's clips (MonsterObject.Motions, played by name) and its touch point (a part whose name holds
 		// "null_c_touch", whose renderer's bounds the battles read); its effect part (em..._bas_fbx) is looked for and
 		// may be missing.
@@ -152,6 +159,20 @@ namespace GameServer
 				text.Append("main GameObject ").Append(name).Append("_prefab\n").Append(CharParts);
 				text.Append("asset GameObject ").Append(name).Append("_hair_00_prefab\nasset GameObject ").Append(name).Append("_head_00_prefab\n");
 			}
+			else if (path.StartsWith("chr/avatar/body/"))
+			{
+				text.Append("main GameObject ").Append(name).Append("_prefab\n").Append(AvatarBodyParts);
+			}
+			else if (path.TrimStart('/') == "textures/event/pet/farm")
+			{
+				// The pet event's ground: a texture the scenes show behind the pet.
+				text.Append("main Texture2D farm\n");
+			}
+			else if (path == NewClothStage)
+			{
+				// The new-armor animation's stage, loaded as a monster model: it plays its attack, then idles.
+				text.Append("main GameObject ").Append(name).Append("_prefab\nUnityEngine.Animation Attack1:1 Idling:1\n");
+			}
 			else if (path.StartsWith("monster/m"))
 			{
 				text.Append("main GameObject ").Append(name).Append("_prefab\n").Append(MonsterParts);
@@ -162,7 +183,7 @@ namespace GameServer
 			}
 			else if (path == "effect/eff_001")
 			{
-				// Each effect plays its blank animation.
+				// Each effect has its blank Animation (no clip: a battle gives it no length).
 				foreach (string effect in EffectNames())
 				{
 					text.Append("asset GameObject ").Append(effect).Append("_prefab\nUnityEngine.Animation\n");

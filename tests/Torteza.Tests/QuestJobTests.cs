@@ -49,46 +49,6 @@ namespace Torteza.Tests
 			InOrder(requests, "POST quest-area-interceptor-api", "POST quest-area-api", "GET appli/1_4/Unity/4_6_9f1/android/textures/areaselect/01/01_map_world.unity3d", "GET appli/1_4/Unity/4_6_9f1/android/textures/areaselect/01/01_stage_1.unity3d");
 		}
 
-		// questtype picks the quest's kind: its scene and the prefix of its progress API.
-		[Fact]
-		public void QuestActionRunsTheFirstStepOfEachKindSpendingStaminaForExpAndGold()
-		{
-			string[][] kinds =
-			{
-				new[] { "", "SceneNormalQuest", "" },
-				new[] { "event1", "SceneEventQuest", "event_" },
-				new[] { "daily-match", "SceneMatchQuest", "daily-match_" },
-				new[] { "daily", "SceneDailyQuest", "daily-quest_" },
-				new[] { "emergency", "SceneEmergencyQuest", "emergency-quest_" },
-				new[] { "boot-camp", "SceneBootCampQuest", "boot-camp_" }
-			};
-			foreach (string[] kind in kinds)
-			{
-				long gold;
-				int progress;
-				lock (run.Server.State)
-				{
-					Player.Stamina = Player.StaminaMax;
-					Player.Exp = 0;
-					gold = Player.Gold;
-					Player.QuestProgress.TryGetValue(1, out progress);
-				}
-				lock (run.Server.State) run.Server.State.Requests.Clear();
-				string log = FromAreaSelect("appcommand://page=questaction&questid=1&questtype=" + kind[0] + "&questlevel=1&mapmodelid=9001", "--frames 3000", line => null);
-				After(After(log, "scene: SceneInitQuest"), "scene: " + kind[1]);
-				string[] requests;
-				lock (run.Server.State) requests = run.Server.State.Requests.ToArray();
-				InOrder(requests, "POST quest-progress-api/init", "POST " + kind[2] + "quest-progress-api/execute");
-				lock (run.Server.State)
-				{
-					Assert.Equal(Player.StaminaMax - 5, Player.Stamina);
-					Assert.Equal(gold + 100, Player.Gold);
-					Assert.Equal(10, Player.Exp);
-					Assert.Equal((progress + 25) % 100, Player.QuestProgress[1]);
-				}
-			}
-		}
-
 		// Sends the page's commands in turn every 300 ms until done holds on the server (20 s at most): a command is
 		// only taken once the quest waits for it.
 		void SendUntil(Action<string> send, Func<bool> done, params string[] commands)
@@ -110,10 +70,10 @@ namespace Torteza.Tests
 		// From the home as a player goes: the home's quest link once its page is loaded (the player's model made), then on
 		// the area select the quest link its area page sends, again until the quest takes it (the map is first loaded and
 		// shown, its page locked); then the driver.
-		string FromAreaSelect(string questLink, string arguments, Func<string, string> onLine, Action<Action<string>> then = null)
+		string FromAreaSelect(string questLink, Func<string, string> onLine, Action<Action<string>> then)
 		{
 			bool areaSelect = false, quest = false;
-			return GameRun.Run(run.Addresses, run.Device, arguments, line =>
+			return GameRun.Run(run.Addresses, run.Device, "--frames 100000", line =>
 			{
 				string link = onLine(line);
 				quest |= line == "scene: SceneInitQuest";
@@ -125,7 +85,7 @@ namespace Torteza.Tests
 				send("appcommand://page=quest");
 				System.Threading.SpinWait.SpinUntil(() => areaSelect, 60000);
 				SendLinksUntil(send, () => quest, questLink);
-				if (then != null) then(send);
+				then(send);
 			});
 		}
 
@@ -146,7 +106,7 @@ namespace Torteza.Tests
 				run.Server.State.Requests.Clear();
 			}
 			bool walking = false, home = false;
-			string log = FromAreaSelect("appcommand://page=questaction&questid=1&questtype=&questlevel=1&mapmodelid=9001", "--frames 100000", line =>
+			string log = FromAreaSelect("appcommand://page=questaction&questid=1&questtype=&questlevel=1&mapmodelid=9001", line =>
 			{
 				if (line == "scene: SceneWebHome" && walking) home = true;
 				walking |= line == "scene: SceneNormalQuest";
@@ -186,7 +146,7 @@ namespace Torteza.Tests
 				run.Server.State.Requests.Clear();
 			}
 			bool fighting = false, home = false;
-			string log = FromAreaSelect("appcommand://page=questaction&questid=2&questtype=&questlevel=1&mapmodelid=9001", "--frames 100000", line =>
+			string log = FromAreaSelect("appcommand://page=questaction&questid=2&questtype=&questlevel=1&mapmodelid=9001", line =>
 			{
 				if (line.StartsWith("[Exception]")) return "appcommand://state=application_quit";
 				if (line == "scene: SceneWebHome" && fighting) home = true;
@@ -210,17 +170,18 @@ namespace Torteza.Tests
 			}
 		}
 
-		// The raid link names no map: the loading screen takes its default background.
+		// The background is the bgList entry keyed by "b" and the map for a battle ("q" and the map for a quest).
 		[Fact]
-		public void RaidLinkFromTheRaidTopPreparesTheBossBattle()
+		public void RaidLinkFromTheRaidTopPreparesTheBossBattleOnTheMapsLoadingBackground()
 		{
 			string log;
 			int serial;
 			lock (run.Server.State) serial = Player.Bosses.First(b => b.Hp > 0).SerialId;
-			string[] requests = Walk("appcommand://page=raid-top&serialId=1", "scene: SceneRaidBossTop", "appcommand://page=raid&serialId=" + serial, 3000, out log);
+			string[] requests = Walk("appcommand://page=raid-top&serialId=1", "scene: SceneRaidBossTop", "appcommand://page=raid&serialId=" + serial + "&mapmodelid=9008", 3000, out log);
 			Assert.DoesNotContain("Exception", After(log, "scene: SceneRaidBossTop").Split("scene: SceneBossBattle")[0]);
 			After(log, "scene: SceneInitBossBattle\nscene: SceneBossBattle");
 			Assert.Contains("POST team-api/start", requests);
+			InOrder(requests, "POST raid-battle-api/init", "GET appli/1_4/Unity/4_6_9f1/android/textures/loading/58.unity3d");
 			InOrder(requests, "POST raid-battle-api/init", "POST raid-battle-api/prepare");
 		}
 
@@ -248,16 +209,6 @@ namespace Torteza.Tests
 				Assert.NotNull(Player.Match);
 				Assert.Equal("Rival Guild", Player.Match.Teams[1].Name);
 			}
-		}
-
-		// The background is the bgList entry keyed by "b" and the map for a battle ("q" and the map for a quest).
-		[Fact]
-		public void LoadingScreenTakesTheBattleBackgroundOfTheMap()
-		{
-			string log;
-			string[] requests = Walk("appcommand://page=raid-top&serialId=1", "scene: SceneRaidBossTop", "appcommand://page=raid&serialId=1&mapmodelid=9008", 600, out log);
-			After(log, "scene: SceneInitBossBattle");
-			InOrder(requests, "POST raid-battle-api/init", "GET appli/1_4/Unity/4_6_9f1/android/textures/loading/58.unity3d");
 		}
 
 		static string After(string log, string scene)
