@@ -102,16 +102,49 @@ namespace GameServer
 		const string CharParts = "UnityEngine.Animation\n/ch1:bone/ch1:root\n/ch1:bone/ch1:head\n/ch1:bone/ch1:item_Hand_0_L\n/ch1:bone/ch1:item_Hand_0_R\n"
 			+ "/ch1:bone/ch1:forearm_L\n/ch1:bone/ch1:forearm_R\n/ch1:mesh/ch1:body UnityEngine.SkinnedMeshRenderer\n";
 
-		// The raid and tyrant battles' boss: the clips the battle plays by name (MonsterObject.Motions) and its touch point.
-		const string BattleBossParts = "UnityEngine.Animation Idling:1 Attack1:1 Attack2:1.5 Damage1:0.5 Damage2:0.5 Death:1 Move:1\n/null_c_touch UnityEngine.MeshRenderer\n";
+		// An avatar's base body: the bones its parts attach to and the skin materials the code finds by name.
+		const string AvatarBodyParts = "UnityEngine.Animation\n/ch1:bone/ch1:root\n/ch1:bone/ch1:head\n/ch1:bone/ch1:waist\n/ch1:bone/ch1:item_Hand_0_L\n/ch1:bone/ch1:item_Hand_0_R\n"
+			+ "/ch1:bone/ch1:forearm_L\n/ch1:bone/ch1:forearm_R\n/ch1:bone/ch1:calf_L\n/ch1:bone/ch1:calf_R\n/ch1:mesh/ch1:body UnityEngine.SkinnedMeshRenderer body_ leg_\n";
 
-		// The effects the raid and tyrant battles create by name (the client's action table and recovery items).
-		static IEnumerable<string> BattleEffects()
+		// The stage model of the new-armor animation (SceneArmorGetAnimation's STAGE_MODEL_ID).
+		const string NewClothStage = "monster/m6003";
+
+		// A monster's clips (MonsterObject.Motions, played by name) and its touch point (a part whose name holds
+		// "null_c_touch", whose renderer's bounds the battles read); its effect part (em..._bas_fbx) is looked for and
+		// may be missing.
+		const string MonsterParts = "UnityEngine.Animation Idling Attack1 Attack2 Damage1 Damage2 Death Move\n/null_c_touch UnityEngine.MeshRenderer\n";
+
+		// A weapon's mesh: the code reads its renderers' bounds and the mesh filter under it.
+		const string WeaponParts = "UnityEngine.MeshFilter\nUnityEngine.MeshRenderer\n";
+
+		// The effects that the game's code creates from the effect bundle by name (EffectAsset.Create): weapon swings and
+		// their hits, abilities by element and colour, monster attacks, cures, skills and the quest boss's fall.
+		static IEnumerable<string> EffectNames()
 		{
-			string[] fixedNames = { "effect_h_0001", "effect_s_0001", "effect_s_0002", "effect_s_0003", "effect_a_1101_01", "effect_a_1102_01", "effect_a_1103_01", "effect_cure_0001_01", "effect_cure_0001_02", "effect_cure_0002_01", "effect_cure_0002_02", "effect_cure_0003_01", "effect_cure_0004_01" };
-			IEnumerable<string> weapons = Enumerable.Range(1, 5).SelectMany(w => Enumerable.Range(1, 3).Select(n => "effect_a_000" + w + "_0" + n).Append("effect_a_120" + w + "_01"));
-			IEnumerable<string> abilities = new[] { "0003", "0004", "0005", "0008", "0016" }.SelectMany(a => Enumerable.Range(1, 5).Select(n => "effect_" + a + "_0" + n));
-			return fixedNames.Concat(weapons).Concat(abilities);
+			for (int weapon = 1; weapon <= 5; weapon++)
+			{
+				for (int swing = 1; swing <= 3; swing++)
+				{
+					yield return "effect_a_000" + weapon + "_0" + swing;
+				}
+				yield return "effect_a_12" + weapon.ToString("00") + "_01";
+				if (weapon <= 3)
+				{
+					yield return "effect_a_11" + weapon.ToString("00") + "_01";
+					yield return "effect_s_000" + weapon;
+				}
+			}
+			foreach (int element in new[] { 3, 4, 5, 8, 16 })
+			{
+				for (int color = 1; color <= 5; color++)
+				{
+					yield return "effect_" + element.ToString("0000") + "_0" + color;
+				}
+			}
+			foreach (string name in new[] { "h_0001", "quest_0001_01", "skill_0001_01", "skill_0002_01", "cure_0001_01", "cure_0001_02", "cure_0002_01", "cure_0002_02", "cure_0003_01", "cure_0004_01" })
+			{
+				yield return "effect_" + name;
+			}
 		}
 
 		// A blank placeholder bundle: its text names the assets that the game's code loads from a bundle of that kind,
@@ -126,13 +159,32 @@ namespace GameServer
 				text.Append("main GameObject ").Append(name).Append("_prefab\n").Append(CharParts);
 				text.Append("asset GameObject ").Append(name).Append("_hair_00_prefab\nasset GameObject ").Append(name).Append("_head_00_prefab\n");
 			}
+			else if (path.StartsWith("chr/avatar/body/"))
+			{
+				text.Append("main GameObject ").Append(name).Append("_prefab\n").Append(AvatarBodyParts);
+			}
+			else if (path.TrimStart('/') == "textures/event/pet/farm")
+			{
+				// The pet event's ground: a texture the scenes show behind the pet.
+				text.Append("main Texture2D farm\n");
+			}
+			else if (path == NewClothStage)
+			{
+				// The new-armor animation's stage, loaded as a monster model: it plays its attack, then idles.
+				text.Append("main GameObject ").Append(name).Append("_prefab\nUnityEngine.Animation Attack1:1 Idling:1\n");
+			}
 			else if (path.StartsWith("monster/m"))
 			{
-				text.Append("main GameObject ").Append(name).Append("_prefab\n").Append(BattleBossParts);
+				text.Append("main GameObject ").Append(name).Append("_prefab\n").Append(MonsterParts);
+			}
+			else if (path.StartsWith("weapons/"))
+			{
+				text.Append("main GameObject ").Append(name).Append("_prefab\n").Append(WeaponParts);
 			}
 			else if (path == "effect/eff_001")
 			{
-				foreach (string effect in BattleEffects())
+				// Each effect has its blank Animation (no clip: a battle gives it no length).
+				foreach (string effect in EffectNames())
 				{
 					text.Append("asset GameObject ").Append(effect).Append("_prefab\nUnityEngine.Animation\n");
 				}

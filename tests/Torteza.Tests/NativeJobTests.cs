@@ -1,4 +1,6 @@
+using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace Torteza.Tests
@@ -34,6 +36,64 @@ namespace Torteza.Tests
 				requests = run.Server.State.Requests.ToArray();
 			}
 			return link == null ? log : log.Substring(log.IndexOf("link: " + link + "\n"));
+		}
+
+		// From the home the link is sent; once the server has had the awaited request, the page's next link is sent, and
+		// the run quits at the scene it leads to (once the server has had the last request, if any). The log from the
+		// link on and the requests.
+		string Follow(string link, string awaited, string next, string nextScene, out string[] requests, string last = null)
+		{
+			lock (run.Server.State)
+			{
+				run.Server.State.Requests.Clear();
+			}
+			var home = new ManualResetEventSlim();
+			bool left = false;
+			string log = GameRun.Run(run.Addresses, run.Device, "--frames 8000", line =>
+			{
+				if (line == "scene: SceneWebHome" && !home.IsSet)
+				{
+					home.Set();
+					return link;
+				}
+				if (home.IsSet && !left && line == "link: " + next)
+				{
+					left = true;
+				}
+				if (!left || line != "scene: " + nextScene)
+				{
+					return null;
+				}
+				WaitFor(last);
+				return "appcommand://state=application_quit";
+			}, send =>
+			{
+				home.Wait();
+				WaitFor(awaited);
+				send(next);
+			});
+			lock (run.Server.State)
+			{
+				requests = run.Server.State.Requests.ToArray();
+			}
+			return log.Substring(log.IndexOf("link: " + link + "\n"));
+		}
+
+		// Polls the server (10 s at most) until it has had the request, if any.
+		void WaitFor(string request)
+		{
+			Stopwatch wait = Stopwatch.StartNew();
+			while (request != null && wait.ElapsedMilliseconds < 10000)
+			{
+				lock (run.Server.State)
+				{
+					if (run.Server.State.Requests.Contains(request))
+					{
+						return;
+					}
+				}
+				Thread.Sleep(20);
+			}
 		}
 
 		// The first exception after the scene change, where the scene creates its UI (prefab): the stack names the step reached.
@@ -76,14 +136,20 @@ namespace Torteza.Tests
 		}
 
 		[Fact]
-		public void BootCampHomeLoadsItsInitAndThePlayersAvatar()
+		public void BootCampHomeLoadsItsInitViewMembersMapAndThePlayersAvatar()
 		{
 			string[] requests;
 			string log = RunLink("appcommand://page=boot-camp-home", out requests);
 			Assert.Contains("scene: SceneBootCampHome\n", log);
 			Assert.Equal(1, requests.Count(r => r == "POST boot-camp_home-api/init"));
-			// Slot 0 of the reply's members is the player: its avatar is loaded before the UI starts.
-			Assert.Contains(requests, r => r.StartsWith("GET appli/") && r.Contains("/chr/avatar/body/body_m_"));
+			// The reply's player (shared slot 0): its avatar is loaded (from the device once an earlier run has it) before the
+			// UI starts, while the home's view is asked.
+			Assert.NotEmpty(System.IO.Directory.GetFiles(run.Device, "body_m_*.unity3d", System.IO.SearchOption.AllDirectories));
+			int view = System.Array.IndexOf(requests, "POST boot-camp_home-api/view-info");
+			Assert.True(view > System.Array.IndexOf(requests, "POST boot-camp_home-api/init"));
+			// Then the members are asked and the view's map (9102) loaded as the UI starts.
+			Assert.True(System.Array.IndexOf(requests, "POST boot-camp_home-api/members-info") > view);
+			Assert.Contains(requests, r => r.EndsWith("/map/home/map_h_9102.unity3d"));
 			Assert.Contains("SceneBootCampHome.ModePlayingStart", log);
 			Assert.DoesNotContain("SceneBootCampHome.ModeExit", log);
 		}
@@ -101,11 +167,12 @@ namespace Torteza.Tests
 			Assert.DoesNotContain("GET buildup-weapon/index", requests);
 		}
 
+		// The theme's outfit is shown on its stage, then its product page opens; the next link there is taken.
 		[Fact]
-		public void AvatarThemeShowcaseLoadsTheThemesOutfit()
+		public void AvatarThemeShowcaseShowsTheThemesOutfitThenTakesThePagesNextLink()
 		{
 			string[] requests;
-			string log = RunLink("appcommand://page=avatar-theme-animation&theme=2&group=1", out requests, 1500);
+			string log = Follow("appcommand://page=avatar-theme-animation&theme=2&group=1", "GET avatar/theme", "appcommand://page=gacha-animation&gachaId=1", "SceneGachaAnimation", out requests);
 			Assert.Contains("scene: SceneAvatarShowAnimation\n", log);
 			Assert.Equal(1, requests.Count(r => r == "POST avatar_show-animation-api/avatar-info"));
 			// Theme 2 is the helm (602), the chain mail (702) and the greaves (802): they replace the player's own parts.
@@ -113,6 +180,9 @@ namespace Torteza.Tests
 			Assert.Contains(requests, r => r.EndsWith("/forearm/forearm_m_20702.unity3d"));
 			Assert.Contains(requests, r => r.EndsWith("/waist/waist_m_20802.unity3d"));
 			Assert.DoesNotContain(requests, r => r.Contains("_20701.") || r.Contains("_20801."));
+			// Opened once the outfit, the atlas and the stage have loaded.
+			Assert.Contains("GET avatar/theme", requests);
+			Assert.DoesNotContain("[Exception]", log.Substring(0, log.IndexOf("scene: SceneGachaAnimation\n")));
 		}
 
 		[Fact]
@@ -136,8 +206,10 @@ namespace Torteza.Tests
 				Assert.Equal(gold - 1000, Player.Gold);
 				Assert.Equal(items + 1, Player.Items.Count);
 			}
-			// The reply was read: the scene goes on to load its atlas (a prefab, not here).
-			Assert.Contains("SceneGachaAnimation.ModeLoadAtlasStart", FirstException(log, "SceneGachaAnimation"));
+			// The reply was read: the atlas's texture pack and the weapons drawn are loaded and made, up to the draw's
+			// animation (an engine scene whose script reads the objects wired to it in the editor, not here).
+			Assert.Contains(requests, r => r.StartsWith("GET appli/") && r.EndsWith("/texturepack/gacha.unity3d"));
+			Assert.Contains("SceneGachaAnimation.CreateAnimationObject", FirstException(log, "SceneGachaAnimation"));
 
 			log = RunLink("appcommand://page=gacha-animation&gachaId=1&eventId=1", out requests, 900);
 			Assert.Contains("scene: SceneGachaAnimation\n", log);
@@ -162,27 +234,61 @@ namespace Torteza.Tests
 			}
 		}
 
+		// The character and its stage play the new cloth's animation, then its page opens, whose link goes home.
 		[Fact]
-		public void NewClothAnimationLoadsTheCharacterAndItsStage()
+		public void NewClothAnimationPlaysOnItsStageThenItsPageLeadsHome()
 		{
 			string[] requests;
-			string log = RunLink("appcommand://state=newclothanimation&jobId=2&clothId=702&gender=2", out requests);
+			string log = Follow("appcommand://state=newclothanimation&jobId=2&clothId=702&gender=2", "GET job-degree/brandnew-effect", "appcommand://page=mypage", "SceneWebHome", out requests);
 			Assert.Contains("scene: SceneArmorGetAnimation\n", log);
-			Assert.Contains(requests, r => r.StartsWith("GET appli/") && r.EndsWith("/monster/m6003.unity3d"));
-			// Both loaded: the scene creates the models and starts the animation.
-			Assert.Contains("SceneArmorGetAnimation.ModeNewClothStart", FirstException(log, "SceneArmorGetAnimation"));
+			// Opened once the character and the stage (monster model 6003) have loaded.
+			Assert.Contains("GET job-degree/brandnew-effect", requests);
+			Assert.Contains("link: appcommand://page=mypage\nscene: SceneWebHome\n", log);
+			Assert.DoesNotContain("[Exception]", log);
+		}
+
+		// The equip scene asks its init and loads its atlas, then makes its window (whose preview reads the camera and
+		// menu wired to it in the editor, not here); the closet's link is taken from there.
+		[Fact]
+		public void AvatarEquipAsksItsInitAndLoadsItsAtlasThenTakesTheClosetsLink()
+		{
+			string[] requests;
+			string log = Follow("appcommand://page=avatar-equip", "GET appli/1_4/Unity/4_6_9f1/android/texturepack/avatar-equip.unity3d", "appcommand://page=avatar-closet", "SceneAvatarPartsBox", out requests);
+			Assert.Contains("scene: SceneAvatarEquip\n", log);
+			Assert.True(System.Array.IndexOf(requests, "POST avatar_equipment-api/init") >= 0, string.Join(", ", requests));
+			Assert.True(System.Array.IndexOf(requests, "GET appli/1_4/Unity/4_6_9f1/android/texturepack/avatar-equip.unity3d") > System.Array.IndexOf(requests, "POST avatar_equipment-api/init"));
+			Assert.Contains("scene: SceneAvatarPartsBox\n", log.Substring(log.IndexOf("link: appcommand://page=avatar-closet\n")));
+		}
+
+		// The closet asks its init and loads its atlases, then opens its layout and makes its UI (whose fade, with no
+		// texture wired to it, ends at once: the UI is started before its own Start, which sets it back to waiting); its
+		// link home is taken.
+		[Fact]
+		public void AvatarClosetAsksItsInitLoadsItsAtlasesAndOpensItsLayoutThenGoesHome()
+		{
+			string[] requests;
+			string log = Follow("appcommand://page=avatar-closet", "GET widget/header", "appcommand://page=mypage", "SceneWebHome", out requests);
+			Assert.Contains("scene: SceneAvatarPartsBox\n", log);
+			int init = System.Array.IndexOf(requests, "POST avatar_repository-api/init");
+			Assert.True(init >= 0, string.Join(", ", requests));
+			Assert.True(System.Array.IndexOf(requests, "GET appli/1_4/Unity/4_6_9f1/android/texturepack/avatar-closet-ui.unity3d") > init);
+			Assert.True(System.Array.IndexOf(requests, "GET widget/header") > System.Array.IndexOf(requests, "GET appli/1_4/Unity/4_6_9f1/android/texturepack/avatar-closet-bg.unity3d"));
+			Assert.Contains("link: appcommand://page=mypage\nscene: SceneWebHome\n", log);
+			Assert.DoesNotContain("[Exception]", log);
 		}
 
 		// The pet's model is the one whose levels hold the level that the elementals given, the player's and the party's,
-		// have reached.
+		// have reached. The top's link to the show is taken: the show asks the status again and opens its page, up to its
+		// UI (an NGUI window whose script reads the labels wired to it in the editor, not here).
 		[Fact]
-		public void PetEventTopShowsThePetGrownToTheElementalsGiven()
+		public void PetEventTopShowsThePetGrownToTheElementalsGivenThenTakesTheShowsLink()
 		{
 			string[] requests;
+			string log;
 			lock (run.Server.State) Player.GiveElemental = 1800;
 			try
 			{
-				RunLink("appcommand://page=event-pet-top&eventId=1", out requests);
+				log = Follow("appcommand://page=event-pet-top&eventId=1", "GET appli/1_4/Unity/4_6_9f1/android/monster/m7025.unity3d", "appcommand://page=event-pet-show&eventId=1", "SceneEventPetShow", out requests, "GET event_pet/show");
 			}
 			finally
 			{
@@ -191,6 +297,10 @@ namespace Torteza.Tests
 			int status = System.Array.IndexOf(requests, "POST event_pet_api/status");
 			Assert.True(status >= 0, string.Join(", ", requests));
 			Assert.True(System.Array.IndexOf(requests, "GET appli/1_4/Unity/4_6_9f1/android/monster/m7025.unity3d") > status);
+			Assert.DoesNotContain("[Exception]", log.Substring(0, log.IndexOf("scene: SceneEventPetShow\n")));
+			Assert.True(System.Array.LastIndexOf(requests, "POST event_pet_api/status") > System.Array.IndexOf(requests, "GET appli/1_4/Unity/4_6_9f1/android/monster/m7025.unity3d"));
+			Assert.Contains("GET event_pet/show", requests);
+			Assert.Contains("SceneEventPetShow.CreateUI", FirstException(log, "SceneEventPetShow"));
 		}
 
 		[Fact]

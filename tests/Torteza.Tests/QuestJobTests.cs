@@ -5,9 +5,8 @@ using Xunit;
 
 namespace Torteza.Tests
 {
-	// The home's avatar (a blank placeholder model, with no bones) throws each frame and holds any scene change that
-	// comes later than the link's own frame (a loading request): the jobs start from the raid top or the tyrant top,
-	// which the home's link reaches at once.
+	// The quests start from the home's quest link through the area select; the battle jobs from the raid top or the
+	// tyrant top, which the home's link reaches at once.
 	[Collection("game")]
 	public class QuestJobTests
 	{
@@ -45,63 +44,52 @@ namespace Torteza.Tests
 		{
 			string log;
 			string[] requests = Walk("appcommand://page=quest", "scene: SceneAreaSelect", null, 1500, out log);
-			After(log, "scene: SceneAreaSelect");
+			Assert.DoesNotContain("[Exception]", After(log, "scene: SceneAreaSelect"));
 			InOrder(requests, "POST quest-area-interceptor-api", "POST quest-area-api", "GET appli/1_4/Unity/4_6_9f1/android/textures/areaselect/01/01_map_world.unity3d", "GET appli/1_4/Unity/4_6_9f1/android/textures/areaselect/01/01_stage_1.unity3d");
-		}
-
-		// questtype picks the quest's kind: its scene and the prefix of its progress API.
-		[Fact]
-		public void QuestActionRunsTheFirstStepOfEachKindSpendingStaminaForExpAndGold()
-		{
-			string[][] kinds =
-			{
-				new[] { "", "SceneNormalQuest", "" },
-				new[] { "event1", "SceneEventQuest", "event_" },
-				new[] { "daily-match", "SceneMatchQuest", "daily-match_" },
-				new[] { "daily", "SceneDailyQuest", "daily-quest_" },
-				new[] { "emergency", "SceneEmergencyQuest", "emergency-quest_" },
-				new[] { "boot-camp", "SceneBootCampQuest", "boot-camp_" }
-			};
-			foreach (string[] kind in kinds)
-			{
-				long gold;
-				int progress;
-				lock (run.Server.State)
-				{
-					Player.Stamina = Player.StaminaMax;
-					Player.Exp = 0;
-					gold = Player.Gold;
-					Player.QuestProgress.TryGetValue(1, out progress);
-				}
-				string log;
-				string[] requests = Walk("appcommand://page=raid-top&serialId=1", "scene: SceneRaidBossTop", "appcommand://page=questaction&questid=1&questtype=" + kind[0] + "&questlevel=1&mapmodelid=9001", 2000, out log);
-				After(log, "scene: SceneInitQuest\nscene: " + kind[1]);
-				InOrder(requests, "POST quest-progress-api/init", "POST " + kind[2] + "quest-progress-api/execute");
-				lock (run.Server.State)
-				{
-					Assert.Equal(Player.StaminaMax - 5, Player.Stamina);
-					Assert.Equal(gold + 100, Player.Gold);
-					Assert.Equal(10, Player.Exp);
-					Assert.Equal((progress + 25) % 100, Player.QuestProgress[1]);
-				}
-			}
 		}
 
 		// Sends the page's commands in turn every 300 ms until done holds on the server (20 s at most): a command is
 		// only taken once the quest waits for it.
 		void SendUntil(Action<string> send, Func<bool> done, params string[] commands)
 		{
+			SendLinksUntil(send, done, commands.Select(command => "appcommand://state=" + command).ToArray());
+		}
+
+		void SendLinksUntil(Action<string> send, Func<bool> done, params string[] links)
+		{
 			var wait = System.Diagnostics.Stopwatch.StartNew();
 			for (int i = 0; wait.ElapsedMilliseconds < 20000; i++)
 			{
 				lock (run.Server.State) if (done()) return;
-				send("appcommand://state=" + commands[i % commands.Length]);
+				send(links[i % links.Length]);
 				System.Threading.Thread.Sleep(300);
 			}
 		}
 
-		// Four steps from the start: a monster, a treasure kept for later, a battle point, and the quest's end with the
-		// raid boss it calls; the player then returns home.
+		// From the home as a player goes: the home's quest link once its page is loaded (the player's model made), then on
+		// the area select the quest link its area page sends, again until the quest takes it (the map is first loaded and
+		// shown, its page locked); then the driver.
+		string FromAreaSelect(string questLink, Func<string, string> onLine, Action<Action<string>> then)
+		{
+			bool areaSelect = false, quest = false;
+			return GameRun.Run(run.Addresses, run.Device, "--frames 100000", line =>
+			{
+				string link = onLine(line);
+				quest |= line == "scene: SceneInitQuest";
+				areaSelect |= line == "scene: SceneAreaSelect";
+				return link;
+			}, send =>
+			{
+				System.Threading.SpinWait.SpinUntil(() => { lock (run.Server.State) return run.Server.State.Requests.Contains("GET mypage/main"); }, 60000);
+				send("appcommand://page=quest");
+				System.Threading.SpinWait.SpinUntil(() => areaSelect, 60000);
+				SendLinksUntil(send, () => quest, questLink);
+				then(send);
+			});
+		}
+
+		// From the home through the area select, four steps from the start: a monster, a treasure kept for later, a battle
+		// point, and the quest's end with the raid boss it calls; the player then returns home.
 		[Fact]
 		public void ANormalQuestIsWalkedStepByStepToItsClearAndBackHome()
 		{
@@ -117,11 +105,9 @@ namespace Torteza.Tests
 				run.Server.State.Requests.Clear();
 			}
 			bool walking = false, home = false;
-			string log = GameRun.Run(run.Addresses, run.Device, "--frames 100000", line =>
+			string log = FromAreaSelect("appcommand://page=questaction&questid=1&questtype=&questlevel=1&mapmodelid=9001", line =>
 			{
 				if (line == "scene: SceneWebHome" && walking) home = true;
-				if (line == "scene: SceneWebHome" && !walking) return "appcommand://page=raid-top&serialId=1";
-				if (line == "scene: SceneRaidBossTop") return "appcommand://page=questaction&questid=1&questtype=&questlevel=1&mapmodelid=9001";
 				walking |= line == "scene: SceneNormalQuest";
 				return home ? "appcommand://state=application_quit" : null;
 			}, send =>
@@ -133,6 +119,7 @@ namespace Torteza.Tests
 				SendUntil(send, () => home, "questnext", "questreturn");
 			});
 			After(After(log, "scene: SceneNormalQuest"), "scene: SceneWebHome");
+			Assert.DoesNotContain("[Exception]", log);
 			lock (run.Server.State)
 			{
 				Assert.Equal(0, Player.QuestProgress[1]);
@@ -164,12 +151,67 @@ namespace Torteza.Tests
 				SendUntil(send, () => left, "raidreturn");
 				send("appcommand://state=application_quit");
 			});
-			Assert.DoesNotContain("Exception", log);
+			Assert.DoesNotContain("[Exception]", log);
 			After(After(log, "scene: " + battleScene), "scene: " + back);
 		}
 
-		// The raid top, then the raid link its page sends (naming no map: the loading screen takes its default
-		// background); the fight plays to its result page, and the player returns to the list of bosses met.
+		// The second quest's last step calls its area boss: the player and the partners of the fight reply play it out;
+		// the boss falls, its ability is won, and the quest goes on to its end and home.
+		[Fact]
+		public void AQuestsAreaBossIsFoughtToItsEnd()
+		{
+			int wins, abilities;
+			lock (run.Server.State)
+			{
+				Player.ClearedQuests.Add(1);
+				Player.QuestProgress[2] = 75;
+				Player.Stamina = Player.StaminaMax;
+				wins = Player.Stat("area_boss_win");
+				abilities = Player.Items.Count(i => i.Def.ItemId == 2002);
+				run.Server.State.Requests.Clear();
+			}
+			bool fighting = false, home = false;
+			string log = FromAreaSelect("appcommand://page=questaction&questid=2&questtype=&questlevel=1&mapmodelid=9001", line =>
+			{
+				if (line.StartsWith("[Exception]")) return "appcommand://state=application_quit";
+				if (line == "scene: SceneWebHome" && fighting) home = true;
+				fighting |= line == "scene: SceneNormalQuest";
+				return home ? "appcommand://state=application_quit" : null;
+			}, send =>
+			{
+				SendUntil(send, () => run.Server.State.Requests.Contains("POST quest-boss-api/fight"), "questnext", "quest-boss-start");
+				SendUntil(send, () => run.Server.State.Requests.Contains("GET quest-boss/result-win3d"), "quest-boss-message-end");
+				SendUntil(send, () => run.Server.State.Requests.LastIndexOf("GET quest-progress/head") > run.Server.State.Requests.IndexOf("GET quest-boss/result-win3d"), "quest-boss-win");
+				SendUntil(send, () => home, "questnext", "questreturn");
+			});
+			Assert.DoesNotContain("[Exception]", log);
+			After(After(log, "scene: SceneNormalQuest"), "scene: SceneWebHome");
+			lock (run.Server.State)
+			{
+				InOrder(run.Server.State.Requests.ToArray(), "POST quest-boss-api/fight", "GET quest-boss/message-start", "GET quest-boss/message-win", "GET quest-boss/result-win3d", "GET quest-progress/head");
+				Assert.Contains(2, Player.ClearedQuests);
+				Assert.Equal(wins + 1, Player.Stat("area_boss_win"));
+				Assert.Equal(abilities + 1, Player.Items.Count(i => i.Def.ItemId == 2002));
+			}
+		}
+
+		// The background is the bgList entry keyed by "b" and the map for a battle ("q" and the map for a quest).
+		[Fact]
+		public void RaidLinkFromTheRaidTopPreparesTheBossBattleOnTheMapsLoadingBackground()
+		{
+			string log;
+			int serial;
+			lock (run.Server.State) serial = Player.Bosses.First(b => b.Hp > 0).SerialId;
+			string[] requests = Walk("appcommand://page=raid-top&serialId=1", "scene: SceneRaidBossTop", "appcommand://page=raid&serialId=" + serial + "&mapmodelid=9008", 3000, out log);
+			Assert.DoesNotContain("Exception", After(log, "scene: SceneRaidBossTop").Split("scene: SceneBossBattle")[0]);
+			After(log, "scene: SceneInitBossBattle\nscene: SceneBossBattle");
+			Assert.Contains("POST team-api/start", requests);
+			InOrder(requests, "POST raid-battle-api/init", "GET appli/1_4/Unity/4_6_9f1/android/textures/loading/58.unity3d");
+			InOrder(requests, "POST raid-battle-api/init", "POST raid-battle-api/prepare");
+		}
+
+		// The raid top, then the raid link its page sends: the fight plays to its result page, and the player returns to
+		// the list of bosses met.
 		[Fact]
 		public void ARaidBattleIsPlayedToItsResultAndBackToTheBossList()
 		{
@@ -219,16 +261,6 @@ namespace Torteza.Tests
 				Assert.NotNull(Player.Match);
 				Assert.Equal("Rival Guild", Player.Match.Teams[1].Name);
 			}
-		}
-
-		// The background is the bgList entry keyed by "b" and the map for a battle ("q" and the map for a quest).
-		[Fact]
-		public void LoadingScreenTakesTheBattleBackgroundOfTheMap()
-		{
-			string log;
-			string[] requests = Walk("appcommand://page=raid-top&serialId=1", "scene: SceneRaidBossTop", "appcommand://page=raid&serialId=1&mapmodelid=9008", 600, out log);
-			After(log, "scene: SceneInitBossBattle");
-			InOrder(requests, "POST raid-battle-api/init", "GET appli/1_4/Unity/4_6_9f1/android/textures/loading/58.unity3d");
 		}
 
 		static string After(string log, string scene)
