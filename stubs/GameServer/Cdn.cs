@@ -154,14 +154,15 @@ namespace GameServer
 			string path = bundle.EndsWith(".unity3d") ? bundle.Substring(0, bundle.Length - ".unity3d".Length) : bundle;
 			string name = path.Substring(path.LastIndexOf('/') + 1);
 			StringBuilder text = new StringBuilder("placeholder asset bundle: " + bundle + "\n");
+			// A model's parts, written under its main object.
+			string model = null;
 			if (path.StartsWith("chr/job/"))
 			{
-				text.Append("main GameObject ").Append(name).Append("_prefab\n").Append(CharParts);
-				text.Append("asset GameObject ").Append(name).Append("_hair_00_prefab\nasset GameObject ").Append(name).Append("_head_00_prefab\n");
+				model = CharParts + "asset GameObject " + name + "_hair_00_prefab\nasset GameObject " + name + "_head_00_prefab\n";
 			}
 			else if (path.StartsWith("chr/avatar/body/"))
 			{
-				text.Append("main GameObject ").Append(name).Append("_prefab\n").Append(AvatarBodyParts);
+				model = AvatarBodyParts;
 			}
 			else if (path.TrimStart('/') == "textures/event/pet/farm")
 			{
@@ -171,15 +172,15 @@ namespace GameServer
 			else if (path == NewClothStage)
 			{
 				// The new-armor animation's stage, loaded as a monster model: it plays its attack, then idles.
-				text.Append("main GameObject ").Append(name).Append("_prefab\nUnityEngine.Animation Attack1:1 Idling:1\n");
+				model = "UnityEngine.Animation Attack1:1 Idling:1\n";
 			}
 			else if (path.StartsWith("monster/m"))
 			{
-				text.Append("main GameObject ").Append(name).Append("_prefab\n").Append(MonsterParts);
+				model = MonsterParts;
 			}
 			else if (path.StartsWith("weapons/"))
 			{
-				text.Append("main GameObject ").Append(name).Append("_prefab\n").Append(WeaponParts);
+				model = WeaponParts;
 			}
 			else if (path == "effect/eff_001")
 			{
@@ -188,6 +189,10 @@ namespace GameServer
 				{
 					text.Append("asset GameObject ").Append(effect).Append("_prefab\nUnityEngine.Animation\n");
 				}
+			}
+			if (model != null)
+			{
+				text.Append("main GameObject ").Append(name).Append("_prefab\n").Append(model);
 			}
 			return Encoding.UTF8.GetBytes(text.ToString());
 		}

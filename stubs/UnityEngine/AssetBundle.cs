@@ -35,7 +35,7 @@ namespace UnityEngine
 					}
 					continue;
 				}
-				Object asset = Blank(words[1], words[2], words.Length > 3 ? words[3] : "1");
+				Object asset = Blank(words[1], words[2], words.Length > 3 ? words[3] : string.Empty);
 				described = asset as GameObject;
 				bundle.Add(words[2], asset);
 				if (words[0] == "main")
@@ -62,7 +62,7 @@ namespace UnityEngine
 					asset = new AudioClip();
 					break;
 				case "AnimationClip":
-					return Resources.Clip(name, float.Parse(seconds, System.Globalization.CultureInfo.InvariantCulture));
+					return Resources.Clip(name, seconds);
 				case "TextAsset":
 					asset = new TextAsset(new byte[0]);
 					break;

@@ -143,8 +143,7 @@ namespace UnityEngine
 			else if (extension == ".anim")
 			{
 				// A blank clip: its file holds the seconds it lasts.
-				string seconds = File.ReadAllText(file).Trim();
-				asset = Clip(name, seconds.Length > 0 ? float.Parse(seconds, System.Globalization.CultureInfo.InvariantCulture) : 1f);
+				asset = Clip(name, File.ReadAllText(file));
 			}
 			else if (extension == ".mat")
 			{
@@ -203,7 +202,7 @@ namespace UnityEngine
 			{
 				return;
 			}
-			Type type = FindType(words[first]);
+			Type type = EngineLoop.FindComponentType(words[first]);
 			if (type == null)
 			{
 				return;
@@ -215,7 +214,7 @@ namespace UnityEngine
 			for (int i = first + 1; animation != null && i < words.Length; i++)
 			{
 				string[] clip = words[i].Split(':');
-				animation.AddClip(Clip(clip[0], clip.Length > 1 ? float.Parse(clip[1], System.Globalization.CultureInfo.InvariantCulture) : 1f), clip[0]);
+				animation.AddClip(Clip(clip[0], clip.Length > 1 ? clip[1] : string.Empty), clip[0]);
 			}
 			Renderer renderer = c as Renderer;
 			if (renderer != null && words.Length > first + 1)
@@ -224,23 +223,11 @@ namespace UnityEngine
 			}
 		}
 
-		// A blank clip: it lasts its length and moves nothing.
-		internal static AnimationClip Clip(string name, float length)
+		// A blank clip: it lasts the seconds written (one when none are) and moves nothing.
+		internal static AnimationClip Clip(string name, string seconds)
 		{
-			return new AnimationClip { name = name, length = length };
-		}
-
-		internal static Type FindType(string typeName)
-		{
-			foreach (System.Reflection.Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
-			{
-				Type type = assembly.GetType(typeName);
-				if (type != null)
-				{
-					return type;
-				}
-			}
-			return null;
+			seconds = seconds.Trim();
+			return new AnimationClip { name = name, length = seconds.Length > 0 ? float.Parse(seconds, System.Globalization.CultureInfo.InvariantCulture) : 1f };
 		}
 
 		// The pixel size written in a PNG or JPEG header (1x1 when the file does not say).
