@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
@@ -27,6 +28,33 @@ namespace Torteza.Tests
 		public string Run(string untilScene, Func<string, string> onLine)
 		{
 			return Run(Addresses, Device, "--frames 5000 --until " + untilScene, onLine);
+		}
+
+		// The requests the server has had so far.
+		public string[] Requests()
+		{
+			lock (Server.State)
+			{
+				return Server.State.Requests.ToArray();
+			}
+		}
+
+		// Polls the server (10 s at most) until it has had the request.
+		public string[] WaitFor(string awaited)
+		{
+			return WaitFor(requests => requests.Contains(awaited));
+		}
+
+		// Polls the server (10 s at most) until its requests so far make done true; gives them.
+		public string[] WaitFor(Func<string[], bool> done)
+		{
+			Stopwatch wait = Stopwatch.StartNew();
+			string[] requests;
+			while (!done(requests = Requests()) && wait.ElapsedMilliseconds < 10000)
+			{
+				Thread.Sleep(20);
+			}
+			return requests;
 		}
 
 		public void Dispose()

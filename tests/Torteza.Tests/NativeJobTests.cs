@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using Xunit;
@@ -64,12 +63,15 @@ namespace Torteza.Tests
 				{
 					return null;
 				}
-				WaitFor(last);
+				if (last != null)
+				{
+					run.WaitFor(last);
+				}
 				return "appcommand://state=application_quit";
 			}, send =>
 			{
 				home.Wait();
-				WaitFor(awaited);
+				run.WaitFor(awaited);
 				send(next);
 			});
 			lock (run.Server.State)
@@ -77,23 +79,6 @@ namespace Torteza.Tests
 				requests = run.Server.State.Requests.ToArray();
 			}
 			return log.Substring(log.IndexOf("link: " + link + "\n"));
-		}
-
-		// Polls the server (10 s at most) until it has had the request, if any.
-		void WaitFor(string request)
-		{
-			Stopwatch wait = Stopwatch.StartNew();
-			while (request != null && wait.ElapsedMilliseconds < 10000)
-			{
-				lock (run.Server.State)
-				{
-					if (run.Server.State.Requests.Contains(request))
-					{
-						return;
-					}
-				}
-				Thread.Sleep(20);
-			}
 		}
 
 		// The first exception after the scene change, where the scene creates its UI (prefab): the stack names the step reached.

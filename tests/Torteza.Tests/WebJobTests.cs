@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -23,14 +22,6 @@ namespace Torteza.Tests
 			get { return run.Server.State.Accounts[0].Player; }
 		}
 
-		string[] Requests()
-		{
-			lock (run.Server.State)
-			{
-				return run.Server.State.Requests.ToArray();
-			}
-		}
-
 		// From the home the links are sent; once the scene is reached, the run waits (10 s at most) until the server
 		// has had the request awaited, then quits. Gives the log and the server's requests of this run.
 		string Visit(string scene, string awaited, out string[] requests, params string[] links)
@@ -48,7 +39,7 @@ namespace Torteza.Tests
 				}
 				if (line == "scene: " + scene && seen == null)
 				{
-					seen = WaitFor(awaited);
+					seen = run.WaitFor(awaited);
 					return "appcommand://state=application_quit";
 				}
 				return null;
@@ -56,24 +47,6 @@ namespace Torteza.Tests
 			Assert.Contains("scene: " + scene + "\n", log);
 			requests = seen;
 			return log;
-		}
-
-		// Polls the server (10 s at most) until it has had the request.
-		string[] WaitFor(string awaited)
-		{
-			return WaitFor(requests => requests.Contains(awaited));
-		}
-
-		// Polls the server (10 s at most) until its requests so far make done true; gives them.
-		string[] WaitFor(Func<string[], bool> done)
-		{
-			Stopwatch wait = Stopwatch.StartNew();
-			string[] requests;
-			while (!done(requests = Requests()) && wait.ElapsedMilliseconds < 10000)
-			{
-				Thread.Sleep(20);
-			}
-			return requests;
 		}
 
 		static string After(string log, string marker)
@@ -111,7 +84,7 @@ namespace Torteza.Tests
 			}
 			try
 			{
-				string log = run.Run("SceneWebHome", line => line == "scene: SceneTitle" && WaitFor("GET information/boot").Contains("GET information/boot") ? "appcommand://state=boot_page_close" : null);
+				string log = run.Run("SceneWebHome", line => line == "scene: SceneTitle" && run.WaitFor("GET information/boot").Contains("GET information/boot") ? "appcommand://state=boot_page_close" : null);
 				Assert.EndsWith("scene: SceneTitle\nlink: appcommand://state=boot_page_close\nscene: SceneWebHome\n", log);
 			}
 			finally
@@ -178,11 +151,11 @@ namespace Torteza.Tests
 				homes++;
 				if (homes == 1)
 				{
-					first = Requests();
+					first = run.Requests();
 					lock (run.Server.State) run.Server.State.Requests.Clear();
 					return "appcommand://page=restart";
 				}
-				requests = Requests();
+				requests = run.Requests();
 				return "appcommand://state=application_quit";
 			});
 			Assert.Contains("link: appcommand://page=restart\nscene: SceneTitle\nscene: SceneWebHome\n", log);
@@ -205,7 +178,7 @@ namespace Torteza.Tests
 			}, send =>
 			{
 				home.Wait();
-				requests = WaitFor(seen => Array.IndexOf(seen, "POST connect/ja/index.php") >= 0 && Array.LastIndexOf(seen, "POST mypage-api/start") > Array.IndexOf(seen, "POST connect/ja/index.php"));
+				requests = run.WaitFor(seen => Array.IndexOf(seen, "POST connect/ja/index.php") >= 0 && Array.LastIndexOf(seen, "POST mypage-api/start") > Array.IndexOf(seen, "POST connect/ja/index.php"));
 				send("appcommand://state=application_quit");
 			});
 			int login = Array.IndexOf(requests, "POST connect/ja/index.php");
@@ -435,7 +408,7 @@ namespace Torteza.Tests
 		{
 			GameRun.Run(run.Addresses, run.Device, "--frames 5000", line => line == "scene: SceneWebHome" && links.Length > 0 ? string.Join("\n", links) : null, send =>
 			{
-				WaitFor(requests =>
+				run.WaitFor(requests =>
 				{
 					lock (run.Server.State) return done();
 				});
