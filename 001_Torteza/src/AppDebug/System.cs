@@ -71,11 +71,10 @@ namespace AppDebug
 
 		public long checkMem()
 		{
-			// Holds used heap bytes, but on mobile it is overwritten with the Java runtime's free
+			// Holds used heap bytes, but on Android it is overwritten with the Java runtime's free
 			// memory, so its meaning depends on platform.
 			Free = Profiler.usedHeapSize;
-			if (Application.platform == RuntimePlatform.Android ||
-					Application.platform == RuntimePlatform.IPhonePlayer) {
+			if (Application.platform == RuntimePlatform.Android) {
 				AndroidJavaClass pickerClass= new AndroidJavaClass("java.lang.Runtime");
 				AndroidJavaObject pickerInstance=pickerClass.CallStatic<AndroidJavaObject>("getRuntime"); 
 				Free=pickerInstance.Call<long>("freeMemory");
