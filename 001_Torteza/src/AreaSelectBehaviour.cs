@@ -625,6 +625,11 @@ public class AreaSelectBehaviour : MonoBehaviour
             int i = 0;
             foreach(int texKey in assetLoaderList.Keys){
                 Torteza.Resource.AssetLoader.IAssetLoader assetLoader = assetLoaderList[texKey];
+                if (assetLoader.IsDone && assetLoader.IsError) {
+                    ReleaseAssetLoader();
+                    ClearCahce();
+                    return;
+                }
                 if (assetLoader.IsDone && !assetLoader.IsError && !completeTexture[i]) {
                     assetBundle = assetLoader.GetAsset as AssetBundle;
                     // A finished loader with no AssetBundle stops this frame's scan. It is retried
@@ -2056,10 +2061,9 @@ public class AreaSelectBehaviour : MonoBehaviour
                 }
             } else if ((discX < 0) && (CurrentSelectArea != aryGoAreaSelect.Length - 1)) {
                 if (discX < -15) {
-                    // clickAreaSelectListNo + 1 can reach past the last slot only if the press was
-                    // on the last item. The condition CurrentSelectArea != Length - 1 excludes
-                    // that case only when the pressed and centred items are the same.
-                    EndPos = new Vector3(aryAreaSelectPosX[clickAreaSelectListNo + 1], StartPos.y, StartPos.z);
+                    // The target index is clamped to the last slot, so a left swipe from the last
+                    // item stays on it.
+                    EndPos = new Vector3(aryAreaSelectPosX[Mathf.Min(clickAreaSelectListNo + 1, aryAreaSelectPosX.Length - 1)], StartPos.y, StartPos.z);
                 } else {
                     EndPos = new Vector3(aryAreaSelectPosX[clickAreaSelectListNo], StartPos.y, StartPos.z);
                     callUrl = true;
