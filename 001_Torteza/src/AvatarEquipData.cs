@@ -217,9 +217,9 @@ public class AvatarEquipData
     /// <param name="group">引き戻すグループ</param>
     static public void BackToCommitAvatarInfo(int group)
     {
-        // The saved state is read from EditGroup, not from group, and a copy is made so the two
+        // The saved state is read from group itself, and a copy is made so the two
         // stay independent.
-        avatarEditDictionary[group] = new AvatarInfo(avatarCommitDictionary[EditGroup]);
+        avatarEditDictionary[group] = new AvatarInfo(avatarCommitDictionary[group]);
     }
 
     /// <summary>
