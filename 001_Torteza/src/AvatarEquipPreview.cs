@@ -313,6 +313,9 @@ public class AvatarEquipPreview : EaBaseMonoBehaviour
 	{
 		SetLog ("AddParts");
 
+		// 履歴にpush
+		history.Push(avatarInfo);
+
 		lastLoadPartsCategory = category;
 		lastLoadPartsId = partsId;
 
