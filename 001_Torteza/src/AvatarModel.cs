@@ -149,6 +149,7 @@ public class AvatarModel
         }
 
         currentBody = null;
+        partsList.Clear();
 	}
 	
     //--------------------------------------
