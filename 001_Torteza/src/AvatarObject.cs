@@ -27,7 +27,9 @@ public class AvatarObject
 	private AvatarInfo.PartsInfo updatePartsInfo;
 	private State state;
 	private AvatarInfo.PartsCategory loadPartsCategory;
+	private int loadPartsId;
 	private AvatarInfo.AttachPosition overridePosition;
+	private static AvatarObject apiUser;
 	
 	
 	private bool isVisibleWithLoad;
@@ -574,14 +576,18 @@ public class AvatarObject
 			return;
 		
 		AvatarApi api = AvatarApi.GetInstance();
-		// The request goes through the shared AvatarApi instance and completion is read from that
-		// same instance, so two avatars fetching at once can read each other's result.
-		api.RequestEquipmentPartsInfoOne(category, partsId);
+		// The request goes through the shared AvatarApi instance, so only one avatar uses it at a
+		// time; others wait in ProcessAddPartsForApi until it is free.
+		loadPartsCategory = category;
+		loadPartsId = partsId;
+		overridePosition = _overridePosition;
+		if ( apiUser == null ) {
+			apiUser = this;
+			api.RequestEquipmentPartsInfoOne(category, partsId);
+		}
 		Main.RegistProceses(ProcessAddPartsForApi);
 		
 		state = State.AddPartsApi;
-		loadPartsCategory = category;
-		overridePosition = _overridePosition;
 	}
 	
 	
@@ -681,7 +687,14 @@ public class AvatarObject
 		// to None on both success and error, so a failed request still frees the object for the
 		// next UpdateParts or AddPartsWithLoad call.
 		AvatarApi api = AvatarApi.GetInstance();
+		if ( apiUser != this ) {
+			if ( apiUser != null )
+				return false;
+			apiUser = this;
+			api.RequestEquipmentPartsInfoOne(loadPartsCategory, loadPartsId);
+		}
 		if ( api.IsDone() ) {
+			apiUser = null;
 			state = State.None;
 			
 			if ( !api.IsError() ) {
