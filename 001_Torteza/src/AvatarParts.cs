@@ -56,6 +56,7 @@ public class AvatarParts
 			BaseModel = _parts.baseModel;
 			ModelInfo = _modelInfo;
 			category = _parts.info.Category;
+			sex = _baseData.sex;
 			
 			SetData(_baseData.assetBundle);
 			
@@ -418,6 +419,7 @@ public class AvatarParts
 					subObj.transform.localScale = Vector3.Scale(localScale,new Vector3(1.0f,1.0f,-1.0f));
 					subObj.SetActive(true);
 					subGameObjList.Add(subObj);
+					subAttachPosList.Add(position);
 				}
 			}
 		}
