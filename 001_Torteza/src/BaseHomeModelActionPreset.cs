@@ -159,7 +159,7 @@ public class BaseHomeModelActionPreset
 		{
 			// 初期位置を記憶
 			JSONObjectWrapper _posWrap = wrap.GetJsonWrapper("position");
-			// A missing scale section leaves scale at zero, which shrinks the avatar to nothing.
+			// A missing scale section leaves scale at one.
 			this.initPosition = Vector3.zero;
 			if(_posWrap != null)
 			{
@@ -178,7 +178,7 @@ public class BaseHomeModelActionPreset
 			
 			// 初期スケールを記憶
 			JSONObjectWrapper _scaWrap = wrap.GetJsonWrapper("scale");
-			this.initScale = Vector3.zero;
+			this.initScale = Vector3.one;
 			if(_scaWrap != null)
 			{
 				this.initScale = new Vector3(_scaWrap.GetFloat("x",0) , _scaWrap.GetFloat("y",0), _scaWrap.GetFloat("z",0));
