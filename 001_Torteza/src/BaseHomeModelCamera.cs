@@ -231,6 +231,7 @@ public class BaseHomeModelCamera : MonoBehaviour {
 			Vector3 _pos = this.transform.position;
 			_pos.y += _scale;
 			this.transform.position = _pos;
+			this.baseGlobalPos.y += _scale;
 		}
 		else
 		{
