@@ -330,7 +330,15 @@ public class BaseHomeModelController : MonoBehaviour
         if ( workDelaySeconds > 0 )
         {
             PlayIdling(0);
-            delayAction = PlayByby;
+            delayAction = () =>
+            {
+                PlayByby();
+                delay = _delay;
+                if (avatarObj != null)
+                {
+                    state = State.ByBy;
+                }
+            };
             state = State.Delay;
         }
         else
