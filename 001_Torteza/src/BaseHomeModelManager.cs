@@ -61,7 +61,7 @@ public class BaseHomeModelManager : MonoBehaviour
         }
 
         // Returns each shared AvatarObject to its default state (weapon shown, no parent, hidden)
-        // rather than destroying it. ctrlList is not cleared here.
+        // rather than destroying it. ctrlList is cleared along with objectList.
         foreach (AvatarObject obj in objectList)
         {
             BaseHomeModelController ctrl = obj.gameObj.GetComponent<BaseHomeModelController>();
@@ -79,6 +79,7 @@ public class BaseHomeModelManager : MonoBehaviour
         }
 
         objectList.Clear();
+        ctrlList.Clear();
     }
 
     public void SetMode(Mode _mode)
