@@ -348,9 +348,9 @@ public class BoostBaseItemUI : BoostItemDetailUI
 	{	
 		// 表示切替
 		var boostData = BoostPlayerItemData.GetInstance();
-		// Toggling runs only while a base item and at least one material are chosen and the timer
-		// is armed.
-		if( boostData.baseItemInfo != null && boostData.HasSelectedMaterialItemAnyOne() && viewSeconds > 0 )
+		// Toggling runs only while auto change is enabled, a base item and at least one material
+		// are chosen and the timer is armed.
+		if( isEnabledAutoChange && boostData.baseItemInfo != null && boostData.HasSelectedMaterialItemAnyOne() && viewSeconds > 0 )
 		{
 			viewSeconds -= Time.deltaTime;
 			if( viewSeconds <= 0 )
