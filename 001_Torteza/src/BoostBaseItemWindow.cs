@@ -628,7 +628,9 @@ public class BoostBaseItemWindow : MonoBehaviour
 			// keep their full extent.
 			itemComponentList[ 0 ].gameObject.SetActive( true );
 			int lastIndex = Mathf.Min( itemInfoListRef.Count - 1, itemComponentList.Count - 1 );
-			itemComponentList[ lastIndex ].gameObject.SetActive( true );
+			if( lastIndex >= 0 ) {
+				itemComponentList[ lastIndex ].gameObject.SetActive( true );
+			}
 		}
 	}
 
