@@ -332,6 +332,9 @@ public class BoostMaterialListItem : MonoBehaviour
             if (info.IsLimitUpperEvolution()) {
                 return false;
             }
+            if (playerItem.IsSelectedMaterialItem(info)) {
+                return false;
+            }
             break;
         case ItemMode.Material:
             if (playerItem.CanEvolutionMaterialItem(info)) {
