@@ -114,6 +114,7 @@ public class BoostSaleItemWindow : BoostBaseItemWindow
                     UpdateItemInfo(true);
                     BoostMainUI.GetInstance().CloseApiLoadingWindow();
                     confirmWindow.Close();
+                    apiState = ApiState.None;
                 }
             }
             break;
