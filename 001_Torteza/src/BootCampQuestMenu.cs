@@ -42,9 +42,9 @@ public class BootCampQuestMenu : BootCampBasePanelMenu
         floorLabel.text = info.floorCount.ToString();
         bossLabel.text = info.normalBossCount.ToString();
 
-        // On a level change both sprites get their names, but only the old mark stays visible; the
+        // On a rank up both sprites get their names, but only the old mark stays visible; the
         // new mark is hidden so the rank-up animation can reveal it.
-        if(info.oldRankLevel != info.nowRankLevel) {
+        if(IsRankUp()) {
             rankMarkOldSprite.gameObject.SetActive(true);
             rankMarkNowSprite.gameObject.SetActive(true);
             rankMarkOldSprite.spriteName = GetRankSpriteName(info.oldRankLevel);
