@@ -344,6 +344,11 @@ public class CntlAudio : MonoBehaviour
     public void stopBgm()
     {
         bgmSource.Stop();
+        if (bgmLoader != null)
+        {
+            ResourceManager.RemoveActiveAssetLoader(bgmLoader, false);
+            bgmLoader = null;
+        }
         if(bgmAssetBundle != null)
         {
             ResourceManager.UnuseAssetBundleWithUnload(bgmAssetBundle);
@@ -570,7 +575,7 @@ public class CntlAudio : MonoBehaviour
 	void Update ()
     {
         //ローダーの読み込み後は流す
-        if ( isPlaying() == false ) 
+        if ( isPlaying() == false && bgmLoader == null ) 
         {
             if ((int)pendingBgmNo >= 0)
             {
