@@ -39,9 +39,9 @@ namespace DrateDor
 		}
 		public static string MakeAutoPassword()
 		{
-			int second = (int)(Time.deltaTime * 1000);
-			int milesec = (int)(Time.time * 100);
-			string account = "eaConnect" + milesec.ToString("D10") + second.ToString("D4") + NextSecureInt(1048576).ToString("D8");
+			int second = NextSecureInt(10000);
+			int milesec = NextSecureInt(1000000000);
+			string account = "eaConnect" + milesec.ToString("D10") + second.ToString("D4") + NextSecureInt(100000000).ToString("D8");
 			return account;
 		}
 
