@@ -382,7 +382,7 @@ static public class Controller{
     
     private static string GetSaveAccountFileFullPath() {
         
-        string filePathInternalStorage = GetInternalStorageAccountPath();
+        string filePathInternalStorage = GetInternalStorageAccountPath() ?? GetAccountPath();
         return filePathInternalStorage + accountFileName;
     }
 
