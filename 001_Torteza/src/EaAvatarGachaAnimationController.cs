@@ -287,7 +287,7 @@ public class EaAvatarGachaAnimationController : MonoBehaviour
 	public float GetCurrentRelativePositionX()
 	{
 		float x = GetCurrentBasePositionX();
-		return this.transform.localPosition.x - x;
+		return positionX - x;
 	}
 
 	public void RotateAvatarModel(float x)
