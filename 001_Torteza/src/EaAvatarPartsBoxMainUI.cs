@@ -415,7 +415,7 @@ public class EaAvatarPartsBoxMainUI : MonoBehaviour
      */
     private void UpdateStartSaleApi()
     {
-        // The indicator covers the request and is closed on the success path.
+        // The indicator covers the request and is closed when it ends.
         lm.OpenIndicator();
         api.RequestBoxSale(AvatarPartsBoxData.GetSelectedPartsList());
         state = State.WaitSaleApi;
@@ -429,6 +429,7 @@ public class EaAvatarPartsBoxMainUI : MonoBehaviour
             if (isError)
             {
                 string message = Torteza.Localize.GetWord("avatar_error_parts_sale");
+                lm.CloseIndicator( "UpdateWaitSaleApi" );
                 OpenErrorMessage(message);
             }
             else
@@ -469,6 +470,7 @@ public class EaAvatarPartsBoxMainUI : MonoBehaviour
             if (isError)
             {
                 string message = Torteza.Localize.GetWord("avatar_error_parts_move");
+                lm.CloseIndicator( "UpdateWaitMoveToRepositoryApi" );
                 OpenErrorMessage(message);
             }
             else
@@ -501,6 +503,7 @@ public class EaAvatarPartsBoxMainUI : MonoBehaviour
             if (isError)
             {
                 string message = Torteza.Localize.GetWord("avatar_error_parts_move");
+                lm.CloseIndicator( "UpdateWaitMoveToClosetApi" );
                 OpenErrorMessage(message);
             }
             else
