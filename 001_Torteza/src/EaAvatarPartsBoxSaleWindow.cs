@@ -37,6 +37,9 @@ public class EaAvatarPartsBoxSaleWindow : EaAvatarBaseWindow
 	// ローダーハッシュ
 	private Dictionary<EaNativeIconLoader, UITexture> iconLoaderTable = new Dictionary<EaNativeIconLoader, UITexture>();
 
+	// 同一ローダーを共有する追加スロット
+	private List<KeyValuePair<EaNativeIconLoader, UITexture>> iconLoaderSharedList = new List<KeyValuePair<EaNativeIconLoader, UITexture>>();
+
 	// 初期処理
 	void Awake()
 	{
@@ -89,6 +92,14 @@ public class EaAvatarPartsBoxSaleWindow : EaAvatarBaseWindow
 			// ハッシュから削除
 			iconLoaderTable.Remove(rRemoveItem);
 		}
+		iconLoaderSharedList.RemoveAll(rPair => {
+			if (!rPair.Key.IsDone()) {
+				return false;
+			}
+			rPair.Value.material    = rPair.Key.GetMaterial();
+			rPair.Value.mainTexture = rPair.Key.GetTexture();
+			return true;
+		});
 	}
 
 	// OpenWindow実行
@@ -111,6 +122,8 @@ public class EaAvatarPartsBoxSaleWindow : EaAvatarBaseWindow
 			rIcon.material    = null;
 			rIcon.mainTexture = null;
 		}
+		iconLoaderTable.Clear();
+		iconLoaderSharedList.Clear();
 		// Sexs is offset by one from the icon table, so a Sexs value of 1 reads icon entry 0.
 		int nSexIndex = (int)sexs - 1;
 		EaAvatarPartsIconManager iconManager = EaAvatarPartsIconManager.GetInstance();
@@ -142,7 +155,11 @@ public class EaAvatarPartsBoxSaleWindow : EaAvatarBaseWindow
 			} else {
 
 				// ハッシュに登録
-				iconLoaderTable.Add(rLoader, rTexture);
+				if (iconLoaderTable.ContainsKey(rLoader)) {
+					iconLoaderSharedList.Add(new KeyValuePair<EaNativeIconLoader, UITexture>(rLoader, rTexture));
+				} else {
+					iconLoaderTable.Add(rLoader, rTexture);
+				}
 			}
 		}
 
