@@ -89,9 +89,13 @@ public class EaAvatarPreviewCamera : MonoBehaviour
 			// ウインドウがActiveになる前に呼ばれた場合を考慮して表示非表示情報を保存しておく.
 			if (_visible == false)
 			{
-				// Only hiding is stored. Showing before initialisation needs nothing, because the
+				// Hiding stores an empty mask. Showing before initialisation clears it, because the
 				// camera's own mask is kept as the default.
 				this.startCullingMask = 0;
+			}
+			else
+			{
+				this.startCullingMask = -1;
 			}
 		}
 	}
