@@ -18,6 +18,7 @@ public class EaAvatarTutorialHelpLabelScroll : MonoBehaviour
 	public void ChangeProgress(EaAvatarTutorialMakeMenu.Progress progress)
 	{
 		GameObject back = transform.parent.gameObject;
+		string previousKey = baseKey;
 
 		switch (progress)
 		{
@@ -30,13 +31,16 @@ public class EaAvatarTutorialHelpLabelScroll : MonoBehaviour
 			case EaAvatarTutorialMakeMenu.Progress.Job:
 				baseKey = TEXT_BASE_KEY_JOB;
 				break;
+			default:
+				baseKey = string.Empty;
+				break;
 		}
 
 		if (!string.IsNullOrEmpty(baseKey))
 		{
-			// Skips the restart when message 1 is already current, so repeated calls for a step do
-			// not replay its first hint.
-			if (messageNumber != 1)
+			// Skips the restart when message 1 of the same step is already current, so repeated calls
+			// for a step do not replay its first hint.
+			if (messageNumber != 1 || baseKey != previousKey)
 			{
 				isWaiting = false;
 				messageNumber = 1;
