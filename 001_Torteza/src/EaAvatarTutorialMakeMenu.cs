@@ -96,8 +96,8 @@ public class EaAvatarTutorialMakeMenu : EaAvatarBaseEquipMenu
 		markSpriteList.Add(progressMarkSprites[0]);
 		markSpriteList.Add(progressMarkSprites[0]);
 		markSpriteList.Add(progressMarkSprites[1]);
+		markSpriteList.Add(progressMarkSprites[1]);
 		markSpriteList.Add(progressMarkSprites[2]);
-		markSpriteList.Add(progressMarkSprites[3]);
 		markSpriteList.Add(progressMarkSprites[3]);
 
 		iconGroupList.Add(iconGroupObjs[1]);
