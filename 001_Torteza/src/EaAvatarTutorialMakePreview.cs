@@ -1128,6 +1128,8 @@ public class EaAvatarTutorialMakePreview : MonoBehaviour
         {
             if ( api.IsError() )
             {
+                CloseLoadingEquip();
+                state = State.Playing;
             }
             else
             {
