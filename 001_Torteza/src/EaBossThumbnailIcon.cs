@@ -44,6 +44,7 @@ public class EaBossThumbnailIcon : EaBaseIcon {
 			loadingView.Destroy();
 			loadingView = null;
 		}
+		isLoading = false;
 	}		
 	
 	void Update(){
