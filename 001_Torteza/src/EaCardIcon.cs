@@ -62,6 +62,8 @@ public class EaCardIcon : EaBaseIcon {
 				//ボーナス消去
 				EaCardIconManager.GetInstance().ReleaseTexture(bonusLoader);
 				bonusLoader = null;
+				bonusTex.material = null;
+				bonusTex.mainTexture = null;
 			}
 			else{
 				// For example, bonusName "abc" becomes "bonus_s_abc.png" under pattern 103.
@@ -135,6 +137,7 @@ public class EaCardIcon : EaBaseIcon {
 	}
 	
 	public void Destroy(){
+		isLoading = false;
 		if(cardLoader != null){
 			EaCardIconManager.GetInstance().ReleaseTexture(cardLoader);
 			cardLoader.PrintCount();
