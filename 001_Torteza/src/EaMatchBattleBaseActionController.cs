@@ -514,9 +514,7 @@ public class EaMatchBattleBaseActionController : MonoBehaviour
 			// 時間経過時は終了コールバックを実行、削除リストに登録して削除
 			if(time <= 0.0)
 			{
-				// A callback that calls AddDelayFunction during this loop would change
-				// delayFunctionStack while it is enumerated.
-				element.Key.Invoke();
+				// Expired callbacks run after the stack is rebuilt, so they may add new delays.
 				workList.Add(element.Key);
 			}
 			else
@@ -538,6 +536,9 @@ public class EaMatchBattleBaseActionController : MonoBehaviour
 		delayFunctionStack.Clear();
 		foreach(KeyValuePair<Action, double> element in workFunctionStack)
 			delayFunctionStack.Add(element.Key, element.Value);
+
+		foreach(Action key in workList)
+			key.Invoke();
 	}
 
 
