@@ -327,7 +327,7 @@ public class EaMatchTeamData {
         isLoadedAll = true;
       }
 
-      return true;
+      return isLoadedAll;
     }
 
     // すべての表示を消す
@@ -880,7 +880,10 @@ public class EaMatchTeamData {
     {
       var monsterObj = GetBossModelCurrent();
       // 表示を消しておく
-      monsterObj.obj.SetActive(false);
+      if (monsterObj != null && monsterObj.obj != null)
+      {
+        monsterObj.obj.SetActive(false);
+      }
     }
 
     bossData = null;
@@ -1178,12 +1181,12 @@ public class EaMatchTeamData {
   // memberからプレイヤーキャラ構築
   private bool LoadMemberData( MemberData _memberData, IDictionary _memberInfo, int _teamNumber, bool _isMyself )
   {
-    // Avatar members are rebuilt only for the local player or when the global isUpdateAvatar flag
+    // Avatar members are built on first load, and rebuilt only for the local player or when the global isUpdateAvatar flag
     // is on. Otherwise they return false and keep their current model.
     if (_memberInfo.Contains("avatarInfo")) {
       // アバター作成
       bool isUpdateAvatar = EaMatchBattleData.GetInstance().isUpdateAvatar;
-      if (isUpdateAvatar || _isMyself) {
+      if (isUpdateAvatar || _isMyself || _memberData.avatarInfo == null) {
         return LoadMemberAvatar(_memberData, _memberInfo, _teamNumber);
       }
 
