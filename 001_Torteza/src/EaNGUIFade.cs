@@ -21,9 +21,9 @@ public class EaNGUIFade : MonoBehaviour
 
 	public void Start()
 	{
-		// The object is hidden at start unless FadeOutNow or FadeInNow was called before Start;
+		// The object is hidden at start unless FadeOutNow or FadeInNow was called, or a fade is playing, before Start;
 		// the flag is then cleared so it applies only once.
-		gameObject.SetActive(isActiveStart);
+		gameObject.SetActive(isActiveStart || isPlaying);
 		isActiveStart = false;
 	}
 
