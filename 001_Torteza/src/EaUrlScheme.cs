@@ -74,14 +74,15 @@ public class EaUrlScheme : MonoBehaviour
 		// Polled each frame from Update while in WaitGrantPoint.
 		if(api.IsDone)
 		{
+			state = State.None;
 			System.Collections.IDictionary json = MiniJSON.Json.Deserialize(api.ResponseJson) as System.Collections.IDictionary;
 			
-			if(json.Contains("resultCode"))
+			if(json != null && json.Contains("resultCode"))
 			{
 				int resultCode = int.Parse(json["resultCode"].ToString());
 				
-				// State returns to None only when resultCode is 1; any other response, or none,
-				// keeps this polling each frame.
+				// The app is opened only when resultCode is 1 and isSuccess is 1;
+				// any other finished response ends the polling without opening it.
 				if(resultCode == 1)
 				{
 					int isSuccess = int.Parse(json["isSuccess"].ToString());
