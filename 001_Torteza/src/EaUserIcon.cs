@@ -42,6 +42,7 @@ public class EaUserIcon : EaBaseIcon {
 			userLoader.PrintCount();
 			userLoader = null;
 		}
+		isLoading = false;
 		
 		if(loadingView != null) {
 			loadingView.Destroy();
