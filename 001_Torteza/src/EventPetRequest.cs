@@ -409,8 +409,7 @@ public class EventPetRequest
     {
         connect.Process();
 
-        // Process waits for an HTTP 200 response. Other codes leave IsDone and IsError both false,
-        // so a caller polling only those flags waits forever.
+        // Process waits for an HTTP 200 response. Other codes set IsError once the call is done.
         if (connect.IsDone && connect.ResponseCode == 200)
         {
             apiResponce = Json.Deserialize(connect.ResponseJson) as IDictionary;
@@ -470,6 +469,10 @@ public class EventPetRequest
                     IsDone = true;
                 }
             }
+        }
+        else if (connect.IsDone)
+        {
+            IsError = true;
         }
     }
 }
