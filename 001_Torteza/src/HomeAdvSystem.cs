@@ -229,6 +229,9 @@ public class HomeAdvSystem : MonoBehaviour {
 			}
 			messageUiList.Clear();
 		}
+		var rootPos = rootGameObj.transform.localPosition;
+		rootPos.y = 0.0f;
+		rootGameObj.transform.localPosition = rootPos;
 		foreach(var info in this.info.messageList) {
 			var no = messageUiList.Count;
 			var prefabPath = GetUIPrefabPath();
@@ -461,17 +464,14 @@ public class HomeAdvSystem : MonoBehaviour {
 	/// </summary>
 	private void NextStepChat()
 	{
-		// Indexes before the state check, so this needs currentIndex to be in range even when the
-		// state is not PlayingMessage.
-		var messageUi = messageUiList[currentIndex];
+		// Indexes only in PlayingMessage, where currentIndex is always in range.
 		switch (chatState) {
 		case ChatState.PlayingMessage:
 			{
+				var messageUi = messageUiList[currentIndex];
 				// 表示中の場合.
 				messageUi.ToEnd();
-				// This index also goes up in OnCompleteTweenMove, so a tap moves two messages in
-				// all, not one.
-				currentIndex++;
+				// The index goes up in OnCompleteTweenMove, so a tap moves one message.
 				MoveToNextChatMessage();
 				chatState = ChatState.MoveMessage;
 			}
