@@ -151,7 +151,7 @@ public class HomeAdvTalkUI : MonoBehaviour
 			this.state = State.Waiting;
 		}
 
-		if(charactorIndex > 0)
+		if(charactorIndex >= 0)
 		{
 			string message = this.info.messageText.Substring(0, charactorIndex + 1);
 			messageLabel.text = message;
