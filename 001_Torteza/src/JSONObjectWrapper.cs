@@ -235,7 +235,7 @@ public class JSONObjectWrapper : BaseJsonWrapper
             JSONObject str = obj.GetField(key);
             // The field's text must name or number a member of T. Otherwise Enum.Parse throws
             // instead of returning defaultValue.
-            return (T)System.Enum.Parse(typeof(T), str.ToString());
+            return (T)System.Enum.Parse(typeof(T), string.IsNullOrEmpty(str.str) ? str.ToString() : str.str);
         }
 
         return defaultValue;
