@@ -593,8 +593,8 @@ public class Main : MonoBehaviour
             if (string.IsNullOrEmpty(stackTrace))
                 stackTrace += "\n";
             
-            string log = "\n[date] "   + DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss:fff")
-                       + "\n[app]" + app_id + " " + app_version + " " + ver
+            string date = "\n[date] "   + DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss:fff");
+            string log = "\n[app]" + app_id + " " + app_version + " " + ver
                        + "\n[model]"  + device
                            + "\n[gen]"    + gen
                            + "\n[scene]"  + Torteza.Scene.SceneManager.CurrentSceneName
@@ -608,6 +608,7 @@ public class Main : MonoBehaviour
                 return;
             
             string beforeLogTemp = string.Copy(log);
+            log = date + log;
 
             
             if (useLastApiInfo)
