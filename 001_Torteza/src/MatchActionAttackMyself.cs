@@ -85,7 +85,7 @@ public class MatchActionAttackMyself : MatchActionAttack
 				this.isUseEffect = false;
 			
 			}
-			else if ( this.attackTime <= 0 )
+			if ( this.attackTime <= 0 )
 			{
 				// A best attack chains into hit two with a fresh 0.2 s timer and re-armed effect
 				// flag.
@@ -131,7 +131,7 @@ public class MatchActionAttackMyself : MatchActionAttack
 				this.PlayDamageEffect();
 				this.isUseEffect = false;
 			}
-			else if ( this.attackTime <= 0 )
+			if ( this.attackTime <= 0 )
 			{
 				PlayAttack( 2, ATTACK_BEST_SPEED );
 				attackTime = ATTACK_BEST_TIME;
@@ -156,7 +156,7 @@ public class MatchActionAttackMyself : MatchActionAttack
 				this.PlayDamageEffect();
 				this.isUseEffect = false;
 			}
-			else if ( this.attackTime <= 0 )
+			if ( this.attackTime <= 0 )
 			{
 				PlayEffectToMonster( 2f );
 				// The third hit ends the combo, so the character's shader is put back to normal
