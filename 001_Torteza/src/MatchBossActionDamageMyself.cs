@@ -35,8 +35,8 @@ public class MatchBossActionDamageMyself : MatchActionBase
 
 
 	/// <summary>
-	/// Never assigned in this class, so unless set elsewhere the flow takes the WaitToEnd branch
-	/// and the death fade is not reached.
+	/// Set in Start when the boss HP after this damage reaches zero; otherwise the flow takes
+	/// the WaitToEnd branch.
 	/// </summary>
 	private bool isBossDead;
 	private BossDeadState bossDeadState;
@@ -67,6 +67,7 @@ public class MatchBossActionDamageMyself : MatchActionBase
 		long afterHp = this.GetParamLong("bossAfterHp");
 		if(damage > 0)
 		{
+			this.isBossDead = (afterHp <= 0);
 			EaMatchBattleMainUI mainUi = EaMatchBattleMainUI.GetInstance();
 			if(mainUi != null)
 			{
