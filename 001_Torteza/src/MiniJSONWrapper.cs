@@ -91,7 +91,7 @@ public class MiniJSONWrapper : BaseJsonWrapper
 		if (dic.Contains(key))
 		{
 			bool outBool = false;
-			if (bool.TryParse(dic[key].ToString(), out outBool))
+			if (bool.TryParse(Convert.ToString(dic[key]), out outBool))
 			{
 				return outBool;
 			} else {
@@ -109,7 +109,7 @@ public class MiniJSONWrapper : BaseJsonWrapper
 		if (dic.Contains(key))
 		{
 			int outInt = 0;
-			if (int.TryParse(dic[key].ToString(), out outInt))
+			if (int.TryParse(Convert.ToString(dic[key]), out outInt))
 			{
 				if (outInt == 0)
 				{
@@ -130,7 +130,7 @@ public class MiniJSONWrapper : BaseJsonWrapper
 		if (dic.Contains(key))
 		{
 			int outInt = 0;
-			if (int.TryParse(dic[key].ToString(), out outInt))
+			if (int.TryParse(Convert.ToString(dic[key]), out outInt))
 			{
 				return outInt;
 			} else {
@@ -146,7 +146,7 @@ public class MiniJSONWrapper : BaseJsonWrapper
 		if (dic.Contains(key))
 		{
 			long outLong = 0;
-			if (long.TryParse(dic[key].ToString(), out outLong))
+			if (long.TryParse(Convert.ToString(dic[key]), out outLong))
 			{
 				return outLong;
 			} else {
@@ -162,7 +162,7 @@ public class MiniJSONWrapper : BaseJsonWrapper
 		if (dic.Contains(key))
 		{
 			ulong outLong = 0;
-			if (ulong.TryParse(dic[key].ToString(), out outLong))
+			if (ulong.TryParse(Convert.ToString(dic[key]), out outLong))
 			{
 				return outLong;
 			} else {
@@ -180,7 +180,7 @@ public class MiniJSONWrapper : BaseJsonWrapper
 		if (dic.Contains(key))
 		{
 			ulong outLong = 0;
-			if (ulong.TryParse(dic[key].ToString(), out outLong))
+			if (ulong.TryParse(Convert.ToString(dic[key]), out outLong))
 			{
 				return outLong;
 			} else {
@@ -198,7 +198,7 @@ public class MiniJSONWrapper : BaseJsonWrapper
 		if (dic.Contains(key))
 		{
 			float outFLOAT = 0;
-			if (float.TryParse(dic[key].ToString(), out outFLOAT))
+			if (float.TryParse(Convert.ToString(dic[key]), out outFLOAT))
 			{
 				return outFLOAT;
 			} else {
@@ -306,7 +306,7 @@ public class MiniJSONWrapper : BaseJsonWrapper
 	{
 		if (dic.Contains(key))
 		{
-			return dic[key].ToString();
+			return Convert.ToString(dic[key]);
 		}
 		return string.Empty;
 	}
@@ -315,7 +315,7 @@ public class MiniJSONWrapper : BaseJsonWrapper
 	{
 		if (dic.Contains(key))
 		{
-			string value = dic[key].ToString();
+			string value = Convert.ToString(dic[key]);
 			return WWW.UnEscapeURL(value);
 		}
 		return defaultValue;
@@ -329,7 +329,7 @@ public class MiniJSONWrapper : BaseJsonWrapper
 
 	public override string ToJsonString(string key)
 	{
-		string jsonString = "{\"" + key + "\":" + dic[key].ToString() + "}";
+		string jsonString = "{\"" + key + "\":" + MiniJSON.Json.Serialize(dic[key]) + "}";
 		return jsonString;
 	}
 
