@@ -23,6 +23,7 @@ public class NativeHomeApiLoading : MonoBehaviour {
 	public void Open ()
 	{
 		this.gameObject.SetActive (true);
+		this.isClosing = false;
 		if (markSprite != null) {
 			// マーク表示オン
 			markSprite.gameObject.SetActive (true);
