@@ -77,6 +77,7 @@ public class NativeHomeDailyMatchMenu : BaseHomeFlickMenuPanel
 				// The remaining seconds become an absolute target time, so the countdown stays
 				// right however often Update runs.
 				nextBattleDateTime = System.DateTime.Now.AddSeconds(info.toRemainingSeconds);
+				isUpdateTime = true;
 				UpdateTime();
 			}
 
