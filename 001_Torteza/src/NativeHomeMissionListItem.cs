@@ -32,6 +32,7 @@ public class NativeHomeMissionListItem : MonoBehaviour {
 
 	private bool isWaitBonusApi = false;
 	private ApiConnect bonusItemApi;
+	private EaMissionInfo bonusMissionInfo;
 
 	void Awake()
 	{		
@@ -80,7 +81,7 @@ public class NativeHomeMissionListItem : MonoBehaviour {
 				// すでに受け取り済みの場合はERROR
 				if(this.bonusItemApi.State == 3)
 				{
-					this.info.isManualReceivedBonus = true;
+					this.bonusMissionInfo.isManualReceivedBonus = true;
 
 					// レスポンス.
 					JSONObject responseJson = new JSONObject(this.bonusItemApi.ResponseJson);
@@ -102,14 +103,14 @@ public class NativeHomeMissionListItem : MonoBehaviour {
 
 						// ミッションボーナスの受け取り動作.
 						NativeHomeMainUI mainUI = NativeHomeMainUI.GetInstance();
-						mainUI.OnReceivedMissionBonusItem(bonusItemPositions, this.info, totalCounts);
+						mainUI.OnReceivedMissionBonusItem(bonusItemPositions, this.bonusMissionInfo, totalCounts);
 					}
 				}
 				else if(this.bonusItemApi.ResponseCode == BootCampApi.ERROR_CODE_BONUS_ALREADY_ACQUIRED)
 				{
 					AppDebug.Log.Warning("Already acquired bonus");
 					// 既に受け取っているのに受け取り操作した場合は受け取り完了情報にする
-					this.info.isManualReceivedBonus = true;
+					this.bonusMissionInfo.isManualReceivedBonus = true;
 				}
 				else
 				{
@@ -117,7 +118,10 @@ public class NativeHomeMissionListItem : MonoBehaviour {
 				}
 
 				// 表示情報を更新し
-				this.SetInfo(this.index, this.info);
+				if(this.info == this.bonusMissionInfo)
+				{
+					this.SetInfo(this.index, this.info);
+				}
 
 				this.CloseLoading();
 
@@ -244,6 +248,7 @@ public class NativeHomeMissionListItem : MonoBehaviour {
 		   info.isManualReceivedBonus == false)
 		{
 			// ミッションボーナス受け取り.
+			this.bonusMissionInfo = info;
 			this.bonusItemApi = NativeHomeApi.GetInstance().RequestGetMissionBonus(info.missionId);
 
 			// ミッションボーナス取得APIが通信成功したら
