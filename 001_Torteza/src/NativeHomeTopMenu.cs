@@ -109,6 +109,12 @@ public class NativeHomeTopMenu : UnityEngine.MonoBehaviour {
 
 		//お知らせバナーの生成
 		if(homeInfo.bannerInfo != null){
+			foreach(var oldView in bannerViewList){
+				if(oldView != null){
+					UnityEngine.Object.Destroy(oldView.gameObject);
+				}
+			}
+			bannerViewList.Clear();
 			float x = 0.0f;
 			foreach(var viewInfo in homeInfo.bannerInfo.viewInfoList){
 				UnityEngine.GameObject effectObj = PrefabTools.Instantiate(PREFAB_BANNER_VIEW, bannerScrollView.transform, true);
