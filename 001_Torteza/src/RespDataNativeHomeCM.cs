@@ -327,6 +327,7 @@ public class NativeHomeMainInfo : BaseNativeHomeInfo
     private void Clear()
     {
         this.memberInfoList.Clear();
+        this.guestMemberInfo = null;
         this.isReceivedMission = false;
         this.missionInfoList.Clear();
     }
