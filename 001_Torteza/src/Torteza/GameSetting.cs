@@ -467,6 +467,7 @@ namespace Torteza
 							backUpLoginId = storage.popString();
                             // 一定ライン以下のスペックはデフォルト小編成固定
                             if (fileVersion <= 4 && IsLowSpecDevice()) {
+                                storage.popInt();
                                 dmPeopleType = DailyMatchPeopleType.Small;
                             } else {
                                 // デイリー対戦の対戦参加人数
