@@ -95,6 +95,9 @@ namespace Torteza.Net
         // エラー進行中フラグ
         bool dispError;
 
+        // 他機種ログイン中の処理済みフラグ
+        bool dispServiceEnd;
+
         /// <summary>
         /// 送信先URL
         /// </summary>
@@ -309,6 +312,7 @@ namespace Torteza.Net
             // would overwrite its SUCCESS or ERROR state with CONNECTING.
             IsDone = false;
             dispError = false;
+            dispServiceEnd = false;
             State = STATE_CONNECTING;
 
 
@@ -456,26 +460,28 @@ namespace Torteza.Net
                     }
                     // 他機種からログイン中
                     else if(ResponseCode == RESPONSE_CODE_SERVICEEND ){
-                        // A session-takeover (410) response closes any open alert. The JSON is
-                        // parsed again on every Process call, and IsDone is never set in this
-                        // branch.
-                        if( dispError ){
-                            lm.CloseAlert( "ApiConnect.Process.RESPONSE_CODE_SERVICEEND" );
-                            dispError = false;
-                        }
-                        
-                        Dictionary<string, object> doc = Json.Deserialize(this.ResponseJson) as Dictionary<string, object>;
-                        if (doc != null)
-                        {
-                            foreach (string key in doc.Keys)
-                            {
+                        // A session-takeover (410) response closes any open alert and opens the
+                        // server's page once; the exchange stays open (IsDone is not set).
+                        if( ! dispServiceEnd ){
+                            dispServiceEnd = true;
+                            if( dispError ){
+                                lm.CloseAlert( "ApiConnect.Process.RESPONSE_CODE_SERVICEEND" );
+                                dispError = false;
                             }
-                            if (doc.ContainsKey("location"))
+                        
+                            Dictionary<string, object> doc = Json.Deserialize(this.ResponseJson) as Dictionary<string, object>;
+                            if (doc != null)
                             {
-                                // The server's "location" value is URL-escaped, so it is unescaped
-                                // before opening layout 98.
-                                string url = WWW.UnEscapeURL(doc["location"].ToString());
-                                lm.OpenLayout(98, url, false); // 他端末からログイン中で、ゲームにアクセスできない。
+                                foreach (string key in doc.Keys)
+                                {
+                                }
+                                if (doc.ContainsKey("location"))
+                                {
+                                    // The server's "location" value is URL-escaped, so it is unescaped
+                                    // before opening layout 98.
+                                    string url = WWW.UnEscapeURL(doc["location"].ToString());
+                                    lm.OpenLayout(98, url, false); // 他端末からログイン中で、ゲームにアクセスできない。
+                                }
                             }
                         }
                     }
