@@ -581,9 +581,10 @@ namespace Torteza.Net
 								Data.text = string.Copy( www.text );
 							}
 
-							if (www.texture != null)
+							Texture2D tex = www.texture;
+							if (tex != null)
 							{
-								Data.image = www.texture;
+								Data.image = tex;
 							}
 						}
 						Data.done = true;
