@@ -163,6 +163,8 @@ namespace Torteza.Resource.AssetLoader {
 
                 ResourceManager.RegistLoad(LoadObj);
             } catch (Exception) {
+                IsDone = true;
+                IsError = true;
                 handleError();
             }
         }
@@ -220,6 +222,7 @@ namespace Torteza.Resource.AssetLoader {
 
                 } else {
                     asset = null;
+                    IsError = true;
                     handleError();
                 }
             } catch (Exception) {
