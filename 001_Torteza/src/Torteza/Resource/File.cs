@@ -45,14 +45,15 @@ namespace Torteza.Resource
                     readcount = (int)fs.Length;
                 }
 
-                // The buffer holds exactly readcount bytes, yet Read writes from index offset, so
-                // offset plus readcount must not exceed readcount; any nonzero offset with a
-                // full-size count throws and the catch turns it into null.
+                // The buffer holds exactly readcount bytes; the stream is positioned at offset and
+                // Read fills the buffer from index 0.
                 data = new byte[readcount];
+
+                fs.Seek(offset, SeekOrigin.Begin);
 
                 // The byte count returned by Read is not checked, so a short read leaves zeros at
                 // the end of the array rather than failing.
-                int result = fs.Read(data, offset, readcount);
+                int result = fs.Read(data, 0, readcount);
 
                 fs.Close();
             }
@@ -360,10 +361,18 @@ namespace Torteza.Resource
             {
                 Func<string, byte[], bool> func = ar.AsyncState as Func<string, byte[], bool>;
 
-                bool result = func.EndInvoke(ar);
+                bool result;
+                try
+                {
+                    result = func.EndInvoke(ar);
+                }
+                catch (Exception)
+                {
+                    result = false;
+                }
 
-                // Save returns false on a write failure, but a directory creation failure throws
-                // out of EndInvoke here and IsDone is never set.
+                // Save returns false on a write failure, and a directory creation failure thrown
+                // out of EndInvoke is treated as a failure too, so IsDone is always set.
                 if (!result) this.AsyncObject._IsError = true;
 
                 this.AsyncObject._IsDone = true;
