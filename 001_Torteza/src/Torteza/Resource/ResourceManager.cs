@@ -87,8 +87,8 @@ namespace Torteza.Resource
 				RegistLoad(cacheImageLoader);
 				loader = cacheImageLoader;
 			}
-			activeAssetLoader[filename] = loader;
-			AddRefActiveAssetLoader(activeAssetLoader[filename]);
+			activeAssetLoader[cachePath] = loader;
+			AddRefActiveAssetLoader(activeAssetLoader[cachePath]);
 			return loader;
 		}
 		/// <summary>
@@ -121,8 +121,8 @@ namespace Torteza.Resource
 				RegistLoad(cacheImageLoader);
 				loader = cacheImageLoader;
 			}
-			activeAssetLoader[filename] = loader;
-			AddRefActiveAssetLoader(activeAssetLoader[filename]);
+			activeAssetLoader[cachePath] = loader;
+			AddRefActiveAssetLoader(activeAssetLoader[cachePath]);
 			return loader;
 		}
 		public static bool ExitsCache(string filename)
