@@ -216,6 +216,9 @@ namespace Torteza.Utility
                 // The checksum covers bytes 0 to point and is appended as the last 8 bytes, so 8
                 // bytes of space must be left in the buffer.
                 pushLong(crcSum);
+                if (state != WLSTRAGE_STATE_READY) {
+                    return savFlg;
+                }
                 string directoryName = strageName;
                 // The name must contain a slash; without one Substring throws and the state
                 // becomes ERROR_SAVE.
@@ -246,9 +249,9 @@ namespace Torteza.Utility
                     {
                         stream.Close();
                     }
+                    throw;
                 }
-                // Reached even when the inner write threw, so a failed write still reports
-                // success.
+                // Reached only when the write completed.
                 state = WLSTRAGE_STATE_STORE;
                 savFlg = true;
             }
@@ -645,8 +648,8 @@ namespace Torteza.Utility
                 bAry[i] = buff[point + i];
             }
             point += pPoint;
-			// Always returns false, even after a successful copy, so callers cannot use the
-			// result.
+			// Returns true after a successful copy.
+			popFlg = true;
 			return popFlg;
         }
 		
