@@ -17,6 +17,9 @@ namespace Torteza.ea
 			ActionConfig ac = System.Array.Find<ActionConfig>(AbilityInfo.actions, delegate(ActionConfig a) {
 				return a.ID == effectId && a.color == color && a.type == type;
 			});
+			if (ac == null) {
+				return null;
+			}
 			// The matched entry is copied so that setting the scale does not change the shared
 			// static table.
 			ActionConfig config = new ActionConfig(ac);
