@@ -173,11 +173,17 @@ namespace Torteza.ea
 
 		private void CallbackEndCreateMigrationKey()
 		{
-			// An error response without "migrationKey" leaves any earlier key in place.
+			// An error response without "migrationKey" shows the migration error alert and opens no view.
 			IDictionary resData = (IDictionary)Json.Deserialize(connectApi.ResponseJson);
 			if (resData.Contains("migrationKey"))
 			{
 				migrationKey = resData["migrationKey"].ToString();
+			}
+			else
+			{
+				LayoutManager.GetInstance().CloseIndicator(string.Empty);
+				LayoutManager.GetInstance().OpenAlert( LayoutUrl.GetUrl(LayoutUrl.PARTS_URL.MIGRATION_ERROR), null, null );
+				return;
 			}
 
 			// Without a nextUrl nothing opens, yet WaitOpenView still waits for the layout loads
