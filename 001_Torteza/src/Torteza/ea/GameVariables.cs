@@ -275,12 +275,12 @@ namespace Torteza.ea
 			int rarity				= JsonAccessor.TryGetValueJ (data, "shieldRarity",1);
 			
 			// A changed model id discards the old shield so it is reloaded below; a same-id color
-			// change recolors the existing object in place. The else branch assumes shield[idx] is
-			// non-null when the stored id matches.
+			// change recolors the existing object in place. When no shield object exists, the
+			// recolor is skipped and a fresh load follows below.
 			if (PlayerInfo [idx].shield.weaponModelId != id) {
 				NullObject._ (playerObj [idx], o => o.DetachShield ());
 				ModelObject.safeClear (ref shield[idx]);
-			} else if (PlayerInfo [idx].shield.weaponColor != color) {
+			} else if (PlayerInfo [idx].shield.weaponColor != color && shield [idx] != null) {
 				shield [idx].SetColor(color);
 				shield [idx].rarity = rarity;
 			}
@@ -313,7 +313,7 @@ namespace Torteza.ea
 			if (PlayerInfo [idx].Weapon.weaponModelId != id) {
 				NullObject._ (playerObj [idx], o => o.DetachWeapon ());
 				ModelObject.safeClear (ref weaponObj[idx]);
-			} else if (PlayerInfo [idx].Weapon.weaponColor != color) {
+			} else if (PlayerInfo [idx].Weapon.weaponColor != color && weaponObj [idx] != null) {
 				weaponObj [idx].SetColor(color);
 				weaponObj [idx].rarity = rarity;
 			}
