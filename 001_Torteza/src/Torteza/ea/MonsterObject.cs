@@ -51,11 +51,13 @@ namespace Torteza.ea
             // must be at least five characters long or Substring throws.
             String objShortName2 = "em" + objShortName;
 
-            this.effect = this.obj.transform.FindChild(objShortName2 + "_bas_fbx(Clone)").gameObject;
+            Transform effectTf = this.obj.transform.FindChild(objShortName2 + "_bas_fbx(Clone)");
+            this.effect = (effectTf != null) ? effectTf.gameObject : null;
 
 
             // 影の取得
-            shadowObj = this.obj.transform.FindChild("shadow").gameObject;
+            Transform shadowTf = this.obj.transform.FindChild("shadow");
+            shadowObj = (shadowTf != null) ? shadowTf.gameObject : null;
             if( shadowObj )
             {
 				shadowObj.transform.parent = this.obj.transform;
