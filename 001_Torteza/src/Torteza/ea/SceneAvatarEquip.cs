@@ -257,9 +257,15 @@ namespace Torteza.ea
 				isNoticeIndicator = true;
 			}
 			
-			// isOpenedInfoView is read here, but nothing in this class sets it to true.
+			// isOpenedInfoView is set once the info view shows, and cleared when it closes.
+			if( isOpenedInfoView == false && lm.IsInfoVisibility() )
+			{
+				isOpenedInfoView = true;
+			}
+			
 			if( isOpenedInfoView == true && lm.IsInfoVisibility() == false )
 			{
+				isOpenedInfoView = false;
 				processes.Change( Modes.Init);
 			}
 			
