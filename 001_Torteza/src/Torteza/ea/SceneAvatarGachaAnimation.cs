@@ -60,7 +60,10 @@ namespace Torteza.ea
 		
 		public override void OnResume()
 		{
-			Init();
+			if( Processes == null )
+			{
+				Init();
+			}
 		}
 		
 		public override void OnSuspend()
@@ -543,6 +546,7 @@ namespace Torteza.ea
 			// The parts dictionary is cleared so ModeLoadPartsStart can Add the keys again.
 			// Dictionary.Add throws on a duplicate key.
 			avatarPartsDic.Clear();
+			currentParts = null;
 			
 			// The state goes back to MODE_INIT, which repeats the layout, atlas and API steps and
 			// draws again with the same gachaId.
