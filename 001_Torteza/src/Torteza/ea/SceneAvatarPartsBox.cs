@@ -320,6 +320,8 @@ namespace Torteza.ea
 				if(!lm.IsInfoVisibility()) {
 					this.processes.Change(Modes.Init, 0);
 				}
+			} else if (lm.IsInfoVisibility()) {
+				this.isOpenedInfoView = true;
 			}
 		}
 
@@ -328,6 +330,7 @@ namespace Torteza.ea
 		/// </summary>
 		void ModeNoticeEnd()
 		{
+			this.isOpenedInfoView = false;
 		}
 		
 		/// <summary>
@@ -367,6 +370,10 @@ namespace Torteza.ea
 			this.lm.OpenLayout(30);
 			
 			// 本体生成.
+			if (this.mainUI != null) {
+				this.mainUI.Destroy();
+				this.mainUI = null;
+			}
 			GameObject newUiRootObj = GameObject.Instantiate(Resources.Load("prefabs/avatar/box/AvatarPartsBoxUI")) as GameObject;
 			this.mainUI = newUiRootObj.GetComponent<EaAvatarPartsBoxMainUI>();
 			newUiRootObj.transform.parent = WLNGUITools.GetDefaultAttachTransform();
