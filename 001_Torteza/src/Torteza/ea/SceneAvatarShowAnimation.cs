@@ -120,6 +120,7 @@ namespace Torteza.ea
 			// Idling has no start handler. Its end handler tears the whole show down when the mode
 			// is left.
 			this.processes.Add(Modes.Idling, null, this.ModeIdlingProcess, this.ModeIdlingEnd);
+			this.processes.Add(Modes.Error, this.ModeErrorStart, null);
 			this.processes.Add(Modes.End, this.ModeEndProcess);
 			this.processes.Change(Modes.Init, 0);
 		}
@@ -207,10 +208,12 @@ namespace Torteza.ea
 				this.uiAtlas = null;
 			}
 			
-			this.newClothStage.SetVisible(false);
-			ModelObject.safeClear (ref this.newClothStage);
+			if (this.newClothStage != null) {
+				this.newClothStage.SetVisible(false);
+				ModelObject.safeClear (ref this.newClothStage);
+			}
 			
-			AnimationClip camAnimation = mainCamera.animation.GetClip("cam_new_cloth");
+			AnimationClip camAnimation = mainCamera.animation != null ? mainCamera.animation.GetClip("cam_new_cloth") : null;
 			if (camAnimation) {
 				mainCamera.animation.RemoveClip(camAnimation);
 				camAnimation = null;
