@@ -101,6 +101,7 @@ namespace Torteza.ea
         // api
         private Torteza.Net.ApiConnect scenarioRequest = null;
         private Torteza.Net.ApiConnect raidApiConnect = null;
+        private Torteza.Net.ApiConnect errorRequest = null;
 
         // common
 		private int usePoint = 0;
@@ -180,7 +181,7 @@ namespace Torteza.ea
 			processes.Add(Modes.ApiProgress,			ModeApiProgressStart, ModeApiProgressProcess, ModeApiProgressEnd);
             processes.Add(Modes.ApiError,				ModeApiErrorStart, ModeApiErrorProcess);
             processes.Add(Modes.RematchApi,				ModeRematchApiStart, ModeRematchApiProcess);
-            processes.Add(Modes.RematchError,			ModeRematchErrorStart);
+            processes.Add(Modes.RematchError,			ModeRematchErrorStart, ModeRematchErrorProcess);
             processes.Add(Modes.RematchFadeOut,			ModeRematchFadeOutStart, ModeRematchFadeOutProcess);
             processes.Add(Modes.RematchSetup,			ModeRematchSetup);
             processes.Add(Modes.RematchFadeIn,			ModeRematchFadeInStart, ModeRematchFadeInProcess);
@@ -1324,6 +1325,7 @@ namespace Torteza.ea
 		void ModeScenarioLoadStart()
         {
 			scenarioRequest = new Torteza.Net.ApiConnect();
+			errorRequest = scenarioRequest;
 			if (lm.IsTutorial()) {
 				scenarioRequest.Init(Web.ApiUrl.API_ID.RAID_EXECUTE_TUTORIAL, true, true);
 			} else {
@@ -1980,6 +1982,7 @@ namespace Torteza.ea
 
         void ModeApiProgressStart()
         {
+            errorRequest = raidApiConnect;
             lm.OpenIndicator();
         }
 
@@ -2027,13 +2030,13 @@ namespace Torteza.ea
 
 		void ModeApiErrorStart()
 		{
-			// A missing scenario response is treated as a network error.
-			if( scenarioRequest == null || string.IsNullOrEmpty(scenarioRequest.ResponseJson) ) {
+			// A missing response is treated as a network error.
+			if( errorRequest == null || string.IsNullOrEmpty(errorRequest.ResponseJson) ) {
 				// ネットワークエラー
 				lm.OpenAlert(Web.LayoutUrl.GetUrl(Web.LayoutUrl.PARTS_URL.CONNECT_UNLAWFULACCESS));
 			} else {
 				int errorCode = -1;
-		        var json = Json.Deserialize(scenarioRequest.ResponseJson) as IDictionary;
+		        var json = Json.Deserialize(errorRequest.ResponseJson) as IDictionary;
 		        if (json != null && json.Contains("errorCode")) {
 		            errorCode = JsonAccessor.TryGetValueJ(json, "errorCode", 0);
 					lm.OpenDataErrorAlert(errorCode);
@@ -2050,8 +2053,8 @@ namespace Torteza.ea
 			// Waits until the alert is closed. Codes 2010 to 2012 return to the prep screen; any
 			// other code keeps the scene in this mode.
 			if( !lm.IsAlertVisibility() ) {
-				if( scenarioRequest != null && scenarioRequest.IsDone ) {	// データ異常
-			        var json = Json.Deserialize(scenarioRequest.ResponseJson) as IDictionary;
+				if( errorRequest != null && errorRequest.IsDone ) {	// データ異常
+			        var json = Json.Deserialize(errorRequest.ResponseJson) as IDictionary;
 			        if (json != null && json.Contains("errorCode")) {
 			            errorCode = JsonAccessor.TryGetValueJ(json, "errorCode", 0);
 			            switch (errorCode) {
@@ -2149,6 +2152,16 @@ namespace Torteza.ea
             } else {
                 lm.OpenAlert(Web.LayoutUrl.GetUrl(Web.LayoutUrl.PARTS_URL.CONNECT_UNLAWFULACCESS));
             }
+		}
+
+		void ModeRematchErrorProcess()
+		{
+			if( !lm.IsAlertVisibility() ) {
+				lm.CloseIndicator("[SceneBossBattle] ModeRematchErrorProcess");
+				lm.CloseLayout(null, "[SceneBossBattle] ModeRematchErrorProcess");
+				NextSceneId = NEXT_SCENE_GUILD;
+				processes.Change(Modes.Exit);
+			}
 		}
 
 		void ModeRematchFadeOutStart()
@@ -2306,9 +2319,9 @@ namespace Torteza.ea
 
 		private void SwitchBattleSpeedMode()
 		{
-			// Toggles relative to the stored GameSetting.SpeedMode: Normal goes to Boost, any
+			// Toggles relative to the current battle speed: Normal goes to Boost, any
 			// other mode goes to Normal.
-			GameSetting.BattleSpeedMode mode = GameSetting.SpeedMode;
+			GameSetting.BattleSpeedMode mode = (speedScale == BATTLE_SPEED_BOOST) ? GameSetting.BattleSpeedMode.Boost : GameSetting.BattleSpeedMode.Normal;
 			switch( mode ) {
 			case GameSetting.BattleSpeedMode.Normal:
 				SetBattleSpeedMode(GameSetting.BattleSpeedMode.Boost);
