@@ -279,10 +279,11 @@ namespace Torteza.ea
 			int avatarSetId = GameVariables.GetMyselfAvatarInfo().SetGroupId;
 			string path = EaAvatarIconCaptureView.GetCaptureIconFullPath(avatarSetId);
 			// If the capture file is missing this returns without registering the upload process,
-			// so isPlayingIconUpload stays true and IsEndAvatarIconUpload never reports
-			// completion.
+			// ending the sequence as an error.
 			if (!File.Exists(path))
 			{
+				isErrorIconUpload = true;
+				isPlayingIconUpload = false;
 				return;
 			}
 
