@@ -131,6 +131,15 @@ namespace Torteza.ea
         /// </summary>
         private void Init()
         {
+            isDoneLoadModel = false;
+            isDoneMonster = false;
+            isDoneMap = false;
+            if (petObj != null)
+            {
+                petObj.Destroy();
+                petObj = null;
+            }
+
             Processes = new Torteza.Scene.ProcessStateTransition<Modes>();
             Processes.Add(Modes.MODE_INIT, ModeInitStart, ModeInitProcess, ModeInitEnd);
             Processes.Add(Modes.MODE_FIRST_API, ModeFirstApiStart, ModeFirstApiProcess);
@@ -307,6 +316,11 @@ namespace Torteza.ea
                     for (int i = 0; i < monsterAssetLoaderList.Count; i++)
                     {
                         IAssetLoader loader = monsterAssetLoaderList[i];
+                        if (loader.IsError == true)
+                        {
+                            Processes.Change(Modes.MODE_ERROR);
+                            return;
+                        }
                         if ((loader.IsDone == false) ||
                             (loader.IsError == true))
                         {
@@ -498,6 +512,7 @@ namespace Torteza.ea
                         if (result == true)
                         {
                             isLockedGiveParam = true;
+                            delayFrame = 0;
                             Processes.Change(Modes.MODE_LEVEL_UP);
                         }
                         else
@@ -683,7 +698,11 @@ namespace Torteza.ea
         private void ModeUpdateApiProcess()
         {
             request.Process();
-            if (request.IsDone == true)
+            if (request.IsError == true)
+            {
+                Processes.Change(Modes.MODE_ERROR);
+            }
+            else if (request.IsDone == true)
             {
                 SyncApiResult();
             }
