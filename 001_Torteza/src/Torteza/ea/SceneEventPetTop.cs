@@ -211,6 +211,16 @@ namespace Torteza.ea {
             this.lm.OpenLayout(1, url);
 
             // モンスターロード開始.
+            if (this.petObj != null) {
+                this.petObj.Destroy();
+                this.petObj = null;
+            }
+            if (this.mapLoader != null) {
+                ResourceManager.RemoveActiveAssetLoader(this.mapLoader);
+                this.mapLoader = null;
+            }
+            this.isDoneMonster = false;
+            this.isDoneMap = false;
             int growthId = this.request.Result.Monster.GetGrowthLevel();
             int currentLevel = this.request.Result.Monster.GetCurrentLevel();
             this.petObj = new EventPetObject(this.request.Result.Monster.PetInfos[growthId], currentLevel, "pet");
