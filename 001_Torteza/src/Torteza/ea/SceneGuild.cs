@@ -377,6 +377,7 @@ namespace  Torteza.ea
 					// instead. Only the info view is watched for closing, which triggers a fresh
 					// request.
 					if (layout != 0) {
+						openedInfoView = false;
 						lm.OpenLayout (layout, LayoutUrl.GetUrl (url), false);
 					} else {
 						lm.OpenInfo (LayoutUrl.GetUrl (url));
@@ -705,6 +706,7 @@ namespace  Torteza.ea
 				// とりあえずPOP表示
 				// 基本的にはINFOで表示.
 				if (layout != 0) {
+					openedInfoView = false;
 					lm.OpenLayout (layout, LayoutUrl.GetUrl (url), false);
 				} else {
 					lm.OpenInfo (LayoutUrl.GetUrl (url));
