@@ -292,8 +292,8 @@ namespace Torteza.ea
             // 結果
             string json = bossBattleRequest.ResponseJson;
             IDictionary data = Json.Deserialize( json ) as IDictionary;
-            // A response that failed to parse (data null) would throw here.
-            if( data.Contains("errorCode") ) {
+            // A response that failed to parse (data null) is treated like one without an errorCode.
+            if( data != null && data.Contains("errorCode") ) {
                 int errCode = JsonAccessor.TryGetValueJ(data, "errorCode",0);
 
                 // データエラーアラート処理
