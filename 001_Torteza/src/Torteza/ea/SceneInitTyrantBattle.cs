@@ -231,7 +231,7 @@ namespace Torteza.ea
             // 結果
             string json = bossBattleRequest.ResponseJson;
             IDictionary data = Json.Deserialize( json ) as IDictionary;
-            if( data.Contains("errorCode") ) {
+            if( data != null && data.Contains("errorCode") ) {
             	int errCode = JsonAccessor.TryGetValueJ(data, "errorCode",0);
             	
             	// データエラーアラート処理
