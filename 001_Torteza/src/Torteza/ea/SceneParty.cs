@@ -39,6 +39,7 @@ namespace Torteza.ea
 		private ApiConnect ConnectApiParty;
 		private LayoutManager lm = LayoutManager.GetInstance();
 		private int partyNum;
+		private bool[] memberPresent = new bool[AppConfig.PartyMaxNum];
 		private IAssetLoader bgLoader;
 
 		public SceneParty()
@@ -149,8 +150,7 @@ namespace Torteza.ea
 					// members to wait for or create.
 					IDictionary data = Json.Deserialize(ConnectApiParty.ResponseJson) as IDictionary;
 					partyNum = 0;
-					// Any result code other than 1 leaves the scene in MODE_INIT with the
-					// indicator open; nothing else happens.
+					// Any result code other than 1 sends the player back to the title scene.
 					if(JsonAccessor.TryGetValueJ(data, "resultCode", 0) == 1)
 					{
 						IDictionary shareMembers = (IDictionary)data["members"];
@@ -161,7 +161,8 @@ namespace Torteza.ea
 						foreach(string key in memberKeys)
 						{
 							CharObject player = GameVariables.GetPlayerObjectAt(i);
-							if(shareMembers.Contains(key))
+							memberPresent[i] = shareMembers.Contains(key);
+							if(memberPresent[i])
 							{
 								// メンバーがシェア対象になったので、最新情報に更新する
 								GameVariables.updateSharedPlayer((IDictionary)shareMembers[key], i);
@@ -195,6 +196,10 @@ namespace Torteza.ea
 						
 						Processes.Change(Modes.MODE_LOADING, 0);
 					}
+					else
+					{
+						lm.ChangeSceneTitle();
+					}
 				}
 				else
 				{
@@ -215,10 +220,10 @@ namespace Torteza.ea
 		{
 			bool CharLoadEnded = true;
 			
-			// Checks slots 0..partyNum-1, which assumes present members occupy the lowest slots.
-			for(int i = 0; i < partyNum; i++)
+			// Checks only the slots whose member was present in the response.
+			for(int i = 0; i < memberPresent.Length; i++)
 			{
-				if(!GameVariables.isDoneSharedPlayer(i))
+				if(memberPresent[i] && !GameVariables.isDoneSharedPlayer(i))
 				{
 					CharLoadEnded = false;
 				}
@@ -250,8 +255,12 @@ namespace Torteza.ea
 			// ready, so they appear together.
 			if(lm.IsLoadFinishedAll() && CharLoadEnded)
 			{
-				for(int i = 0; i < partyNum; i++)
+				for(int i = 0; i < memberPresent.Length; i++)
 				{
+					if(!memberPresent[i])
+					{
+						continue;
+					}
 					CharObject player = GameVariables.createSharedPlayer(i, charPos[i], charAngle[i]);
 					if(player != null)
 					{
