@@ -131,8 +131,8 @@ namespace Torteza.ea
 			
 			if (ConnectApiProfile.IsDone)
 			{
-				// A failed request has no else branch, so the scene stays in MODE_INIT with the
-				// indicator showing.
+				// A failed request closes the indicator, enables back navigation and moves to
+				// MODE_EXIT.
 				if(ConnectApiProfile.State == (int)ApiConnect.STATE_SUCCESS)
 				{
 					// 背景
@@ -145,8 +145,12 @@ namespace Torteza.ea
 						// The whole response is passed as the player data for slot 0.
 						GameVariables.updateSharedPlayer(data, 0);
 						Processes.Change(Modes.MODE_LOADING, 0);
+						return;
 					}
 				}
+				lm.CloseIndicator("SceneProfile.ModeInitProcess");
+				SetEnabledBackScene(true);
+				Processes.Change(Modes.MODE_EXIT, 0);
 			}
 			else
 			{
