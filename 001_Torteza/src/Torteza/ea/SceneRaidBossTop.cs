@@ -61,6 +61,9 @@ namespace Torteza.ea
 		{
 			Processes = new ProcessStateTransition<Modes>();
 
+			bgPath = null;
+			isPlayerEnabled = false;
+
 			Processes.Add(Modes.MODE_INIT,ModeInit);
 			Processes.Add(Modes.MODE_INTERCEPT,ModeInterceptStart,ModeInterceptProcess,ModeInterceptEnd);
 			Processes.Add(Modes.MODE_NOTICE,ModeNoticeStart,ModeNoticeProcess,ModeNoticeEnd);
@@ -401,9 +404,9 @@ namespace Torteza.ea
 			string url = null;
 			bool doProcess = true;
 			
-			// Checks the raw JSON text, so the word appearing anywhere, even inside a value,
-			// counts as the key being present.
-			if (NoticeJsonStr.Contains("layout"))
+			// The url check uses the raw JSON text, so the word appearing anywhere, even inside
+			// a value, counts as the key being present.
+			if (data.Contains("layout"))
 			{
 				layoutStr = data["layout"].ToString();
 				layoutType = lm.GetLayoutTypeForString(layoutStr);
@@ -493,6 +496,7 @@ namespace Torteza.ea
 			}
 			if(openedInfoView && !lm.IsInfoVisibility())
 			{
+				openedInfoView = false;
 				Processes.Change(Modes.MODE_INTERCEPT, 0);
 			}
 		}
