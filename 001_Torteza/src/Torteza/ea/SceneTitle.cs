@@ -791,6 +791,16 @@ namespace Torteza.ea
                             Processes.Change(Modes.MODE_LOGIN, 0);
                         }
                     }
+                    else
+                    {
+                        // レスポンス異常
+                        Processes.Change(Modes.MODE_ERROR, 0);
+                    }
+                }
+                else
+                {
+                    // 通信エラー
+                    Processes.Change(Modes.MODE_ERROR, 0);
                 }
             }
         }
@@ -1618,9 +1628,20 @@ namespace Torteza.ea
         }
         private void ModeGameProcess()
         {
+            ConnectApiTitle.Process();
             if (ConnectApiTitle.IsDone)
             {
-                IDictionary dict = Json.Deserialize(ConnectApiTitle.ResponseJson) as IDictionary;
+                IDictionary dict = null;
+                if (ConnectApiTitle.State == 3)
+                {
+                    dict = Json.Deserialize(ConnectApiTitle.ResponseJson) as IDictionary;
+                }
+                if (dict == null)
+                {
+                    // 通信エラー
+                    Processes.Change(Modes.MODE_ERROR, 0);
+                    return;
+                }
 
                 // Player data is updated only when the response carries avatarInfo.
                 if (dict.Contains("avatarInfo"))
