@@ -370,13 +370,15 @@ namespace Torteza.ea
 
         private void ModeSendAvatarIconStart()
         {
-            // When no captured icon file exists, the upload is skipped. In that case
-            // ChangeNextScene is called without clearing CurrentStep, setting SaveProgress to
-            // "end" or calling SetTutorialFinished(true).
+            // When no captured icon file exists, the upload is skipped. In that case the
+            // tutorial is marked finished and ChangeNextScene is called directly.
             bool avatarFlg = UploadTutorialAvatarIcon();
             //送信中...
             if (!avatarFlg)
             {
+                GameVariables.tutorialData.CurrentStep = string.Empty;
+                GameVariables.tutorialData.SaveProgress = "end";
+                this.lm.SetTutorialFinished(true);
                 ChangeNextScene();
             }
         }
