@@ -92,6 +92,7 @@ namespace Torteza.ea
         // API通信
         Torteza.Net.ApiConnect scenarioRequest = null;
         private Torteza.Net.ApiConnect raidApiConnect = null;
+        private Torteza.Net.ApiConnect errorRequest = null;
         Modes NextMode = Modes.Init;
 
         // Effect管理オブジェクト
@@ -190,8 +191,11 @@ namespace Torteza.ea
         /// </summary>
         public override void OnResume()
         {
-            // Resuming reruns the full setup in the same way as starting.
-            Init();
+            // Resuming keeps the running scene; the full setup runs only if it was never started.
+            if (processes == null)
+            {
+                Init();
+            }
         }
 
         /// <summary>
@@ -1245,6 +1249,7 @@ namespace Torteza.ea
                 }
                 if (isError)
                 {
+                    errorRequest = this.scenarioRequest;
                     processes.Change(Modes.ApiError);
                 }
                 else
@@ -1833,6 +1838,7 @@ namespace Torteza.ea
                 }
                 else
                 {
+                    errorRequest = this.raidApiConnect;
                     processes.Change(Modes.ApiError);
                 }
             }
@@ -1870,9 +1876,9 @@ namespace Torteza.ea
             int errorCode = -1;
             // This waits until the alert is closed. These three error codes return to command
             // selection; any other code leaves the scene in ApiError.
-            if (!lm.IsAlertVisibility() && (this.scenarioRequest != null && this.scenarioRequest.IsDone))
+            if (!lm.IsAlertVisibility() && (this.errorRequest != null && this.errorRequest.IsDone))
             {
-                IDictionary json = Json.Deserialize(this.scenarioRequest.ResponseJson) as IDictionary;
+                IDictionary json = Json.Deserialize(this.errorRequest.ResponseJson) as IDictionary;
                 if (json != null && json.Contains("errorCode"))
                 {
                     errorCode = JsonAccessor.TryGetValueJ(json, "errorCode", 0);
