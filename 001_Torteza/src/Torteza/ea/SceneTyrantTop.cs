@@ -122,8 +122,7 @@ namespace Torteza.ea
 	                int resultCode = JsonAccessor.TryGetValueJ(resD,"resultCode",0);
 					int intercept = JsonAccessor.TryGetValueJ(resD,"intercept",0);
 					
-	                // Any resultCode other than 1 leaves the mode unchanged, so the request is not
-	                // retried and the indicator stays open.
+	                // Any resultCode other than 1 sends the player back to the title scene.
 	                if(resultCode == 1)
 	                {
 						if(intercept == 1)
@@ -144,7 +143,8 @@ namespace Torteza.ea
 	                }
 	                else
 	                {
-	                    
+	                    lm.ChangeSceneTitle();
+	                    Processes.Change(Modes.MODE_EXIT);
 	                }
 				}
 				else
@@ -172,10 +172,9 @@ namespace Torteza.ea
 			
 			int layoutType = 0;
 			string layoutName = null;
-			// The check is a substring match on the raw response text, not a key lookup; a
-			// "layout" appearing anywhere makes the indexer run, and layoutType stays 0 when
+			// The check is a key lookup on the parsed response; layoutType stays 0 when
 			// absent, which routes to the info view below.
-			if(NoticeJsonStr.Contains("layout"))
+			if(jsonData.Contains("layout"))
 			{
 				layoutName = jsonData["layout"].ToString();
 				layoutType = lm.GetLayoutTypeForString(layoutName);
@@ -183,7 +182,7 @@ namespace Torteza.ea
 			
 			// Without a url the server is asked again, so a response that keeps returning
 			// intercept with no url loops between the two modes.
-			if(NoticeJsonStr.Contains("url"))
+			if(jsonData.Contains("url"))
 			{
 		        string targetUrl = jsonData["url"].ToString();
 				string layoutPath = LayoutUrl.GetUrl(targetUrl);
@@ -263,6 +262,7 @@ namespace Torteza.ea
 			{
 				// Closing the info view re-queries the server, so the main screen opens only after
 				// it reports no intercept.
+				openedInfoView = false;
 				Processes.Change(Modes.MODE_INTERCEPT);
 			}
 				
