@@ -283,7 +283,7 @@ namespace Torteza.ea
 			// プレイヤー名
             if (jd.ContainsKey("player_name"))
             {
-                string work = jd.GetUnicodeString("player_name", string.Empty);
+                string work = UnityEngine.WWW.UnEscapeURL(jd.GetUnicodeString("player_name", string.Empty));
                 if (!string.IsNullOrEmpty(work))
                 {
                     playerName = work;
@@ -293,7 +293,7 @@ namespace Torteza.ea
 			// 招待コード
             if (jd.ContainsKey("invite_code"))
             {
-                string work = jd.GetUnicodeString("invite_code", string.Empty);
+                string work = UnityEngine.WWW.UnEscapeURL(jd.GetUnicodeString("invite_code", string.Empty));
                 if (!string.IsNullOrEmpty(work))
                 {
                     inviteCode = work;
