@@ -823,9 +823,12 @@ namespace Torteza.ea.eaGui
 			guiGp.SetDispFlag(0, true);
 			guiGp.alpha = 0.0f;
 			// pointType chooses among consecutive suffix sprites starting at pointTopId.
-			GuiTextures.ChangeSpriteID(guiPoint, (GuiSpriteID)((int)pointTopId + pointType) );
-			guiPoint.SetDispFlag(0, true);
-			guiPoint.alpha = 0.0f;
+			if( guiPoint != null )
+			{
+				GuiTextures.ChangeSpriteID(guiPoint, (GuiSpriteID)((int)pointTopId + pointType) );
+				guiPoint.SetDispFlag(0, true);
+				guiPoint.alpha = 0.0f;
+			}
 		}
 		public override void Play( int damage, int bonus, int point, Vector3 target, GuiSpriteID damageID, GuiSpriteID bonusID, GuiSpriteID pointID )
 		{
@@ -834,9 +837,12 @@ namespace Torteza.ea.eaGui
 			guiExp.alpha = 0.0f;
 			guiGp.SetDispFlag(0, true);
 			guiGp.alpha = 0.0f;
-			GuiTextures.ChangeSpriteID(guiPoint, pointTopId);
-			guiPoint.SetDispFlag(0, true);
-			guiPoint.alpha = 0.0f;
+			if( guiPoint != null )
+			{
+				GuiTextures.ChangeSpriteID(guiPoint, pointTopId);
+				guiPoint.SetDispFlag(0, true);
+				guiPoint.alpha = 0.0f;
+			}
 			// The four-argument Play above passes through this override, so it resets the suffix
 			// to pointTopId after that call sets pointType.
 			if( point > 0 ) isVisiblePoint = true;
