@@ -469,9 +469,8 @@ namespace Web
 			string temp = WWW.UnEscapeURL(url);
 			string domain = AppConfig.GetDomain();
 
-			// The prefix test looks at the url as passed in, while the replacement works on the
-			// unescaped copy.
-			if (0 == url.IndexOf("http://"))
+			// The prefix test and the replacement both work on the unescaped copy.
+			if (0 == temp.IndexOf("http://"))
 			{
 				ret = temp.Replace("http://" + domain + "/", string.Empty);
 			}
