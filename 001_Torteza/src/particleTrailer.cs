@@ -16,13 +16,13 @@ public class particleTrailer : MonoBehaviour {
 			if(dash){
 				// While dashing, the trail races forward at 1600 units per second. Once it gets 30
 				// units ahead of the camera, it jumps back to its spot in front of the camera,
-				// pushed 75 units forward.
+				// pushed 75 units back.
 				transform.position +=  Vector3.forward*Time.deltaTime*1600;
 				pos = transform.localPosition;
 				if(transform.position.z - mainTransform.position.z >= 30){
 					pos.Set(mainTransform.position.x + 5,mainTransform.position.y-10 + mainTransform.forward.y*20,mainTransform.position.z + mainTransform.forward.z*25);
 					transform.position = pos;
-					transform.position += Vector3.back*-75;
+					transform.position += Vector3.back*75;
 					pos = transform.localPosition;
 				}
 			}else{
