@@ -137,6 +137,7 @@ public class BoostProductionController : MonoBehaviour
 	{
 		state = State.None;
 		this.gameObject.SetActive(false);
+		baseItemUi.SetEnabledAutoChange(true);
 		// The callback runs at most once per play.
 		if(callbackEnd != null)
 		{
