@@ -88,6 +88,39 @@ namespace Torteza.Tests
 		}
 
 		[Fact]
+		public void TheSaleWindowOpensOnTwoPartsOfOneIcon()
+		{
+			// two of one head part: both slots wait for the one icon, still loading when the window opens
+			string icon = "\"priceSale\":10,\"icon\":{\"index0\":{\"pattern\":0,\"fileName\":\"head.png\"}}";
+			AvatarPartsBoxData.ParseAvatarInfos(new JSONObject("{\"selectGroupId\":1,\"coin\":100}"));
+			AvatarPartsBoxData.ParseClosetInfo(new JSONObject(Box(12, Part(1, 6, icon), Part(2, 6, icon))));
+			foreach (AvatarInfo.PartsInfo part in AvatarPartsBoxData.GetClosetInfo().PartsList)
+			{
+				AvatarPartsBoxData.AddSelectedParts(part);
+			}
+
+			var go = new GameObject("sale");
+			go.SetActive(false);
+			go.AddComponent<Animation>();
+			var window = go.AddComponent<EaAvatarPartsBoxSaleWindow>();
+			Func<int, UILabel[]> labels = n => Enumerable.Range(0, n).Select(i => new GameObject("label").AddComponent<UILabel>()).ToArray();
+			window.labelMessages = labels(3);
+			window.saleLabels = labels(2);
+			window.iconTextures = Enumerable.Range(0, 2).Select(i => new GameObject("icon").AddComponent<UITexture>()).ToArray();
+			window.buttonGameObjs = new[] { new GameObject("ok"), new GameObject("cancel") };
+			window.buttonSprites = window.buttonGameObjs.Select(button => button.AddComponent<UISprite>()).ToArray();
+			foreach (GameObject button in window.buttonGameObjs)
+			{
+				labels(1)[0].transform.parent = button.transform;
+			}
+			go.SetActive(true);
+
+			window.Open();
+			Assert.True(go.activeSelf);
+			Assert.Equal("120", window.saleLabels[1].text);
+		}
+
+		[Fact]
 		public void TenPartsAtMostAreChosenAndTheBoxesShowTheirFreeSpaceAndTheSalePrice()
 		{
 			// closet: 11 of 12 places, part 11 not for sale (saleType 1); box 1: 1 of 3, box 2: empty, 5 places
