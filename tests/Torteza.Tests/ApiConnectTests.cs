@@ -202,6 +202,31 @@ namespace Torteza.Tests
 			}
 		}
 
+		// A pet event commit the server refuses (more elementals than the player has: code 1000) ends as an error.
+		[Fact]
+		public void APetCommitTheServerRefusesEndsAsAnError()
+		{
+			Boot();
+			try
+			{
+				lock (server.State)
+				{
+					GameServer.Account account = server.State.AddAccount("eaTortezaTest", "pw");
+					DrateDor.Controller.LoginID = account.ConnectId.ToString();
+					DrateDor.Controller.ConnectSessionID = server.State.NewSession(account).Token;
+				}
+				EventPetRequest request = new EventPetRequest();
+				request.ExecuteCommit("1", "show", 100000);
+				Pump(() => { request.Process(); return request.IsDone || request.IsError; });
+				Assert.Equal((false, true), (request.IsDone, request.IsError));
+				Assert.Equal(1, Requests("event_pet_api/commit"));
+			}
+			finally
+			{
+				End();
+			}
+		}
+
 		// Connect answers succeed on result true or 1, else on errCode 0, or when they carry neither key.
 		[Fact]
 		public void ConnectResultRuleAndRetriesAfterANetworkError()
