@@ -549,6 +549,7 @@ namespace Torteza.ea
 
 				if (openedInfoView && !lm.IsInfoVisibility())
 				{
+					openedInfoView = false;
 					Processes.Change(Modes.MODE_INTERCEPT);
 				}
 
