@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Xunit;
@@ -243,6 +244,38 @@ namespace Torteza.Tests
 			Assert.True(System.Array.IndexOf(requests, "POST avatar_equipment-api/init") >= 0, string.Join(", ", requests));
 			Assert.True(System.Array.IndexOf(requests, "GET appli/1_4/Unity/4_6_9f1/android/texturepack/avatar-equip.unity3d") > System.Array.IndexOf(requests, "POST avatar_equipment-api/init"));
 			Assert.Contains("scene: SceneAvatarPartsBox\n", log.Substring(log.IndexOf("link: appcommand://page=avatar-closet\n")));
+		}
+
+		// A notice that opens in a layout: once the info view that its page opens is closed, the equip scene asks its
+		// init again.
+		[Fact]
+		public void AvatarEquipsNoticeInALayoutGoesOnOnceItsInfoViewCloses()
+		{
+			lock (run.Server.State)
+			{
+				Player.Notices.Add(new Dictionary<string, string> { { "layout", "4" }, { "url", "help" } });
+				run.Server.State.Requests.Clear();
+			}
+			var home = new ManualResetEventSlim();
+			GameRun.Run(run.Addresses, run.Device, "--frames 8000", line =>
+			{
+				if (line != "scene: SceneWebHome" || home.IsSet) return null;
+				home.Set();
+				return "appcommand://page=avatar-equip";
+			}, send =>
+			{
+				home.Wait();
+				run.WaitFor("GET help");
+				send("appcommand://state=infoopen&url=information/boot");
+				run.WaitFor("GET information/boot");
+				send("appcommand://state=infoclose");
+				run.WaitFor(seen => seen.Count(r => r == "POST avatar_equipment-api/init") == 2);
+				send("appcommand://state=application_quit");
+			});
+			string[] requests = run.Requests();
+			int notice = System.Array.IndexOf(requests, "GET help");
+			Assert.True(notice >= 0, string.Join(", ", requests));
+			Assert.True(System.Array.LastIndexOf(requests, "POST avatar_equipment-api/init") > notice, string.Join(", ", requests));
 		}
 
 		// The closet asks its init and loads its atlases, then opens its layout and makes its UI (whose fade, with no
