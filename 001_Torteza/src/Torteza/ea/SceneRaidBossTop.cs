@@ -326,6 +326,10 @@ namespace Torteza.ea
 							SendDataToGameCenter(data);
 						}
 					}
+					else
+					{
+						lm.ChangeSceneTitle();
+					}
 				}
 				else
 				{
@@ -404,15 +408,13 @@ namespace Torteza.ea
 			string url = null;
 			bool doProcess = true;
 			
-			// The url check uses the raw JSON text, so the word appearing anywhere, even inside
-			// a value, counts as the key being present.
 			if (data.Contains("layout"))
 			{
 				layoutStr = data["layout"].ToString();
 				layoutType = lm.GetLayoutTypeForString(layoutStr);
 			}
 			
-			if (NoticeJsonStr.Contains("url"))
+			if (data.Contains("url"))
 			{
 				url = data["url"].ToString();
 				
