@@ -184,9 +184,7 @@ namespace  Torteza.ea
 					int resultCode = JsonAccessor.TryGetValueJ(hash , "resultCode", 0);
 					int intercept = JsonAccessor.TryGetValueJ(hash , "intercept", 0);
 					bool exsistBattleInfo = hash.Contains("battleInfo");
-					// A non-1 result code leaves the scene in the intercept state with nothing
-					// else done, and the request is not restarted. A failed connection goes back
-					// to the title scene instead.
+					// A non-1 result code, like a failed connection, goes back to the title scene.
 					if(resultCode == 1){
 						if(intercept == 1){
 							// The whole response is kept so the notice mode can read layout, url
@@ -262,6 +260,7 @@ namespace  Torteza.ea
 						}
 
 					}else{
+						lm.ChangeSceneTitle();
 					}
 				}else{
 					lm.ChangeSceneTitle();
@@ -349,14 +348,11 @@ namespace  Torteza.ea
 			int layout = 0;
 			string layoutStr = null;
 			bool playBgm = true;
-			// This tests the raw JSON text, not the parsed keys, so "layout" appearing anywhere in
-			// the text, even inside a value, passes the test. The hash lookup that follows then
-			// throws if the key is missing.
-			if(NoticeJsonStr.Contains("layout")){
+			if(hash.Contains("layout")){
 				layoutStr = hash["layout"].ToString();
 				layout = lm.GetLayoutTypeForString (layoutStr);
 			}
-			if(NoticeJsonStr.Contains("url")){
+			if(hash.Contains("url")){
 				string url = hash["url"].ToString();
 				// 対象TOP範囲UR確認
 				string layoutUrl = LayoutUrl.GetUrl (url);
@@ -681,6 +677,7 @@ namespace  Torteza.ea
 							}
 						}
 					}else{
+						lm.ChangeSceneTitle();
 					}
 				}else{
 					lm.ChangeSceneTitle();
@@ -697,11 +694,11 @@ namespace  Torteza.ea
 			IDictionary hash = (IDictionary)Json.Deserialize(NoticeJsonStr);
 			int layout = 0;
 			string layoutStr = null;
-			if(NoticeJsonStr.Contains("layout")){
+			if(hash.Contains("layout")){
 				layoutStr = hash["layout"].ToString();
 				layout = lm.GetLayoutTypeForString (layoutStr);
 			}
-			if(NoticeJsonStr.Contains("url")){
+			if(hash.Contains("url")){
 				string url = hash["url"].ToString();
 				// とりあえずPOP表示
 				// 基本的にはINFOで表示.
