@@ -387,6 +387,10 @@ namespace Torteza.ea
 							}
 						}
 					}
+					else
+					{
+						lm.ChangeSceneTitle();
+					}
 
 				}
 				else
