@@ -228,8 +228,11 @@ namespace Torteza.ea
         // リジューム時
         public override void OnResume()
         {
-			// Resume rebuilds the mode table and restarts from Init.
-			Init();
+			// Resuming keeps the running battle; the full setup runs only if it was never started.
+			if (processes == null)
+			{
+				Init();
+			}
 		}
 
         // サスペンド時
