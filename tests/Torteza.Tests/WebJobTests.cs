@@ -124,6 +124,29 @@ namespace Torteza.Tests
 			Assert.Contains("GET images/party/background/party_bg_001.jpg", requests);
 		}
 
+		// The server refuses the party (resultCode 0): the player goes back to the title, not left in a waiting scene.
+		[Fact]
+		public void APartyTheServerRefusesGoesBackToTheTitle()
+		{
+			bool sent = false, party = false, title = false;
+			string log = run.Run("None", line =>
+			{
+				if (line == "scene: SceneWebHome" && !sent)
+				{
+					sent = true;
+					return "appcommand://page=party&partyid=2";
+				}
+				party |= line == "scene: SceneParty";
+				if (party && line == "scene: SceneTitle" && !title)
+				{
+					title = true;
+					return "appcommand://state=application_quit";
+				}
+				return null;
+			});
+			Assert.Contains("scene: SceneParty\nscene: SceneTitle\n", log);
+		}
+
 		[Fact]
 		public void VersionUpAndMaintenanceLinksShowTheirErrorPages()
 		{
