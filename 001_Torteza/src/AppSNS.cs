@@ -188,7 +188,7 @@ public class AppSNS : MonoBehaviour {
 		while( true ) {
 			apiSns.Process();
 			if( apiSns.IsDone ) {
-				if( apiSns.State == 4 ) {
+				if( apiSns.State == ApiConnect.STATE_ERROR ) {
 					string reason = "[AppSNS] WaitIsExitsAccountTwitter Error";
 					layout.CloseIndicator( reason );
 					layout.OpenInfo( Web.LayoutUrl.GetUrl( Web.LayoutUrl.PARTS_URL.SNS_ERROR_1002 ) );
@@ -217,7 +217,7 @@ public class AppSNS : MonoBehaviour {
 		while( true ) {
 			apiSns.Process();
 			if( apiSns.IsDone ) {
-				if( apiSns.State == 4 ) {
+				if( apiSns.State == ApiConnect.STATE_ERROR ) {
 					string reason = "[AppSNS] WaitPostMessageTwitter Error";
 					layout.CloseIndicator( reason );
 					layout.OpenInfo( Web.LayoutUrl.GetUrl( Web.LayoutUrl.PARTS_URL.SNS_ERROR_1001 ) );

@@ -394,12 +394,12 @@ public class AvatarApi
 				// Each poll advances the connection one step, so the caller must keep calling
 				// IsDone until it returns true.
 				connect.Process();
-				// Only state 3 counts as success and is the only case that parses a response. Any
+				// Only STATE_SUCCESS counts as success and is the only case that parses a response. Any
 				// other finished state leaves jsonObj null and sets the error flag.
 				if (connect.IsDone)
 				{
 					// 通信成功
-					if (connect.State == 3)
+					if (connect.State == ApiConnect.STATE_SUCCESS)
 					{
 						// とりあえずレスポンスはJSONの一種
 						jsonObj = new JSONObject(connect.ResponseJson, -2, false, false);

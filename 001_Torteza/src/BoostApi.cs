@@ -198,9 +198,9 @@ public class BoostApi
             
             if ( this.connect.IsDone ) {
             
-                // Only state 3 counts as success and stores the response; any other finished state
+                // Only STATE_SUCCESS counts as success and stores the response; any other finished state
                 // keeps the response code instead.
-                if ( this.connect.State == 3 ) {
+                if ( this.connect.State == ApiConnect.STATE_SUCCESS ) {
                     this.jsonString = this.connect.ResponseJson;
 
                     isError = false;

@@ -101,7 +101,7 @@ public class BootCampApi{
 			if( connect.IsDone ){
 				
 				// 通信に成功していたら
-				if( connect.State == 3 ){
+				if( connect.State == ApiConnect.STATE_SUCCESS ){
 					
 					// レスポンスを取得
 					jsonString = connect.ResponseJson;

@@ -176,7 +176,7 @@ public class BootCampMissionListItem : MonoBehaviour
             
             if (this.bonusItemApi.IsDone == true)
             {
-                if (this.bonusItemApi.State == 3)
+                if (this.bonusItemApi.State == Torteza.Net.ApiConnect.STATE_SUCCESS)
                 {
                     // ボーナス受け取り完了
                     // 表示を更新

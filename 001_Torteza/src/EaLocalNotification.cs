@@ -91,9 +91,9 @@ public class EaLocalNotification : MonoBehaviour
 	private void ProcessWaitSchedule()
 	{
 		if (this.notificationConnect.IsDone) {
-			// State 3 with resultCode 1 is the only path that registers schedules. Any other state
+			// STATE_SUCCESS with resultCode 1 is the only path that registers schedules. Any other state
 			// or code schedules a retry.
-			if (this.notificationConnect.State == 3) {
+			if (this.notificationConnect.State == ApiConnect.STATE_SUCCESS) {
 				if (this.notificationConnect.resultCode == 1) {
 					RegistSchedule();
 				} else {

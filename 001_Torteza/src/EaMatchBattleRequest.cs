@@ -225,10 +225,10 @@ public class EaMatchBattleRequest
 			api.Process();
 			if ( api.IsDone )
 			{
-				if (api.ResponseCode == 200) {
-					// A 200 reply counts as finished only in state 3; in any other state, polling
+				if (api.ResponseCode == Torteza.Net.ApiConnect.RESPONSE_CODE_SUCCESS) {
+					// A 200 reply counts as finished only in STATE_SUCCESS; in any other state, polling
 					// continues on later calls.
-					if ( api.State == 3 )
+					if ( api.State == Torteza.Net.ApiConnect.STATE_SUCCESS )
 					{
 						// Parse runs before the request state is cleared. If it throws, the state
 						// stays set and the next call parses again.

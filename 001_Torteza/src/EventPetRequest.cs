@@ -410,7 +410,7 @@ public class EventPetRequest
         connect.Process();
 
         // Process waits for an HTTP 200 response. Other codes set IsError once the call is done.
-        if (connect.IsDone && connect.ResponseCode == 200)
+        if (connect.IsDone && connect.ResponseCode == ApiConnect.RESPONSE_CODE_SUCCESS)
         {
             apiResponce = Json.Deserialize(connect.ResponseJson) as IDictionary;
 

@@ -137,11 +137,11 @@ public class NativeHomeApi {
 		if (!isDone) {
 			this.connect.Process();
 			if (this.connect.IsDone) {
-				// Success needs state 3 and HTTP 200. Anything else stores the response code as
+				// Success needs STATE_SUCCESS and HTTP 200. Anything else stores the response code as
 				// the error and leaves jsonString empty.
-				if ( this.connect.State == 3 )
+				if ( this.connect.State == Torteza.Net.ApiConnect.STATE_SUCCESS )
 				{
-					if( this.connect.ResponseCode == 200 ){
+					if( this.connect.ResponseCode == Torteza.Net.ApiConnect.RESPONSE_CODE_SUCCESS ){
 						jsonString = this.connect.ResponseJson;
 						isError = false;
 					} else {

@@ -79,7 +79,7 @@ public class NativeHomeMissionListItem : MonoBehaviour {
 			{
 				// ボーナス受け取りAPIは成功する場合はINFO
 				// すでに受け取り済みの場合はERROR
-				if(this.bonusItemApi.State == 3)
+				if(this.bonusItemApi.State == ApiConnect.STATE_SUCCESS)
 				{
 					this.bonusMissionInfo.isManualReceivedBonus = true;
 

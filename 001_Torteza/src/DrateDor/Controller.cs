@@ -64,7 +64,7 @@ static public class Controller{
         
         ConnectApiAccount.Process();
         if( ConnectApiAccount.IsDone ){
-            if( ConnectApiAccount.State == 3 ){
+            if( ConnectApiAccount.State == ApiConnect.STATE_SUCCESS ){
                 
                 string buf = ConnectApiAccount.ResponseJson;
                 

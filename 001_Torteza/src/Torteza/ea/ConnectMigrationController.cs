@@ -51,7 +51,7 @@ namespace Torteza.ea
 				
 				// The request is also treated as finished when the state is 4, presumably an error
 				// state, so the callback still runs.
-				if(connectApi.IsDone || connectApi.State == 4)
+				if(connectApi.IsDone || connectApi.State == Torteza.Net.ApiConnect.STATE_ERROR)
 				{
 					state = State.EndRequest;
 					
@@ -218,9 +218,9 @@ namespace Torteza.ea
 
 			IDictionary resData = (IDictionary)Json.Deserialize(connectApi.ResponseJson);
 
-			// State 3 marks a successful request here. Any other state shows the migration error
+			// STATE_SUCCESS marks a successful request here. Any other state shows the migration error
 			// alert.
-			if (connectApi.State == 3)
+			if (connectApi.State == Torteza.Net.ApiConnect.STATE_SUCCESS)
 			{
 				encId = resData["encId"].ToString();
 				encPw = resData["encPw"].ToString();

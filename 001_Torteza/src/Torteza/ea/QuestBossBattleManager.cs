@@ -679,7 +679,7 @@ namespace Torteza.ea
             connect.Process();
             // The response is only read once the request is done and its state is 3. No other
             // state leaves this mode.
-            if (connect.IsDone && connect.State == 3)
+            if (connect.IsDone && connect.State == ApiConnect.STATE_SUCCESS)
             {
                 IDictionary root = Json.Deserialize(connect.ResponseJson) as IDictionary;
                 scenarioInfo = new BossScenarioInfo();

@@ -104,8 +104,8 @@ namespace Torteza.ea
 			api.Process();
 			if (!api.IsDone) return;
 			
-			// State 3 means a usable response; any other state goes to the error alert.
-			if (api.State == 3)
+			// STATE_SUCCESS means a usable response; any other state goes to the error alert.
+			if (api.State == ApiConnect.STATE_SUCCESS)
 			{
 				string        responceString = api.ResponseJson;
 				JSONObject    json           = new JSONObject(responceString);

@@ -1364,7 +1364,7 @@ namespace Torteza.ea
 				bool isError = false;
 				lm.CloseIndicator("SceneBossBattle.ModeScenarioLoadProgress");
 				scenarioInfo = new BossScenarioInfo();
-				if (scenarioRequest.State == 3) {	// 通信成功
+				if (scenarioRequest.State == ApiConnect.STATE_SUCCESS) {	// 通信成功
 					json = (IDictionary)Json.Deserialize(scenarioRequest.ResponseJson);
 					int result = JsonAccessor.TryGetValueJ(json, "resultCode", 0);
 					isError = result != 1;
@@ -1995,7 +1995,7 @@ namespace Torteza.ea
 
 			// 通信完了
 			if (raidApiConnect.IsDone) {
-				if (raidApiConnect.State == 3) {	// 通信成功
+				if (raidApiConnect.State == ApiConnect.STATE_SUCCESS) {	// 通信成功
 					if (raidApiConnect.resultCode == 1) {
 						// 回復時のエフェクト設定
 						switch(recoverItemId) {
@@ -2125,7 +2125,7 @@ namespace Torteza.ea
 				IDictionary json = Json.Deserialize(raidApiConnect.ResponseJson) as IDictionary;
 				// Success here is judged by HTTP 200 alone. A "reload" of 0 replays within this
 				// scene; a missing key or any other value reloads the scene.
-				if (raidApiConnect.ResponseCode == 200) {
+				if (raidApiConnect.ResponseCode == ApiConnect.RESPONSE_CODE_SUCCESS) {
 					if (json.Contains("reload")) {
 						int reload = JsonAccessor.TryGetValueJ(json, "reload", 1);
 						if (reload == 0) {

@@ -231,9 +231,9 @@ namespace Torteza.ea
 			// in ModeInitStart is still loading.
 			if (api.IsDone && lm.IsLoadFinishedAll())
 			{
-				// Only state 3 with resultCode 1 counts as success; any other outcome goes to
+				// Only STATE_SUCCESS with resultCode 1 counts as success; any other outcome goes to
 				// MODE_ERROR.
-				if (api.State == 3)
+				if (api.State == ApiConnect.STATE_SUCCESS)
 				{
 					// 結果データを変形してチェック
 					JSONObjectWrapper apiRes = new JSONObjectWrapper(new JSONObject(api.ResponseJson));

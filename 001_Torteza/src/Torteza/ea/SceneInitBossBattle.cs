@@ -185,9 +185,9 @@ namespace Torteza.ea
             if( bossBattleRequest.IsDone ) {
                 // 失敗
                 bool isFailure = false;
-                // Only state 3 carries a response body worth parsing; every other finished state
+                // Only STATE_SUCCESS carries a response body worth parsing; every other finished state
                 // counts as a communication error.
-                if( bossBattleRequest.State == 3 ) {
+                if( bossBattleRequest.State == ApiConnect.STATE_SUCCESS ) {
                     // JSON解析
                     string json = bossBattleRequest.ResponseJson;
                     IDictionary data = Json.Deserialize( json ) as IDictionary;

@@ -567,7 +567,7 @@ namespace Torteza.ea
             ConnectApiTitle.Process();
             if (ConnectApiTitle.IsDone)
             {
-                if (ConnectApiTitle.State == 3) {
+                if (ConnectApiTitle.State == ApiConnect.STATE_SUCCESS) {
                     string jsStr = ConnectApiTitle.ResponseJson;
                     IDictionary dict = (IDictionary)MiniJSON.Json.Deserialize(jsStr);
                     int resultCode = JsonAccessor.TryGetValueJ(dict, "resultCode", 0);
@@ -746,7 +746,7 @@ namespace Torteza.ea
 
             if (ConnectApiTitle.IsDone)
             {
-                if (ConnectApiTitle.State == 3)
+                if (ConnectApiTitle.State == ApiConnect.STATE_SUCCESS)
                 {
                     string jsStr = ConnectApiTitle.ResponseJson;
                     IDictionary dict = (IDictionary)MiniJSON.Json.Deserialize(jsStr);
@@ -850,7 +850,7 @@ namespace Torteza.ea
 
             if (ConnectApiTitle.IsDone)
             {
-                if (ConnectApiTitle.State == 3)
+                if (ConnectApiTitle.State == ApiConnect.STATE_SUCCESS)
                 {
 					Loading.SetStatusText(Localize.GetWord("loading_list", "List Downloading ..."));
                     string jsStr = ConnectApiTitle.ResponseJson;
@@ -1031,7 +1031,7 @@ namespace Torteza.ea
 
             if (ConnectApiTitle.IsDone)
             {
-                if (ConnectApiTitle.State == 3)
+                if (ConnectApiTitle.State == ApiConnect.STATE_SUCCESS)
                 {
                     string jsStr = ConnectApiTitle.ResponseJson;
                     IDictionary dict = (IDictionary)MiniJSON.Json.Deserialize(jsStr);
@@ -1219,7 +1219,7 @@ namespace Torteza.ea
             ConnectApiTitle.Process();
             if (ConnectApiTitle.IsDone)
             {
-                if (ConnectApiTitle.State == 3)
+                if (ConnectApiTitle.State == ApiConnect.STATE_SUCCESS)
                 {
                     string jsStr = ConnectApiTitle.ResponseJson;
                     IDictionary dict = (IDictionary)Json.Deserialize(jsStr);
@@ -1418,7 +1418,7 @@ namespace Torteza.ea
 
             if (ConnectApiTitle.IsDone)
             {
-                if (ConnectApiTitle.State == 3)
+                if (ConnectApiTitle.State == ApiConnect.STATE_SUCCESS)
                 {
                     string jsStr = ConnectApiTitle.ResponseJson;
                     IDictionary dict = (IDictionary)Json.Deserialize(jsStr);
@@ -1632,7 +1632,7 @@ namespace Torteza.ea
             if (ConnectApiTitle.IsDone)
             {
                 IDictionary dict = null;
-                if (ConnectApiTitle.State == 3)
+                if (ConnectApiTitle.State == ApiConnect.STATE_SUCCESS)
                 {
                     dict = Json.Deserialize(ConnectApiTitle.ResponseJson) as IDictionary;
                 }

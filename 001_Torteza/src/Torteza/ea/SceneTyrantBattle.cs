@@ -1218,9 +1218,9 @@ namespace Torteza.ea
                 lm.CloseIndicator("SceneTyrantBattle.ModeScenarioLoadProgress");
                 // scenarioInfo is replaced on every request, even when the request fails.
                 scenarioInfo = new BossScenarioInfo();
-                // Only State 3 with resultCode 1 counts as success; anything else goes to
+                // Only STATE_SUCCESS with resultCode 1 counts as success; anything else goes to
                 // ApiError.
-                if (this.scenarioRequest.State == 3)
+                if (this.scenarioRequest.State == ApiConnect.STATE_SUCCESS)
                 {
                     IDictionary param = (IDictionary)Json.Deserialize(this.scenarioRequest.ResponseJson);
                     int result = JsonAccessor.TryGetValueJ(param, "resultCode", 0);
@@ -1812,9 +1812,9 @@ namespace Torteza.ea
             this.raidApiConnect.Process();
             if (this.raidApiConnect.IsDone)
             {
-                // Success needs both State 3 and resultCode 1; otherwise the error mode shows an
+                // Success needs both STATE_SUCCESS and resultCode 1; otherwise the error mode shows an
                 // alert.
-                if (this.raidApiConnect.State == 3
+                if (this.raidApiConnect.State == ApiConnect.STATE_SUCCESS
                     && this.raidApiConnect.resultCode == 1)
                 {
                     switch (recoverItemId)

@@ -269,9 +269,9 @@ namespace Torteza.ea
 			//----phase 1 Api通信 MyPageStart
 			ConnectApiMypage.Process();
 
-			// State 3 is the only state treated as a finished response; until then the call is
+			// STATE_SUCCESS is the only state treated as a finished response; until then the call is
 			// polled every frame.
-			if (ConnectApiMypage.IsDone && ConnectApiMypage.State == 3)
+			if (ConnectApiMypage.IsDone && ConnectApiMypage.State == ApiConnect.STATE_SUCCESS)
 			{
 				IDictionary dic = (IDictionary)Json.Deserialize(ConnectApiMypage.ResponseJson);
 
@@ -309,7 +309,7 @@ namespace Torteza.ea
 			// Waits for both the home API and the home atlas, because the layout built next uses
 			// that atlas.
 			if (ConnectApiMypage.IsDone && atlasLoader.IsDone()) {
-				if (ConnectApiMypage.State == 3)
+				if (ConnectApiMypage.State == ApiConnect.STATE_SUCCESS)
 				{
 					string responseJson = ConnectApiMypage.ResponseJson;
 					
