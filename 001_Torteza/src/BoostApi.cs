@@ -92,7 +92,7 @@ public class BoostApi
         ApiUrl.API_ID      apiId;
 
         // Item type 1 uses the weapon endpoint; any other value uses the ability endpoint.
-        if( playerItemData.baseItemInfo.itemType == 1 ){
+        if( playerItemData.baseItemInfo.itemType == EaMaterialItemInfo.ITEM_TYPE_WEAPON ){
             apiId = ApiUrl.API_ID.BOOST_WEAPON_BUILD_UP;
         }else{
             apiId = ApiUrl.API_ID.BOOST_ABILITY_BUILD_UP;
@@ -117,7 +117,7 @@ public class BoostApi
 
         ApiUrl.API_ID      apiId;
 
-        if( playerItemData.baseItemInfo.itemType == 1 ){
+        if( playerItemData.baseItemInfo.itemType == EaMaterialItemInfo.ITEM_TYPE_WEAPON ){
             apiId = ApiUrl.API_ID.BOOST_WEAPON_EVOLUTION;
         }else{
             apiId = ApiUrl.API_ID.BOOST_ABILITY_EVOLUTION;

@@ -358,9 +358,9 @@ public class BoostBaseItemWindow : MonoBehaviour
 		switch( currentFilter )
 		{
 			case EaBoostUtility.Filter.Weapon :
-				return ( item.info.itemType == 1 );
+				return ( item.info.itemType == EaMaterialItemInfo.ITEM_TYPE_WEAPON );
 			case EaBoostUtility.Filter.Ability :
-				return ( item.info.itemType == 2 );
+				return ( item.info.itemType == EaMaterialItemInfo.ITEM_TYPE_ABILITY );
 			default :
 				break;
 		}

@@ -34,7 +34,7 @@ public class BoostMaterialItemWindow : BoostBaseItemWindow
 
         // Item type 1 selects the weapon filter; every other type falls back to the ability
         // filter.
-        if (data.baseItemInfo.itemType == 1) //武器
+        if (data.baseItemInfo.itemType == EaMaterialItemInfo.ITEM_TYPE_WEAPON) //武器
         {
             currentFilter = EaBoostUtility.Filter.Weapon;
         }

@@ -293,7 +293,7 @@ namespace Gui
                             continue;
 
                         // 無効なレンダータイプなら処理をしない
-                        if( obj.RenderType == 0 )
+                        if( obj.RenderType == RENDER_TYPE_NON )
                             continue;
 
                         // 透過度で判断
