@@ -1159,7 +1159,7 @@ public class AreaSelectBehaviour : MonoBehaviour
             float hosei_rate_x = mod_len_dist_x;
             goBgUp = BuildCustomPlane("UpBg", SHADER_MAP_ALPHA, (Vector2[])uv_list[(int)UI_NO.UP_BG]);
             goBgUp.renderer.material.mainTexture = gTextures[(int)TEXNO.AREA_SELECT_UI];
-            float hosei_rate_y = ((Vector2)(UiTexSize[(int)UI_NO.UP_BG])).y / AREA_SELECT_UI_TEXTURE_HEIGHT;
+            float hosei_rate_y = UiTexSize[(int)UI_NO.UP_BG].y / AREA_SELECT_UI_TEXTURE_HEIGHT;
 
             Vector3 large_scale_dist = new Vector3(hosei_rate_x, hosei_rate_y * (mod_len_dist_y * 2.0f), 1);
             goBgUp.transform.localScale = large_scale_dist;
@@ -1194,7 +1194,7 @@ public class AreaSelectBehaviour : MonoBehaviour
             float hosei_rate_x = mod_len_dist_x;
             goAreaSelectBg = BuildCustomPlane("Area Select Bg", SHADER_MAP_ALPHA, (Vector2[])uv_list[(int)UI_NO.LIST_BG]);
             goAreaSelectBg.renderer.material.mainTexture = gTextures[(int)TEXNO.AREA_SELECT_UI];
-            float hosei_rate_y = ((Vector2)(UiTexSize[(int)UI_NO.LIST_BG])).y / AREA_SELECT_UI_TEXTURE_HEIGHT;
+            float hosei_rate_y = UiTexSize[(int)UI_NO.LIST_BG].y / AREA_SELECT_UI_TEXTURE_HEIGHT;
 
             Vector3 large_scale_dist = new Vector3(hosei_rate_x, hosei_rate_y * (mod_len_dist_y * 2.0f), 1);
             goAreaSelectBg.transform.localScale = large_scale_dist;
@@ -1213,7 +1213,7 @@ public class AreaSelectBehaviour : MonoBehaviour
     {
         unitMoveVal = mapWAt3D * 0.5f;
 
-        Vector3 large_scale_dist = GetScaleBaseMapTex(((Vector2)(UiTexSize[(int)UI_NO.LIST_ARROW_L])).x, ((Vector2)(UiTexSize[(int)UI_NO.LIST_ARROW_L])).y);
+        Vector3 large_scale_dist = GetScaleBaseMapTex(UiTexSize[(int)UI_NO.LIST_ARROW_L].x, UiTexSize[(int)UI_NO.LIST_ARROW_L].y);
 
         goAreaSelectArrowL = BuildCustomPlane("Area Select Arrow", SHADER_MAP_AMBIENT_ALPHA, (Vector2[])uv_list[(int)UI_NO.LIST_ARROW_L]);
         goAreaSelectArrowL.transform.localScale = large_scale_dist;
@@ -1243,7 +1243,7 @@ public class AreaSelectBehaviour : MonoBehaviour
     {
         unitMoveVal = mapWAt3D * 0.5f;
 
-        Vector3 large_scale_dist = GetScaleBaseMapTex(((Vector2)(UiTexSize[(int)UI_NO.LIST_SKIP_L])).x, ((Vector2)(UiTexSize[(int)UI_NO.LIST_SKIP_L])).y);
+        Vector3 large_scale_dist = GetScaleBaseMapTex(UiTexSize[(int)UI_NO.LIST_SKIP_L].x, UiTexSize[(int)UI_NO.LIST_SKIP_L].y);
         float skipPosZ = -8.1f;
         float skipPosY = 0;
 
@@ -1305,7 +1305,7 @@ public class AreaSelectBehaviour : MonoBehaviour
         if (goAreaSelect == null) {
             goret = BuildCustomPlane("Area Select", SHADER_MAP_ALPHA_CUTOUT);
             float posz = -8f;
-            AreaSelect_BaseScale = GetScaleBaseMapTex(((Vector2)(UiTexSize[(int)UI_NO.LIST_BASE_OFF])).x * 0.76f, ((Vector2)(UiTexSize[(int)UI_NO.LIST_BASE_OFF])).y * 0.76f);
+            AreaSelect_BaseScale = GetScaleBaseMapTex(UiTexSize[(int)UI_NO.LIST_BASE_OFF].x * 0.76f, UiTexSize[(int)UI_NO.LIST_BASE_OFF].y * 0.76f);
             goret.transform.localScale = AreaSelect_BaseScale;
             Vector3 posBtn = new Vector3(goMap.transform.position.x + (mapWAt3D * unitMapWRate) * no,
                                          goMap.transform.position.y - (mapHAt3D * 0.5f) - (goret.transform.localScale.y * 0.3f),
@@ -1355,7 +1355,7 @@ public class AreaSelectBehaviour : MonoBehaviour
         if (mli.StatusNew == true) {
             aryGoAreaSelectIcon[no] = BuildCustomPlane("Area Select Icon New", SHADER_MAP_AMBIENT_ALPHA, (Vector2[])uv_list[(int)UI_NO.MAP_NEW]);
             mli.goSelectIcon = aryGoAreaSelectIcon[no];
-            aryGoAreaSelectIcon[no].transform.localScale = GetScaleBaseMapTex(((Vector2)(UiTexSize[(int)UI_NO.MAP_NEW])).x * 0.8f, ((Vector2)(UiTexSize[(int)UI_NO.MAP_NEW])).y * 0.8f);
+            aryGoAreaSelectIcon[no].transform.localScale = GetScaleBaseMapTex(UiTexSize[(int)UI_NO.MAP_NEW].x * 0.8f, UiTexSize[(int)UI_NO.MAP_NEW].y * 0.8f);
             aryGoAreaSelectIcon[no].renderer.material.mainTexture = gTextures[(int)TEXNO.AREA_SELECT_UI];
             Bounds boundsBtn = goAreaSelect.renderer.bounds;
             Bounds boundsIcon = aryGoAreaSelectIcon[no].renderer.bounds;
@@ -1368,7 +1368,7 @@ public class AreaSelectBehaviour : MonoBehaviour
         if (mli.BtnType == (int)BTN_TYPE.CLEAR) {
             aryGoAreaSelectIcon[no] = BuildCustomPlane("Area Select Icon Clear", SHADER_MAP_AMBIENT_ALPHA, (Vector2[])uv_list[(int)UI_NO.ICON_CLEAR]);
             mli.goSelectIcon = aryGoAreaSelectIcon[no];
-            aryGoAreaSelectIcon[no].transform.localScale = GetScaleBaseMapTex(((Vector2)(UiTexSize[(int)UI_NO.ICON_CLEAR])).x * 0.8f, ((Vector2)(UiTexSize[(int)UI_NO.ICON_CLEAR])).y * 0.8f);
+            aryGoAreaSelectIcon[no].transform.localScale = GetScaleBaseMapTex(UiTexSize[(int)UI_NO.ICON_CLEAR].x * 0.8f, UiTexSize[(int)UI_NO.ICON_CLEAR].y * 0.8f);
             aryGoAreaSelectIcon[no].renderer.material.mainTexture = gTextures[(int)TEXNO.AREA_SELECT_UI];
             Bounds boundsBtn = goAreaSelect.renderer.bounds;
             Bounds boundsIcon = aryGoAreaSelectIcon[no].renderer.bounds;
@@ -1556,7 +1556,7 @@ public class AreaSelectBehaviour : MonoBehaviour
 		Bounds goLabelBounds = goLabel.renderer.bounds;
 		posy = goAreaSelect.transform.position.y + boundsSelect.extents.y - goLabelBounds.extents.y * 4;
 		goLabel.transform.position = new Vector3 (posx, posy, goAreaSelect.transform.position.z - pos_map_dist_near_far);
-		goLabel.transform.localScale = GetScaleBaseMapTex(((Vector2)(UiTexSize[(int)UI_NO.DAILY_MATCH_LABEL])).x * 0.8f, ((Vector2)(UiTexSize[(int)UI_NO.DAILY_MATCH_LABEL])).y * 0.8f);
+		goLabel.transform.localScale = GetScaleBaseMapTex(UiTexSize[(int)UI_NO.DAILY_MATCH_LABEL].x * 0.8f, UiTexSize[(int)UI_NO.DAILY_MATCH_LABEL].y * 0.8f);
 		goLabel.renderer.material.mainTexture = gTextures[(int)TEXNO.AREA_SELECT_UI];
 		goLabel.transform.parent = goAreaSelect.transform;
 
@@ -2610,7 +2610,7 @@ public class AreaSelectBehaviour : MonoBehaviour
             dailyMathIconAnimeTime += Time.deltaTime;
             // Bobs the daily-match icon in local Z by up to 30/1024 units with a half-sine every
             // 0.8 s.
-            float animeHeight = -30.0f / (float)1024.0f;
+            float animeHeight = -30.0f / 1024.0f;
             float animeDura = 0.8f;
             if (dailyMathIconAnimeTime > animeDura) {
                 dailyMathIconAnimeTime -= animeDura;
@@ -2844,7 +2844,7 @@ public class AreaSelectBehaviour : MonoBehaviour
             SetPlaneColor(goEventBtn, new Color(1, 1, 1, 0.5f));
         }
 
-        goEventBtn.transform.localScale = GetScaleBaseMapTex(((Vector2)(UiTexSize[(int)UI_NO.EVENT_BTN])).x, ((Vector2)(UiTexSize[(int)UI_NO.EVENT_BTN])).y);
+        goEventBtn.transform.localScale = GetScaleBaseMapTex(UiTexSize[(int)UI_NO.EVENT_BTN].x, UiTexSize[(int)UI_NO.EVENT_BTN].y);
         goEventBtn.transform.position = new Vector3(posInScreen.x, posInScreen.y, -2);
         goEventBtn.renderer.material.mainTexture = gTextures[(int)TEXNO.AREA_SELECT_UI];
     }

@@ -17,7 +17,7 @@ public class EaAvatarBaseWindow : MonoBehaviour {
 	// ===================
 	protected virtual void Initialize () {
 		if( filterObj == null ) {
-			filterObj = PrefabTools.Instantiate ( "avatar/AvatarWindowFilter", transform, true ) as GameObject;
+			filterObj = PrefabTools.Instantiate ( "avatar/AvatarWindowFilter", transform, true );
 		}
 		panel = transform.GetComponentInChildren< UIPanel >();
 	}

@@ -174,12 +174,12 @@ public class EaAvatarTutorialMakePreview : MonoBehaviour
 
         // アイコンキャプチャビュー
         {
-            GameObject capturePrefab = PrefabTools.Instantiate( "avatar/AvatarIconCaptureView" ) as GameObject;
-            iconCaptureView = capturePrefab.GetComponent<EaAvatarIconCaptureView>() as EaAvatarIconCaptureView;
+            GameObject capturePrefab = PrefabTools.Instantiate( "avatar/AvatarIconCaptureView" );
+            iconCaptureView = capturePrefab.GetComponent<EaAvatarIconCaptureView>();
         }
 
         // 背景
-	    bgViewObj = PrefabTools.Instantiate( "avatar/tutorial/TutorialAvatarMakeBgModel" ) as GameObject;
+	    bgViewObj = PrefabTools.Instantiate( "avatar/tutorial/TutorialAvatarMakeBgModel" );
 
         // メニュー
         if (equipMenu != null)
@@ -192,15 +192,15 @@ public class EaAvatarTutorialMakePreview : MonoBehaviour
         {
             // The two branches create different window prefabs but store both in one field of the
             // base type. Only Open, Close and Destroy are used on it.
-            GameObject loadingWindowObj = PrefabTools.Instantiate("avatar/debug/AvatarDebugLoadingWindow", WLNGUITools.GetDefaultAttachTransform()) as GameObject;
-            loadingWindow = loadingWindowObj.GetComponent<EaAvatarDebugLoadingWindow>() as EaAvatarDebugLoadingWindow;
+            GameObject loadingWindowObj = PrefabTools.Instantiate("avatar/debug/AvatarDebugLoadingWindow", WLNGUITools.GetDefaultAttachTransform());
+            loadingWindow = loadingWindowObj.GetComponent<EaAvatarDebugLoadingWindow>();
             loadingWindow.Close();
         }
         else
         {
             // 通常アバター制作用
-            GameObject loadingWindowObj = PrefabTools.Instantiate("avatar/tutorial/TutorialAvatarLoadingWindow", WLNGUITools.GetDefaultAttachTransform()) as GameObject;
-            loadingWindow = loadingWindowObj.GetComponent<EaAvatarEquipLoadingWindow>() as EaAvatarEquipLoadingWindow;
+            GameObject loadingWindowObj = PrefabTools.Instantiate("avatar/tutorial/TutorialAvatarLoadingWindow", WLNGUITools.GetDefaultAttachTransform());
+            loadingWindow = loadingWindowObj.GetComponent<EaAvatarEquipLoadingWindow>();
             loadingWindow.Close();
         }
 

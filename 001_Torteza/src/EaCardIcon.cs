@@ -94,7 +94,7 @@ public class EaCardIcon : EaBaseIcon {
 			if(string.IsNullOrEmpty(loadingPrefabPath)){
 				loadingPrefabPath = LOADING_PREFAB_PATH;
 			}
-			loadingObj = (GameObject)PrefabTools.Instantiate(loadingPrefabPath, transform, true);
+			loadingObj = PrefabTools.Instantiate(loadingPrefabPath, transform, true);
 			isLoading = true;//ロード開始
 		}
 		else {

@@ -841,7 +841,7 @@ public class Loading : MonoBehaviour
 			return rt;
 		}
 
-		JSONObjectWrapper jsonObj = new JSONObjectWrapper( ( JSONObject )new JSONObject( dispMessageString, -2, false, false) );
+		JSONObjectWrapper jsonObj = new JSONObjectWrapper( new JSONObject( dispMessageString, -2, false, false) );
 	
 		IList messageList = jsonObj.GetArray("messageList");
 		if( messageList != null )

@@ -357,7 +357,7 @@ public class EaMatchBattleData {
 	/// 技名を取得
 	public string GetSkillName(int skillNumber) {
 		if (skillIconInfoDic.ContainsKey(skillNumber)) {
-			SkillInfo skill = (SkillInfo)skillIconInfoDic[skillNumber];
+			SkillInfo skill = skillIconInfoDic[skillNumber];
 			return skill.Name;
 		}
 		return string.Empty;
@@ -368,7 +368,7 @@ public class EaMatchBattleData {
 	/// false:アイコンありません
 	public bool HasSkillIcon(int skillNumber) {
 		if (skillIconInfoDic.ContainsKey(skillNumber)) {
-			SkillInfo skill = (SkillInfo)skillIconInfoDic[skillNumber];
+			SkillInfo skill = skillIconInfoDic[skillNumber];
 			// An entry counts only with a positive icon number; SkillInfo defaults a missing
 			// number to -1.
 			if(skill.IconNumber > 0) {

@@ -256,7 +256,7 @@ public class SceneArmorGetAnimation : SceneEaBase
 
 		// The clip is added only once, because the camera keeps its Animation component between
 		// visits.
-		if ((AnimationClip)animeComp.GetClip(CAMERA_CLIP_NAME) == null)
+		if (animeComp.GetClip(CAMERA_CLIP_NAME) == null)
 		{
 			AnimationClip clipCamNewCloth = Resources.Load("camera/anim/" + CAMERA_CLIP_NAME, typeof(AnimationClip)) as AnimationClip;
 			animeComp.AddClip(clipCamNewCloth, CAMERA_CLIP_NAME);

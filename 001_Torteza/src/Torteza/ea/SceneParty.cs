@@ -144,7 +144,7 @@ namespace Torteza.ea
 			
 			if (ConnectApiParty.IsDone)
 			{
-				if(ConnectApiParty.State == (int)ApiConnect.STATE_SUCCESS)
+				if(ConnectApiParty.State == ApiConnect.STATE_SUCCESS)
 				{
 					// partyNum is reset before reading, so a failed result code leaves zero
 					// members to wait for or create.

@@ -133,7 +133,7 @@ namespace Torteza.ea
 			{
 				// A failed request closes the indicator, enables back navigation and moves to
 				// MODE_EXIT.
-				if(ConnectApiProfile.State == (int)ApiConnect.STATE_SUCCESS)
+				if(ConnectApiProfile.State == ApiConnect.STATE_SUCCESS)
 				{
 					// 背景
 					lm.SetBgGUITexture("texture/home_bg", bgPos, bgScale);

@@ -204,7 +204,7 @@ namespace Torteza.ea
 			
 			if (ConnectApi.IsDone)
 			{
-				if(ConnectApi.State == (int)ApiConnect.STATE_SUCCESS)
+				if(ConnectApi.State == ApiConnect.STATE_SUCCESS)
 				{
 					string responseJson = ConnectApi.ResponseJson;
 					

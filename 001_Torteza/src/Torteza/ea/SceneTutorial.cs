@@ -302,7 +302,7 @@ namespace Torteza.ea
             ConnectApiTutorial.Process();
             if (ConnectApiTutorial.IsDone)
             {
-                if (ConnectApiTutorial.State == (int)ApiConnect.STATE_SUCCESS)
+                if (ConnectApiTutorial.State == ApiConnect.STATE_SUCCESS)
                 {
                     string jsonText = ConnectApiTutorial.ResponseJson;
                     IDictionary json = (IDictionary)MiniJSON.Json.Deserialize(jsonText);

@@ -756,7 +756,7 @@ namespace Torteza.ea
 
 			// The clip is added only once, because the camera keeps its Animation component
 			// between visits.
-			if ((AnimationClip)animeComp.GetClip("cam_new_cloth") == null)
+			if (animeComp.GetClip("cam_new_cloth") == null)
 			{
 				AnimationClip clipCamNewCloth = Resources.Load("camera/anim/cam_new_cloth", typeof(AnimationClip)) as AnimationClip;
 				mainCamera.animation.AddClip(clipCamNewCloth, "cam_new_cloth");
