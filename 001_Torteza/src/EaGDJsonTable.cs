@@ -168,8 +168,7 @@ public partial class EaBaseJsonTable
 
         if (jsonWrap.ContainsKey(key))
         {
-            string a = jsonWrap.GetString(key);
-            return a;
+            return jsonWrap.GetString(key);
         }
 
         return string.Empty;
@@ -184,8 +183,7 @@ public partial class EaBaseJsonTable
 
         if (jsonWrap.ContainsKey(key))
         {
-            string a = jsonWrap.GetUnicodeString(key, string.Empty);
-            return a;
+            return jsonWrap.GetUnicodeString(key, string.Empty);
         }
 
         return string.Empty;

@@ -335,8 +335,7 @@ public class MatchActionBase
     {
        if ( paramTable != null && paramTable.ContainsKey( key ) )
        {
-           object tempParam = paramTable[ key ];
-           return tempParam;
+           return paramTable[ key ];
        }
        return null;
     }        

@@ -10,8 +10,7 @@ namespace Torteza.Utility {
 		public static int ToLEInt32(byte[] data, int ofs) { 
             // A 4-byte value fills all 32 bits of the int, so the top bit already carries the sign
             // and no adjustment is needed.
-            int a = Torteza.Utility.ByteValue.ToLEInt(data, ofs, 4); 
-            return a;
+            return Torteza.Utility.ByteValue.ToLEInt(data, ofs, 4);
         }
 		/// <summary>配列の指定したオフセットからint(little endian, signed16bit)を取得する。</summary>
 		public static int ToLEInt16(byte[] data, int ofs) { 
@@ -37,8 +36,7 @@ namespace Torteza.Utility {
 
 		/// <summary>配列の指定したオフセットからint(big endian, signed32bit)を取得する。</summary>
 		public static int ToBEInt32(byte[] data, int ofs) { 
-            int a = Torteza.Utility.ByteValue.ToBEInt(data, ofs, 4);
-            return a;
+            return Torteza.Utility.ByteValue.ToBEInt(data, ofs, 4);
         }
 		/// <summary>配列の指定したオフセットからint(big endian, signed16bit)を取得する。</summary>
 		public static int ToBEInt16(byte[] data, int ofs) {
