@@ -55,19 +55,19 @@ namespace Torteza
 			if (!isInitialized)
 			{
 				serverTarget = _serverTarget;
-				string text = fileDictionary[serverTarget];
-				string text2 = "json/localize/" + text + ".txt";
+				string fileName = fileDictionary[serverTarget];
+				string cachePath = "json/localize/" + fileName + ".txt";
 				// A cached copy under json/localize wins over the built-in resource under
 				// text/localize, so the cache can update text without a new build.
-				if (ResourceManager.ExitsCache(text2))
+				if (ResourceManager.ExitsCache(cachePath))
 				{
-					byte[] bytes = ResourceManager.LoadCache(text2);
-					string @string = Encoding.UTF8.GetString(bytes);
-					wordDictionary = Json.Deserialize(@string) as IDictionary;
+					byte[] bytes = ResourceManager.LoadCache(cachePath);
+					string json = Encoding.UTF8.GetString(bytes);
+					wordDictionary = Json.Deserialize(json) as IDictionary;
 				}
 				else
 				{
-					TextAsset textAsset = Resources.Load("text/localize/" + text) as TextAsset;
+					TextAsset textAsset = Resources.Load("text/localize/" + fileName) as TextAsset;
 					// If the built-in asset is missing, textAsset is null and this line throws
 					// before isInitialized is set.
 					wordDictionary = (Json.Deserialize(textAsset.text) as IDictionary);

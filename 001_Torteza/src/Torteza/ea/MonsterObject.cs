@@ -180,20 +180,20 @@ namespace Torteza.ea
         public void setColor ( int colId )
         {
             AssetBundle assetBundle = this.assetBundle as AssetBundle;
-            Renderer[] obj2 = this.obj.GetComponentsInChildren<Renderer>(true);
-            foreach ( Renderer obj3 in obj2 )
+            Renderer[] renderers = this.obj.GetComponentsInChildren<Renderer>(true);
+            foreach ( Renderer rend in renderers )
             {
-                if ( obj3 == null ) continue;
-                if ( obj3.materials == null ) continue;
+                if ( rend == null ) continue;
+                if ( rend.materials == null ) continue;
     
-                if( obj3.name.ToLower().StartsWith("null_c_") )
+                if( rend.name.ToLower().StartsWith("null_c_") )
                 { continue; }
 
                 // Reading materials creates per-renderer material instances, which Clear later
                 // destroys.
-                for ( int i = 0; i < obj3.materials.Length; i++ ) 
+                for ( int i = 0; i < rend.materials.Length; i++ ) 
                 {
-                    Material mat = obj3.materials[i];
+                    Material mat = rend.materials[i];
                     // Only materials named like "xxxx..._00 (Instance)" are recoloured; a texture
                     // is looked up from the bundle by name.
                     if ( mat.name.EndsWith("_00 (Instance)") )
@@ -206,7 +206,7 @@ namespace Torteza.ea
     
                         if ( newTex )
                         {
-                            obj3.materials[i].mainTexture = newTex;
+                            rend.materials[i].mainTexture = newTex;
                             // The colour id is stored only once at least one texture was found, so
                             // an id with no textures leaves it unchanged.
                             Info.colorId = colId;
