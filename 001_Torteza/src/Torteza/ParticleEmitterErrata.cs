@@ -3,12 +3,10 @@ using UnityEngine;
 namespace Torteza {
 	/// <summary>
 	/// Particle emitter errata.
-	/// DICE #362 に対応用パッチ.
 	/// </summary>
 	public static class ParticleEmitterErrata {
 		/// <summary>
 		/// Prewarm the specified pe.
-		/// DICE #362 に対応用パッチ.
 		/// </summary>
 		/// <param name="pe">Pe.</param>
 		public static void prewarm (this ParticleEmitter pe)
