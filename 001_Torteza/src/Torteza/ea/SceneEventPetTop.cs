@@ -112,6 +112,18 @@ namespace Torteza.ea {
             cntlAudio.playBgm(true);
         }
 
+        // ペットとマップローダーの解放.
+        private void ReleasePetAndMap() {
+            if (this.petObj != null) {
+                this.petObj.Destroy();
+                this.petObj = null;
+            }
+            if (this.mapLoader != null) {
+                ResourceManager.RemoveActiveAssetLoader(this.mapLoader);
+                this.mapLoader = null;
+            }
+        }
+
         ////////////////////////
         // 後処理.
         ////////////////////////
@@ -121,15 +133,7 @@ namespace Torteza.ea {
             GameVariables.cameraManager.revertFov();
             this.EventId = null;
 
-            if (this.petObj != null) {
-                this.petObj.Destroy();
-                this.petObj = null;
-            }
-
-            if (this.mapLoader != null) {
-                ResourceManager.RemoveActiveAssetLoader(this.mapLoader);
-                this.mapLoader = null;
-            }
+            ReleasePetAndMap();
 
             if (mapAssetBundle != null) {
                 ResourceManager.UnuseAssetBundleWithUnload(mapAssetBundle);
@@ -211,14 +215,7 @@ namespace Torteza.ea {
             this.lm.OpenLayout(1, url);
 
             // モンスターロード開始.
-            if (this.petObj != null) {
-                this.petObj.Destroy();
-                this.petObj = null;
-            }
-            if (this.mapLoader != null) {
-                ResourceManager.RemoveActiveAssetLoader(this.mapLoader);
-                this.mapLoader = null;
-            }
+            ReleasePetAndMap();
             this.isDoneMonster = false;
             this.isDoneMap = false;
             int growthId = this.request.Result.Monster.GetGrowthLevel();
