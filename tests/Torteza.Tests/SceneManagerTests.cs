@@ -53,7 +53,7 @@ namespace Torteza.Tests
 				Assert.Equal(("SceneProbeC", "SceneProbeA"), (SceneManager.CurrentSceneName, SceneManager.CurrentRootSceneName));
 
 				log.Clear();
-				SceneManager.ChangePop();
+				Assert.True(SceneManager.ChangePop());
 				SceneManager.Update();
 				Assert.Equal(new[] { "SceneProbeC end", "SceneProbeB resume" }, log);
 				Assert.Same(made["SceneProbeB"], SceneManager.GetCurrentSceneInstance());
@@ -62,7 +62,7 @@ namespace Torteza.Tests
 				SceneManager.ChangePush("SceneProbeC");
 				SceneManager.Update();
 				log.Clear();
-				SceneManager.ChangePopToRoot();
+				Assert.True(SceneManager.ChangePopToRoot());
 				SceneManager.Update();
 				Assert.Equal(new[] { "SceneProbeC end", "SceneProbeB end", "SceneProbeA resume" }, log);
 				Assert.Equal(("SceneProbeA", "SceneProbeA"), (SceneManager.CurrentSceneName, SceneManager.CurrentRootSceneName));

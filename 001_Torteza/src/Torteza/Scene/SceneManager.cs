@@ -565,7 +565,7 @@ namespace Torteza.Scene
             ExitTransitionEffect = TransitionEffectCreator.Create(exitTransitionEffectType);
             ExitTransitionEffect.OnInit();
             ChangeStatus = ChangeStates.CHANGE_POP;
-            return false;
+            return true;
         }
 
         /// <summary>
@@ -589,7 +589,7 @@ namespace Torteza.Scene
             ExitTransitionEffect = TransitionEffectCreator.Create(exitTransitionEffectType);
             ExitTransitionEffect.OnInit();
             ChangeStatus = ChangeStates.CHANGE_ROOT;
-            return false;
+            return true;
         }
 
         /// <summary>[シーン管理イベント]</summary>
