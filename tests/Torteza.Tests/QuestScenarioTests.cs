@@ -101,6 +101,8 @@ namespace Torteza.Tests
 			Assert.Equal(1000, pack.monsterInfo[2].monsterModelId);
 			Assert.Null(pack.monsterInfo[1]);
 			Assert.False(pack.hasQuestClearEvent);
+			// a last enemy sent without finish events
+			Assert.False(Parse(@"{""questInfo"":{},""questResults"":{""index0"":{""eventType"":1}}}").hasQuestClearEvent);
 		}
 
 		static ResultPack Parse(string json)

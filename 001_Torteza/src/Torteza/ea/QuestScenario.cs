@@ -139,7 +139,7 @@ namespace Torteza.ea
 
 			// 討伐演出にクリアイベントが含まれているか
 			var broen = ret.result[ret.result.Length - 1] as QuestResult.Enemy;
-			if(broen != null)
+			if(broen != null && broen.finishEvents != null)
 			{
 				for(int i = 0; i < broen.finishEvents.Length; ++i)
 				{
