@@ -556,9 +556,13 @@ namespace GameServer
 			JsonObject reply = new JsonObject
 			{
 				["scenario"] = scenario,
-				["partners"] = Json.Indexed("partner", partners.Select(m => (JsonNode)Json.MemberRecord(m, state)), 1),
 				["bossInfo"] = new JsonObject { ["maxHp"] = boss.MaxHp, ["abilityId"] = 2002, ["abilityRarity"] = 2 }
 			};
+			// A player with no party is sent no partners entry.
+			if (partners.Count > 0)
+			{
+				reply["partners"] = Json.Indexed("partner", partners.Select(m => (JsonNode)Json.MemberRecord(m, state)), 1);
+			}
 			if (boss.Hp == 0)
 			{
 				player.Stats.Remove("area_boss");

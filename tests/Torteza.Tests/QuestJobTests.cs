@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using GameServer;
 using Xunit;
@@ -192,6 +193,35 @@ namespace Torteza.Tests
 				Assert.Contains(2, Player.ClearedQuests);
 				Assert.Equal(wins + 1, Player.Stat("area_boss_win"));
 				Assert.Equal(abilities + 1, Player.Items.Count(i => i.Def.ItemId == 2002));
+			}
+		}
+
+		// With no party the fight reply names no partners: the player fights alone, through to the result message.
+		[Fact]
+		public void AnAreaBossWithoutPartnersIsFoughtByThePlayerAlone()
+		{
+			List<Member> party;
+			lock (run.Server.State)
+			{
+				Player.ClearedQuests.Add(1);
+				Player.QuestProgress[2] = 75;
+				Player.Stamina = Player.StaminaMax;
+				party = new List<Member>(run.Server.State.PartyMembers);
+				run.Server.State.PartyMembers.Clear();
+				run.Server.State.Requests.Clear();
+			}
+			Func<bool> message = () => run.Server.State.Requests.Contains("GET quest-boss/message-win") || run.Server.State.Requests.Contains("GET quest-boss/message-lose");
+			string log = FromAreaSelect("appcommand://page=questaction&questid=2&questtype=&questlevel=1&mapmodelid=9001", line => null, send =>
+			{
+				SendUntil(send, () => run.Server.State.Requests.Contains("POST quest-boss-api/fight"), "questnext", "quest-boss-start");
+				System.Threading.SpinWait.SpinUntil(() => { lock (run.Server.State) return message(); }, 20000);
+				send("appcommand://state=application_quit");
+			});
+			lock (run.Server.State)
+			{
+				run.Server.State.PartyMembers.AddRange(party);
+				Assert.DoesNotContain("[Exception]", log);
+				Assert.True(message());
 			}
 		}
 

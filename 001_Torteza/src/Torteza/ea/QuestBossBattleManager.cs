@@ -705,7 +705,7 @@ namespace Torteza.ea
                 else
                 {
                     partnerCount = 0;
-                    ChangeMode(Mode.StartBattle, 63);   //パートナーが居ない
+                    ChangeMode(Mode.LoadingPartnerData);   //パートナーが居ない
                 }
 
                 if (root.Contains("bossInfo"))
@@ -1813,12 +1813,11 @@ namespace Torteza.ea
                     if (weaponObjs [(int)ainfo.ActorID].IsLoadDone) {
                         weaponInfo = weaponObjs [(int)ainfo.ActorID];
                     }
-                    // With no loaded weapon, the gun type is used. The rarity is still read from
-                    // weaponInfo.
+                    // With no loaded weapon, the gun type and rarity 1 are used.
                     WeaponObject.Types wType = (WeaponObject.Types)((weaponInfo == null) ? (int)WeaponObject.Types.Gun : (int)weaponInfo.Type);
                     // rand.Next(3) picks one of three weapon effect variants, from 0 to 2, for
                     // each action, once when the battle is set up.
-                    ainfo.Config = AbilityInfo.getWeaponEffectConfig(wType, weaponInfo.rarity, rand.Next(3));
+                    ainfo.Config = AbilityInfo.getWeaponEffectConfig(wType, (weaponInfo == null) ? 1 : weaponInfo.rarity, rand.Next(3));
                 }
                 else if(ainfo.ActionType == AttackType.ability)
                 {

@@ -952,9 +952,9 @@ namespace Torteza.ea
 						weapon = weaponObj[weaponIndex];
 					}
                     // A weapon is used only once it has finished loading; without one the type
-                    // falls back to Sword. rand.Next(3) picks variant 0, 1 or 2.
+                    // falls back to Sword and the rarity to 1. rand.Next(3) picks variant 0, 1 or 2.
                     WeaponObject.Types type = (weapon == null) ? WeaponObject.Types.Sword : weapon.Type;
-                    ainfo.Config = AbilityInfo.getWeaponEffectConfig(type, weapon.rarity, rand.Next(3));
+                    ainfo.Config = AbilityInfo.getWeaponEffectConfig(type, (weapon == null) ? 1 : weapon.rarity, rand.Next(3));
                 } else if (ainfo.ActionType == AttackType.ability) {
                     AbilityInfo ability = actor.Info.Ability;
                     // Falls back to action id 0 when no ability config matches.
