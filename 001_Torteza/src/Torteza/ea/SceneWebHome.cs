@@ -416,8 +416,8 @@ namespace Torteza.ea
 		void ModeReloginProcess()
 		{
 
-			// On success the flow starts again from the profile request; on failure it stays in
-			// this state.
+			// On success the flow starts again from the profile request; on failure it goes to
+			// the title.
 			if (DrateDor.Controller.CheckLogin())
 			{
 				//リログインが成功したらまた起点に戻る
@@ -427,8 +427,8 @@ namespace Torteza.ea
 
 			if (DrateDor.Controller.IsLoginFailed())
 			{
-				//リログイン失敗 どうする…！？
-				//しらないよ
+				//リログイン失敗
+				lm.ChangeSceneTitle();
 			}
 
 		}
