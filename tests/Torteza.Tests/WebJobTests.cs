@@ -210,6 +210,49 @@ namespace Torteza.Tests
 		}
 
 		[Fact]
+		public void ThePagesOfTheGamesDomainAreAskedForOverTls()
+		{
+			Assert.StartsWith("https://", Web.LayoutUrl.GetUrl(Web.LayoutUrl.PARTS_URL.ENCOUNTERED_LIST));
+			Assert.StartsWith("https://", Web.LayoutUrl.GetUrl("mypage/main"));
+		}
+
+		// The sign-in is refused (the password was changed elsewhere): once its error popup is closed, the title.
+		[Fact]
+		public void AReloginTheConnectServerRefusesGoesBackToTheTitle()
+		{
+			string password = run.Server.State.Accounts[0].Password;
+			var home = new ManualResetEventSlim();
+			try
+			{
+				string log = GameRun.Run(run.Addresses, run.Device, "--frames 20000", line =>
+				{
+					if (line == "scene: SceneWebHome" && !home.IsSet)
+					{
+						lock (run.Server.State)
+						{
+							run.Server.State.Requests.Clear();
+							run.Server.State.Accounts[0].Password = "changed elsewhere";
+						}
+						home.Set();
+						return "appcommand://page=relogin";
+					}
+					return home.IsSet && line == "scene: SceneTitle" ? "appcommand://state=application_quit" : null;
+				}, send =>
+				{
+					home.Wait();
+					run.WaitFor("POST connect/ja/index.php");
+					Thread.Sleep(500);
+					send("appcommand://input=end");
+				});
+				Assert.Contains("link: appcommand://page=relogin\nlink: appcommand://input=end\nscene: SceneTitle\n", log);
+			}
+			finally
+			{
+				lock (run.Server.State) run.Server.State.Accounts[0].Password = password;
+			}
+		}
+
+		[Fact]
 		public void AWebNetworkErrorIsLoggedOnceToTheServerAndShowsTheErrorScene()
 		{
 			lock (run.Server.State)

@@ -417,7 +417,7 @@ namespace Web
 					{
 						url = "/" + url;
 					}
-					webUrl = "http://" + domain + url;
+					webUrl = "https://" + domain + url;
 				}
 				else
 				{
@@ -452,7 +452,7 @@ namespace Web
 				{
 					url = "/" + url;
 				}
-				webUrl = "http://" + domain + url;
+				webUrl = "https://" + domain + url;
 			}
 
 			return webUrl;
