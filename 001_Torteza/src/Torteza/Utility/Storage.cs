@@ -220,9 +220,7 @@ namespace Torteza.Utility
                     return savFlg;
                 }
                 string directoryName = strageName;
-                // The name must contain a slash; without one Substring throws and the state
-                // becomes ERROR_SAVE.
-                directoryName = directoryName.Substring(0, directoryName.LastIndexOf("/"));
+                directoryName = Path.GetDirectoryName(Path.GetFullPath(directoryName));
                 //ディレクトリがなければ作る
                 if (!Directory.Exists(directoryName))
                 {
