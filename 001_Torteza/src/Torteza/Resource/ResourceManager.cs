@@ -469,7 +469,7 @@ namespace Torteza.Resource
 		/// </summary>
 		public static IAssetLoader	LoadHashFileForAssetBundle()
 		{
-			string platform = "android";
+			string platform = AppConfig.GetPlatformFolderName();
 			string filename = "assetbundle_" + platform + "_hash.json";
 			HttpAssetLoader loader = new HttpAssetLoader(filename, string.Empty, null, 0);
 			loader.RequestNoAssetResource(AppConfig.ResourceURL, null, true);
