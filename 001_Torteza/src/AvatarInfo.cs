@@ -164,8 +164,7 @@ public class AvatarInfo {
 			Atk = -1;
 			Def = -1;
 
-			// This is true until DownloadModelFile sets it false and stays false afterwards;
-			// nothing shown sets it true again.
+			// DownloadModelFile sets it false while the model files are requested.
 			isEndDownloadModel = true;
 		}
 
@@ -733,12 +732,12 @@ public class AvatarInfo {
 			// 性別
 			string sexStr = CharInfo.GetSexString(sex);
 
+			this.isEndDownloadModel = false;
 			//モデル情報を読み込んでAvatarObjectの生成と装着
 			foreach (ModelInfo modelInfo in ModelInfoList) {
 				modelInfo.DownloadFile(sexStr, this.Category);
 			}
-
-			this.isEndDownloadModel = false;
+			this.isEndDownloadModel = true;
 		}
 
 		public bool IsEndDownloadModelFile() {
