@@ -134,10 +134,8 @@ public class Base2DViewBehaviour : MonoBehaviour
 		if (render == null)
 		{
 			render = base.gameObject.AddComponent<MeshRenderer>();
-			// An existing MeshRenderer keeps its own material, so a second call through SetTexture
-			// does not change the material.
-			render.material = mat;
 		}
+		render.material = mat;
 
 		//メッシュの構成
 		MeshFilter mesh = base.gameObject.GetComponent<MeshFilter>();
