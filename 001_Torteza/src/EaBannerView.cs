@@ -51,9 +51,9 @@ public class EaBannerView  : MonoBehaviour
 	{
 		if(null == bannerTex) {
 			bannerTex = this.gameObject.GetComponent<UITexture>();
-			if (string.IsNullOrEmpty(initilizePath) == false) {
-				Load(initilizePath);
-			}
+		}
+		if (string.IsNullOrEmpty(initilizePath) == false) {
+			Load(initilizePath);
 		}
 	}
 
