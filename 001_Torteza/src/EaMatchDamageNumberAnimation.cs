@@ -22,15 +22,15 @@ public class EaMatchDamageNumberAnimation : MonoBehaviour
 	private void Start()
 	{
 		spriteNumber = GetComponent<EaNGUISpriteNumber>();
+		// The start position becomes the home position that each play returns to once a one-shot
+		// SetPosition has been used.
+		defaultPosition = transform.position;
+		viewPosition = defaultPosition;
 		if (isPlayOnStart) {
 			Play(damage);
 		} else {
 			spriteNumber.gameObject.SetActive(false);
 		}
-		// The start position becomes the home position that each play returns to once a one-shot
-		// SetPosition has been used.
-		defaultPosition = transform.position;
-		viewPosition = defaultPosition;
 	}
 
 	private void Update()
@@ -57,18 +57,17 @@ public class EaMatchDamageNumberAnimation : MonoBehaviour
 	public void PlayWithScaleAnime(long _damage, float scale)
 	{
 		float durationTime = 0.5f;
-		/**
-		 * @brief moveObjの初期化
-		 */
-		gameObject.transform.position = viewPosition;
-		gameObject.transform.localScale = Vector3.one;
-
 		damage = _damage;
 		// Start has not run yet, so the play is deferred to Start.
 		if (spriteNumber == null) {
 			isPlayOnStart = true;
 			return;
 		}
+		/**
+		 * @brief moveObjの初期化
+		 */
+		gameObject.transform.position = viewPosition;
+		gameObject.transform.localScale = Vector3.one;
 		spriteNumber.gameObject.SetActive(true);
 		spriteNumber.SetNumber(damage,true);
 		iTween.Stop(gameObject, true);
