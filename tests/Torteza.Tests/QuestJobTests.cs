@@ -220,6 +220,7 @@ namespace Torteza.Tests
 			lock (run.Server.State)
 			{
 				run.Server.State.PartyMembers.AddRange(party);
+				Player.Hp = Player.HpMax;
 				Assert.DoesNotContain("[Exception]", log);
 				Assert.True(message());
 			}
